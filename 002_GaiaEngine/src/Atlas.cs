@@ -120,7 +120,8 @@ namespace Gaia.Engine {
 		}
 
 		public AtlasTileset GetTileset(string path) {
-			return this.tilesetLookup[path];
+			this.tilesetLookup.TryGetValue(path, out var tileset);
+			return tileset;
 		}
 
 		public bool TryGetTileset(string path, out AtlasTileset result) {
@@ -262,7 +263,8 @@ namespace Gaia.Engine {
 		}
 
 		public AtlasGlyph GetGlyph(char chr) {
-			return this.lookup[chr];
+			this.lookup.TryGetValue(chr, out var glyph);
+			return glyph;
 		}
 
 		public bool TryGetGlyph(char chr, out AtlasGlyph glyph) {
@@ -391,6 +393,11 @@ namespace Gaia.Engine {
 			: base(atlas.Texture, json) {
 			this.Atlas = atlas;
 			this.Path = json.Get<string>("path");
+		}
+
+		public override void WriteJson(JsonObject json) {
+			json.Set("path", this.Path);
+			base.WriteJson(json);
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Gaia.Engine
             this.tiles = new AtlasTile[Cols, Rows];
 
             // Each entry carries its own col and row, so missing cells need no placeholder.
-            var tilesJson = json.Get<JsonArray>("tiles").Objects;
+            var tilesJson = System.Linq.Enumerable.ToArray(json.Get<JsonArray>("tiles").Objects);
             for (int n = 0; n < tilesJson.Length; n++)
             {
                 var tileJson = tilesJson[n];
