@@ -153,6 +153,7 @@ public static class App
 			// Clears Moved and Resized after rendering, so those flags stay visible to both update
 			// and render in the same frame.
 			Screen.PostRender();
+			Mouse.PostRender();
 			
 			// frame end
 			for (int i = plugins.Count - 1; i >= 0; i--)
