@@ -172,7 +172,7 @@ namespace Gaia.OpenGL
                     case BlendMode.Add:
                         GL.BlendFunc(BlendFactor.SrcAlpha, BlendFactor.One);
                         break;
-                    case BlendMode.Mult:
+                    case BlendMode.Multiply:
                         GL.BlendFunc(BlendFactor.DstColor, BlendFactor.OneMinusSrcAlpha);
                         break;
                     // Premultiplied and any unlisted mode fall back to One, OneMinusSrcAlpha.

@@ -142,7 +142,7 @@ namespace Gaia.OpenGL
 
         public override void SetVertex(int i, ref Vertex value)
         {
-            value.CopyTo(ref vertices[i]);
+            value.CopyTo(out vertices[i]);
             verticesChanged = true;
         }
 

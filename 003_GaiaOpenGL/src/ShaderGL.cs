@@ -172,18 +172,18 @@ vec4 defaultFrag()
 
                 switch (type)
                 {
-                    case UniformType.Float:         u.Type = ShaderParamType.Float8; break;
-                    case UniformType.Vec2:          u.Type = ShaderParamType.Vector2; break;
-                    case UniformType.Vec3:          u.Type = ShaderParamType.Vector3; break;
-                    case UniformType.Vec4:          u.Type = ShaderParamType.Vector4; break;
-                    case UniformType.Mat3x2:        u.Type = ShaderParamType.Matrix3x2; break;
-                    case UniformType.Mat4:          u.Type = ShaderParamType.Matrix4x4; break;
+                    case UniformType.Float:         u.Type = ShaderParamType.Float; break;
+                    case UniformType.Vec2:          u.Type = ShaderParamType.Vec2; break;
+                    case UniformType.Vec3:          u.Type = ShaderParamType.Vec3; break;
+                    case UniformType.Vec4:          u.Type = ShaderParamType.Vec4; break;
+                    case UniformType.Mat3x2:        u.Type = ShaderParamType.Mat3x2; break;
+                    case UniformType.Mat4:          u.Type = ShaderParamType.Mat4; break;
                     case UniformType.Sampler2D:     u.Type = ShaderParamType.Texture; break;
-                    default:                        u.Type = ShaderParamType.Null; break;
+                    default:                        u.Type = ShaderParamType.None; break;
                 }
 
                 // Uniform types that are not mapped are dropped and cannot be set as parameters.
-                if (u.Type == ShaderParamType.Null)
+                if (u.Type == ShaderParamType.None)
                 {
                     continue;
                 }
@@ -262,22 +262,22 @@ vec4 defaultFrag()
             {
                 default:
                     break;
-                case ShaderParamType.Float8:
+                case ShaderParamType.Float:
                     GL.Uniform1F(u.Loc, value.ValueFloat);
                     break;
-                case ShaderParamType.Vector2:
+                case ShaderParamType.Vec2:
                     GL.Uniform2F(u.Loc, value.ValueVector2.X, value.ValueVector2.Y);
                     break;
-                case ShaderParamType.Vector3:
+                case ShaderParamType.Vec3:
                     GL.Uniform3F(u.Loc, value.ValueVector3.X, value.ValueVector3.Y, value.ValueVector3.Z);
                     break;
-                case ShaderParamType.Vector4:
+                case ShaderParamType.Vec4:
                     GL.Uniform4F(u.Loc, value.ValueVector4.X, value.ValueVector4.Y, value.ValueVector4.Z, value.ValueVector4.W);
                     break;
-                case ShaderParamType.Matrix3x2:
+                case ShaderParamType.Mat3x2:
                     unsafe { fixed (float* p = &value.ValueMatrix3x2.M0) { GL.UniformMatrix3x2FV(u.Loc, 1, false, p); } }
                     break;
-                case ShaderParamType.Matrix4x4:
+                case ShaderParamType.Mat4:
                     unsafe { fixed (float* p = &value.ValueMatrix4x4.M11) { GL.UniformMatrix4FV(u.Loc, 1, false, p); } }
                     break;
                 case ShaderParamType.Texture:

@@ -1,5 +1,5 @@
 using Gaia.Engine;
-using Gaia.SDL;
+using Gaia.SDL2;
 using System.Collections;
 using System.Collections.Generic;
 

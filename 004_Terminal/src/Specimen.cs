@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Gaia.Engine;
-using Gaia.SDL;
+using Gaia.SDL2;
 
 namespace Terminal {
 	/// <summary>
@@ -344,7 +344,7 @@ namespace Terminal {
 				}
 				if (actor is Player) {
 					actor.Disable();
-					Level.BloodSplatter(actor.Pos, 10, spr: 0f);
+					Level.BloodSplatter(actor.Pos, 10, dur: 0f);
 					yield return 1f;
 				}
 				actor.Die();
