@@ -23,7 +23,7 @@ public static class Time
 		Total += Delta;
 	}
 
-	public static float Wave(float from, float to, float time, float offsetPercent)
+	public static float Wave(float from, float to, float time, float offsetPercent = 0f)
 	{
 		float range = (to - from) * 0.5f;
 		// Oscillates between from and to over a period of time seconds; offsetPercent shifts the

@@ -147,7 +147,7 @@ namespace Terminal
       return (1 / speed) * dist;
     }
 
-    public bool StepTowards(Point2 goal, bool getClosest)
+    public bool StepTowards(Point2 goal, bool getClosest = false)
     { 
       InitPathFuncs();
 
@@ -161,7 +161,7 @@ namespace Terminal
       return true;
     }
 
-    public CoroutineHandle MoveTo(Point2 goal, float speed, bool getClosest)
+    public CoroutineHandle MoveTo(Point2 goal, float speed, bool getClosest = false)
     {
       return MoveTo(goal, speed, getClosest, null);
     }
@@ -230,7 +230,7 @@ namespace Terminal
       }
     }
 
-    public CoroutineHandle MoveTo(int x, int y, float speed, bool getClosest)
+    public CoroutineHandle MoveTo(int x, int y, float speed, bool getClosest = false)
     {
       return MoveTo(new Point2(x, y), speed, getClosest);
     }
@@ -240,7 +240,7 @@ namespace Terminal
       return MoveTo(new Point2(x, y), speed, getClosest, dontStep);
     }
 
-    public CoroutineHandle TurnToFace(Point2 face, float delay)
+    public CoroutineHandle TurnToFace(Point2 face, float delay = 0.25f)
     { 
       // Returns a default handle when no turn is needed.
       if (Facing == face)
@@ -283,7 +283,7 @@ namespace Terminal
       return Rand.Bool() ? h : v;
     }
 
-    public CoroutineHandle TurnToFacePos(Point2 pos, float delay)
+    public CoroutineHandle TurnToFacePos(Point2 pos, float delay = 0.25f)
     {
       return TurnToFace(FacingForPos(pos), delay);
     }
@@ -427,7 +427,7 @@ namespace Terminal
       return false;
     }
 
-    public void RenderVision(Color4 col, float percent, bool sort, bool overwriteColor)
+    public void RenderVision(Color4 col, float percent = 1f, bool sort = false, bool overwriteColor = false)
     {
       List<Point2> vis = sort ? GetVisionSortedByDist() : GetVision();
 

@@ -80,7 +80,7 @@ namespace Terminal
     public IEnumerator Behavior()
     {
       // Falls back to Specimen when no player is present.
-      var targ = Level.Player;
+      Actor targ = Level.Player;
       if (targ == null)
         targ = Level.Specimen;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using Gaia.OpenGL;
 using Gaia.Engine;
 using static Terminal.Terminal;
-using static Gaia.Engine.Engine;
 using Terminal;
 
 namespace Terminal

@@ -57,7 +57,7 @@ namespace Terminal
             // The Hunter pauses for 1 second at each stop, and the player is left out of its path;
             // together these let the Hunter be tracked by sound rather than sight.
             Hunter.HuntPause = 1f;
-            Hunter.HuntPath(min_time: 1f, include_player: false);
+            Hunter.HuntPath();
             yield return 1f;
             yield return SpecSay("but I can listen.");
             yield return 1f;

@@ -210,7 +210,7 @@ namespace Terminal
 		/// An autosave ID above zero starts replaying from the first recorded command. An ID of
 		/// zero discards the recording. Index 0 is never saved as progress.
 		/// </summary>
-		public static bool RunLevel(int index, int autosave)
+		public static bool RunLevel(int index, int autosave = 0)
 		{
 			if (index < 0 || index >= Level.Levels.Length)
 				return false;
@@ -241,7 +241,7 @@ namespace Terminal
 			Level.Run();
 			return true;
 		}
-		public static bool RunLevel(string name, int autosave)
+		public static bool RunLevel(string name, int autosave = 0)
 		{
 			int i = Level.IndexOf(name);
 			if (i < 0)

@@ -119,9 +119,9 @@ namespace Terminal
             Specimen.DoXAnim = true;
 
             yield return 1f;
-            // The rate of 20 makes this a dash, and stop_at_door ends it at doorX, which is then
-            // destroyed.
-            yield return Specimen.MoveTo(x: 20, y: 12, rate: 20f, stop_at_door: true);
+            // The speed of 20 makes this a dash, and getClosest ends it in front of doorX, which is
+            // then destroyed.
+            yield return Specimen.MoveTo(20, 12, 20f, true);
             doorX.Destroy();
             yield return Specimen.Flicker();
 

@@ -143,7 +143,7 @@ namespace Terminal
                     Color = Colors.Wall;
 
                 // With no player the specimen is watched instead; this assumes one of them exists.
-                var player = Level.Player ?? Level.Specimen;
+                var player = (Actor)Level.Player ?? Level.Specimen;
 
                 // alert if player or specimen is in our sight
                 if (!Level.LockedDown && player.Alive)

@@ -1132,6 +1132,8 @@ namespace Terminal
             }
         }
 
+        public void ForEach(Action<Symbolled> func) => ForEach<Symbolled>(func);
+
         public void ForEach<T>(Action<T> func) where T : class
         {
             for (int i = 0, count = entities.Count; i < count; i++)
@@ -1387,7 +1389,7 @@ namespace Terminal
             }
         }
 
-        public void AddBlood(Point2 pos, char chr, float dur)
+        public void AddBlood(Point2 pos, char chr, float dur = 0f)
         {
             LevelBlood dec;
             dec.Pos = pos;
@@ -1398,7 +1400,7 @@ namespace Terminal
             blood.Add(dec);
         }
 
-        public void BloodSplatter(Point2 pos, int count, float dur)
+        public void BloodSplatter(Point2 pos, int count, float dur = 0f)
         {
             // Blood and junk spread through open tiles. Only wall-connecting or sound-blocking
             // entities stop the spread, so they can flow under other solid entities.

@@ -1,9 +1,6 @@
 using System.Collections;
 using Gaia;
 using Gaia.Engine;
-using static Gaia.Engine.Chars;
-using static Gaia.Engine.Colors;
-using static Gaia.Engine.Tags;
 
 namespace Terminal {
     /// <summary>

@@ -2,9 +2,8 @@ using System.Linq;
 using System.Collections;
 using Gaia;
 using Gaia.Engine;
-using static Gaia.Engine.Chars;
-using static Gaia.Engine.Colors;
-using static Gaia.Engine.Tags;
+using static Terminal.Chars;
+using static Terminal.Colors;
 
 namespace Terminal {
     /// <summary>
@@ -89,9 +88,9 @@ namespace Terminal {
             specimen.SetEmote(EmoteQuestion, Colors.Specimen);
             yield return 2f;
             specimen.ClearEmote();
-            yield return specimen.MoveTo(10, 8, 1f, single: true).Wait();
+            yield return specimen.MoveTo(10, 8, 1f, getClosest: true).Wait();
             yield return 1f;
-            player.SetEmote(EmoteHeart, Stranger);
+            player.SetEmote(EmoteHeart, Colors.Stranger);
             specimen.SetEmote(EmoteHeart, Colors.Specimen);
             yield return 3f;
             // Vision cones are switched off for the arriving guards during the cutscene.
@@ -103,15 +102,15 @@ namespace Terminal {
             yield return guard2.WalkTo(21, 10);
             // The player's retreat is started but not awaited, so the guards arrive while the
             // player moves; it is awaited at the end of this block.
-            var playerMove = player.MoveTo(new Point2(5, 12), 5.25f, single: true);
+            var playerMove = player.MoveTo(new Point2(5, 12), 5.25f, getClosest: true);
             guard3.ShowVision = false;
             yield return Arrive(guard3);
             yield return 1f;
             yield return guard3.WalkTo(21, 12);
             // Not awaited, so both guards advance together, staggered by 0.25 s.
-            guard2.MoveTo(18, 10, 2f, single: true);
+            guard2.MoveTo(18, 10, 2f, getClosest: true);
             yield return .25f;
-            guard3.MoveTo(18, 12, 2f, single: true);
+            guard3.MoveTo(18, 12, 2f, getClosest: true);
             // Blocks until the retreat started earlier finishes, so the hack never begins
             // mid-move.
             yield return playerMove.Wait();
@@ -138,7 +137,7 @@ namespace Terminal {
             yield return .5f;
             hunter.SetEmote(EmoteQuestion, Colors.Hunter);
             // Not awaited; the player steps back while the hunter's emote plays.
-            player.MoveTo(5, 8, 2f, single: true);
+            player.MoveTo(5, 8, 2f, getClosest: true);
             yield return 1f;
             hunter.ClearEmote();
             yield return .5f;
@@ -150,7 +149,7 @@ namespace Terminal {
             // Splatter at G1's last tile; G1 is disabled first, so only the blood remains.
             BloodSplatter(guard1.Pos, 10, 0f);
             yield return 1f;
-            guard2.MoveTo(9, 10, 3.5f, single: true);
+            guard2.MoveTo(9, 10, 3.5f, getClosest: true);
             yield return .1f;
             yield return guard3.WalkTo(13, 10);
             yield return guard3.RunTo(11, 10);
@@ -164,7 +163,7 @@ namespace Terminal {
             yield return .5f;
             // The hunter carries the specimen: the specimen is pinned one tile above the hunter
             // every frame while the move runs.
-            var hunterMove = hunter.MoveTo(10, 11, 2f, single: true);
+            var hunterMove = hunter.MoveTo(10, 11, 2f, getClosest: true);
 
             while(hunterMove.IsRunning) {
                 specimen.Pos = hunter.Pos + Point2.Up;
@@ -180,9 +179,9 @@ namespace Terminal {
             yield return guard2.RunTo(11, 12);
             yield return .25f;
             // Guards and hunter start moving together; only the hunter's move is tracked.
-            guard3.MoveTo(21, 10, 3.5f, single: true);
-            guard2.MoveTo(21, 12, 3.5f, single: true);
-            hunterMove = hunter.MoveTo(20, 11, 3.5f, single: true);
+            guard3.MoveTo(21, 10, 3.5f, getClosest: true);
+            guard2.MoveTo(21, 12, 3.5f, getClosest: true);
+            hunterMove = hunter.MoveTo(20, 11, 3.5f, getClosest: true);
             while(hunterMove.IsRunning) {
                 specimen.Pos = hunter.Pos + Point2.Right;
                 yield return null;
