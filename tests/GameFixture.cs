@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Gaia.Engine;
+using Terminal;
+using Xunit;
+using static SDL2.SDL;
+
+namespace Tests
+{
+	[CollectionDefinition("Game")]
+	public class GameCollection : ICollectionFixture<GameFixture> { }
+
+	/// <summary>
+	/// Runs the real Game.Run (SDL window, GL) on its own thread, once per test process. Tests
+	/// hand work to the game thread, which runs it at the start of a frame's update or render.
+	/// </summary>
+	public class GameFixture
+	{
+		static readonly ConcurrentQueue<Action> updates = new ConcurrentQueue<Action>();
+		static readonly ConcurrentQueue<Action> renders = new ConcurrentQueue<Action>();
+		static Exception failure;
+		public readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "terminal-tests-" + Environment.ProcessId);
+
+		public GameFixture()
+		{
+			// SDL's pref path, and with it the save file, goes under this folder.
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
+			// Another window, such as a file dialog, may take the focus while the tests run.
+			App.UpdateWhileUnfocused = true;
+			App.OnUpdate += () => { while (updates.TryDequeue(out var a)) a(); };
+			App.OnRender += () => { while (renders.TryDequeue(out var a)) a(); };
+			var thread = new Thread(() =>
+			{
+				try { Game.Run(); }
+				catch (Exception e) { failure = e; }
+			});
+			thread.IsBackground = true;
+			thread.Start();
+			WaitUntil(() => Game.Level is Title);
+		}
+
+		private T Run<T>(ConcurrentQueue<Action> queue, Func<T> f)
+		{
+			var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+			queue.Enqueue(() =>
+			{
+				try { done.SetResult(f()); }
+				catch (Exception e) { done.SetException(e); }
+			});
+			while (!done.Task.Wait(100))
+			{
+				if (failure != null)
+					throw new Exception("The game stopped", failure);
+			}
+			return done.Task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>Runs f on the game thread at the start of the next update.</summary>
+		public T Do<T>(Func<T> f) => Run(updates, f);
+		public void Do(Action a) => Run(updates, () => { a(); return 0; });
+		/// <summary>Runs a on the game thread while the next frame renders.</summary>
+		public void Render(Action a) => Run(renders, () => { a(); return 0; });
+
+		public void WaitUntil(Func<bool> condition, int seconds = 120)
+		{
+			var end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!Do(condition))
+			{
+				if (DateTime.UtcNow > end)
+					throw new TimeoutException("condition not met in " + seconds + " s");
+			}
+		}
+
+		public void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+				Do(() => { });
+		}
+
+		/// <summary>Pushes a key event into SDL's queue, as a key on the keyboard does.</summary>
+		public void Key(KeyCode key, bool down)
+		{
+			var e = new SDL_Event();
+			e.type = down ? SDL_EventType.SDL_KEYDOWN : SDL_EventType.SDL_KEYUP;
+			e.key.type = e.type;
+			e.key.state = down ? (byte)1 : (byte)0;
+			e.key.keysym.scancode = (SDL_Scancode)key;
+			SDL_PushEvent(ref e);
+		}
+
+		public void Press(KeyCode key)
+		{
+			Key(key, true);
+			Frames(2);
+			Key(key, false);
+			Frames(2);
+		}
+
+		/// <summary>Pushes typed text, as SDL's text input gives it.</summary>
+		public unsafe void Type(string text)
+		{
+			var e = new SDL_Event();
+			e.type = SDL_EventType.SDL_TEXTINPUT;
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			for (int i = 0; i < bytes.Length; i++)
+				e.text.text[i] = bytes[i];
+			SDL_PushEvent(ref e);
+		}
+
+		/// <summary>Goes to a level as GOTO does and fast-forwards it as the game's replay does.</summary>
+		public void Goto(string name)
+		{
+			Do(() => { Game.StopSkipping(); Game.Input.Perform("GOTO " + name); });
+			WaitUntil(() => Game.Level.Running);
+		}
+
+		/// <summary>The text the player sees in a row of the view, from column x on.</summary>
+		public string Row(int y, int x = 0) => Do(() =>
+		{
+			var row = new StringBuilder();
+			for (; x < View.Cols; x++)
+				row.Append(Game.View.Tiles[x, y].Glyph?.Char ?? ' ');
+			return row.ToString().TrimEnd();
+		});
+
+		/// <summary>The log's part of the view, row by row.</summary>
+		public string LogText()
+		{
+			var text = new StringBuilder();
+			for (int y = 0; y < 17; y++)
+				text.AppendLine(Row(y, 26));
+			return text.ToString();
+		}
+
+		/// <summary>Performs a line as a replayed command, at full replay speed.</summary>
+		public void Perform(string line) => Do(() => { Game.StartSkipping(); Game.Input.Perform(line); });
+	}
+}
