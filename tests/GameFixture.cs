@@ -31,8 +31,10 @@ namespace Tests
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
 			// Another window, such as a file dialog, may take the focus while the tests run.
 			App.UpdateWhileUnfocused = true;
-			App.OnUpdate += () => { while (updates.TryDequeue(out var a)) a(); };
-			App.OnRender += () => { while (renders.TryDequeue(out var a)) a(); };
+			// Work handed over while a frame runs waits for the next frame, so the game updates
+			// between one piece of work and the next.
+			App.OnUpdate += () => { for (int n = updates.Count; n > 0 && updates.TryDequeue(out var a); n--) a(); };
+			App.OnRender += () => { for (int n = renders.Count; n > 0 && renders.TryDequeue(out var a); n--) a(); };
 			var thread = new Thread(() =>
 			{
 				try { Game.Run(); }
@@ -71,7 +73,7 @@ namespace Tests
 			while (!Do(condition))
 			{
 				if (DateTime.UtcNow > end)
-					throw new TimeoutException("condition not met in " + seconds + " s");
+					throw new TimeoutException("condition not met in " + seconds + " s; the log shows:\n" + Do(LogText));
 			}
 		}
 
@@ -118,17 +120,18 @@ namespace Tests
 			WaitUntil(() => Game.Level.Running);
 		}
 
-		/// <summary>The text the player sees in a row of the view, from column x on.</summary>
-		public string Row(int y, int x = 0) => Do(() =>
+		/// <summary>The text the player sees in a row of the view, from column x on; read it on the
+		/// game thread, in a condition or through Do.</summary>
+		public static string Row(int y, int x = 0)
 		{
 			var row = new StringBuilder();
 			for (; x < View.Cols; x++)
 				row.Append(Game.View.Tiles[x, y].Glyph?.Char ?? ' ');
 			return row.ToString().TrimEnd();
-		});
+		}
 
-		/// <summary>The log's part of the view, row by row.</summary>
-		public string LogText()
+		/// <summary>The log's part of the view, row by row, read on the game thread.</summary>
+		public static string LogText()
 		{
 			var text = new StringBuilder();
 			for (int y = 0; y < 17; y++)
@@ -138,5 +141,15 @@ namespace Tests
 
 		/// <summary>Performs a line as a replayed command, at full replay speed.</summary>
 		public void Perform(string line) => Do(() => { Game.StartSkipping(); Game.Input.Perform(line); });
+
+		/// <summary>Performs the line once the log shows the prompt that the level waits after.</summary>
+		public void When(string prompt, string line)
+		{
+			WaitUntil(() => LogText().Contains(prompt));
+			Perform(line);
+		}
+
+		/// <summary>Waits until the player stands on the tile.</summary>
+		public void At(int x, int y) => WaitUntil(() => Game.Level.Player.Pos == new Point2(x, y));
 	}
 }
