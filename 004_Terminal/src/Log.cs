@@ -15,7 +15,7 @@ namespace Terminal
 	{
 		const int prefixX = 26;
 		const int textX = 28;
-		const int width = View.Cols - textX;
+		const int width = View.Cols - textX - 1;
 		const int bottom = 15;
 		const float anim = 0.2f;
 		const int barWidth = 10;
