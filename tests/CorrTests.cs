@@ -1,0 +1,103 @@
+using Terminal;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The corridors' levels, each played from GOTO with the commands its dialogue asks for, fast
+	/// as the game's replay runs, to the level that follows.
+	/// </summary>
+	[Collection("Game")]
+	public class CorrTests
+	{
+		readonly GameFixture game;
+		public CorrTests(GameFixture game) => this.game = game;
+
+		/// <summary>Opens a door once the player waits on the tile in front of it.</summary>
+		void Open(int x, int y, string door)
+		{
+			game.At(x, y);
+			game.Perform("OPEN " + door);
+		}
+
+		[Fact]
+		public void Corr1()
+		{
+			game.Goto("CORR1");
+			game.Do(() => Game.StartSkipping());
+			game.When("we'll have to be quick!", "OPEN A");
+			// The doors share a circuit: opening B closes A.
+			Open(7, 10, "B");
+			Assert.True(game.Do(() => Door.Find("B").Open && Door.Find("A").Closed));
+			Open(11, 10, "C");
+			Open(16, 10, "D");
+			game.WaitUntil(() => WideDoor.Find("X").Enabled);
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 6);
+		}
+
+		[Fact]
+		public void Corr2()
+		{
+			game.Goto("CORR2");
+			foreach (var door in new[] { "A", "X", "B", "Y", "D", "E", "C", "W" })
+				game.Perform("OPEN " + door);
+			game.WaitUntil(() => TallDoor.Find("F").Enabled);
+			game.Perform("OPEN F");
+			game.WaitUntil(() => WideDoor.Find("Z").Enabled);
+			game.Perform("OPEN Z");
+			game.WaitUntil(() => Game.LevelIndex == 7);
+		}
+
+		[Fact]
+		public void Corr3()
+		{
+			game.Goto("CORR3");
+			game.Do(() => Game.StartSkipping());
+			game.When("hopefully we can still sneak", "OPEN A");
+			foreach (var door in new[] { "B", "C", "D" })
+				game.Perform("OPEN " + door);
+			game.When("got it!", "OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 8);
+		}
+
+		[Fact]
+		public void Corr4()
+		{
+			game.Goto("CORR4");
+			game.Do(() => Game.StartSkipping());
+			game.When("you'll have to buy me some time", "OPEN A");
+			game.WaitUntil(() => TallDoor.Find("X").Enabled);
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 9);
+		}
+
+		[Fact]
+		public void Corr5()
+		{
+			game.Goto("CORR5");
+			game.Do(() => Game.StartSkipping());
+			game.When("i'll need time to hack again", "OPEN A");
+			game.Perform("OPEN B");
+			game.WaitUntil(() => TallDoor.Find("Y").Enabled);
+			game.Perform("OPEN Y");
+			// Y closed behind the player; the way down is back through it.
+			game.When("i'll go on your cue", "OPEN Y");
+			game.Perform("OPEN X");
+			game.Perform("OPEN C");
+			game.WaitUntil(() => Game.LevelIndex == 10);
+		}
+
+		[Fact]
+		public void Corr7()
+		{
+			game.Goto("CORR7");
+			game.Do(() => Game.StartSkipping());
+			game.When("i just need to hack into one", "OPEN A");
+			Open(12, 11, "B");
+			game.WaitUntil(() => WideDoor.Find("X").Enabled);
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.Level.Faxing); // next: QUAR1
+		}
+	}
+}
