@@ -1,0 +1,119 @@
+using System;
+using Gaia.Engine;
+using Terminal;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Quarantine's levels, each played from GOTO with the commands its dialogue asks for, fast as
+	/// the game's replay runs, to the level that follows.
+	/// </summary>
+	[Collection("Game")]
+	public class QuarTests
+	{
+		readonly GameFixture game;
+		public QuarTests(GameFixture game) => this.game = game;
+
+		[Fact]
+		public void Quar1()
+		{
+			game.Goto("QUAR1");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => GameFixture.LogText().Contains("see if you can"));
+			// TURN steps Q through its two directions and round again; it starts on the hall.
+			var facings = new Point2[4];
+			facings[0] = game.Do(() => Camera.Find("Q").Facing);
+			for (int i = 1; i < facings.Length; i++)
+			{
+				game.Perform("TURN Q");
+				facings[i] = game.Do(() => Camera.Find("Q").Facing);
+			}
+			Assert.Equal(new[] { Point2.Down, Point2.Left, Point2.Down, Point2.Left }, facings);
+			game.Perform("OPEN A");
+			game.Perform("OPEN B");
+			game.Perform("OPEN D");
+			game.WaitUntil(() => WideDoor.Find("X").Enabled);
+			game.Perform("OPEN D");
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 12);
+		}
+
+		[Fact]
+		public void Quar2()
+		{
+			game.Goto("QUAR2");
+			game.Do(() => Game.StartSkipping());
+			game.When("lets keep going", "OPEN A");
+			game.Perform("OPEN B");
+			game.WaitUntil(() => TallDoor.Find("X").Enabled);
+			game.Perform("OPEN X");
+			game.WaitUntil(() => TallDoor.Find("Y").Enabled);
+			game.Perform("OPEN Y");
+			game.Perform("OPEN C");
+			game.Perform("OPEN D");
+			game.WaitUntil(() => Game.LevelIndex == 13);
+		}
+
+		[Fact]
+		public void Quar3()
+		{
+			game.Goto("QUAR3");
+			game.Do(() => Game.StartSkipping());
+			game.When("i can hack in", "OPEN A");
+			game.Perform("OPEN B");
+			game.WaitUntil(() => Door.Find("C").Enabled);
+			game.Perform("OPEN C");
+			game.WaitUntil(() => Door.Find("D").Enabled);
+			game.Perform("OPEN D");
+			game.WaitUntil(() => WideDoor.Find("E").Enabled);
+			game.Perform("OPEN E");
+			game.WaitUntil(() => Game.LevelIndex == 14);
+		}
+
+		[Fact]
+		public void Quar4()
+		{
+			game.Goto("QUAR4");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			game.Perform("PING 1");
+			game.When("can you scan?", "SCAN");
+			game.When("this place is SWARMING", "OPEN A");
+			game.WaitUntil(() => Door.Find("B").Enabled);
+			game.Perform("OPEN B");
+			game.WaitUntil(() => Door.Find("C").Enabled);
+			game.Perform("OPEN C");
+			game.WaitUntil(() => TallDoor.Find("X").Enabled);
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 15);
+		}
+
+		/// <summary>Plays QUAR5 from its start to the GO/STOP choice.</summary>
+		void Quar5ToChoice()
+		{
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Door.Find("A").Enabled);
+			game.Perform("OPEN A");
+			// A is shut behind the stranger, and input comes back once the specimen is taken.
+			game.WaitUntil(() => Game.Input.Enabled && !Door.Find("A").Open);
+			game.Perform("OPEN A");
+			game.WaitUntil(() => GameFixture.LogText().Contains("so give me a"));
+		}
+
+		[Fact]
+		public void Quar5()
+		{
+			game.Goto("QUAR5");
+			Quar5ToChoice();
+			// STOP ends in a disconnect and a fresh run of the same level.
+			var stopped = game.Do(() => Game.Level);
+			game.Perform("STOP");
+			game.WaitUntil(() => Game.Level != stopped && Game.Level.Running);
+			Assert.Equal(15, game.Do(() => Game.LevelIndex));
+			Quar5ToChoice();
+			game.Perform("GO");
+			game.WaitUntil(() => Game.Level.Faxing); // next: WARE1
+		}
+	}
+}
