@@ -97,7 +97,7 @@ namespace Tests
 			Open(12, 11, "B");
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
 			game.Perform("OPEN X");
-			game.WaitUntil(() => Game.Level.Faxing); // next: QUAR1
+			game.WaitUntil(() => Game.LevelIndex == 11);
 		}
 	}
 }
