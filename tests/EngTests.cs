@@ -1,0 +1,37 @@
+using System;
+using Gaia.Engine;
+using Terminal;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The engine's levels, each played from GOTO with the commands its dialogue asks for, fast as
+	/// the game's replay runs, to the level that follows. From ENG2 on the specimen carries the
+	/// player and goes where it is pinged.
+	/// </summary>
+	[Collection("Game")]
+	public class EngTests
+	{
+		readonly GameFixture game;
+		public EngTests(GameFixture game) => this.game = game;
+
+		[Fact]
+		public void Eng1()
+		{
+			game.Goto("ENG1");
+			game.Do(() => Game.StartSkipping());
+			// GO blows up the core: the connection is lost and the level starts over.
+			var first = game.Do(() => Game.Level);
+			game.When("on your «GO»", "GO");
+			game.WaitUntil(() => Game.Level != first && Game.LevelIndex == 32 && !GameFixture.LogText().Contains("on your «GO»"));
+			// STOP, STOP turns the stranger round; the specimen then carries them to the elevator.
+			game.Do(() => Game.StartSkipping());
+			game.When("on your «GO»", "STOP");
+			game.When("please give me the", "STOP");
+			game.When("If you're there", "SCAN");
+			game.When("You can also «PING FAX»", "PING FAX");
+			game.WaitUntil(() => Game.LevelIndex == 33);
+		}
+	}
+}
