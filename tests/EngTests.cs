@@ -1,5 +1,3 @@
-using System;
-using Gaia.Engine;
 using Terminal;
 using Xunit;
 
@@ -32,6 +30,35 @@ namespace Tests
 			game.When("If you're there", "SCAN");
 			game.When("You can also «PING FAX»", "PING FAX");
 			game.WaitUntil(() => Game.LevelIndex == 33);
+		}
+
+		[Fact]
+		public void Eng2()
+		{
+			game.Goto("ENG2");
+			game.Do(() => Game.StartSkipping());
+			Hack("1");
+			Leave("X", 34);
+		}
+
+		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
+		void Hack(params string[] terminals)
+		{
+			game.WaitUntil(() => Game.Level.Specimen.Questing);
+			foreach (var t in terminals)
+			{
+				game.Perform("PING " + t);
+				game.WaitUntil(() => Terminal.Terminal.Find(t).Hacked);
+			}
+		}
+
+		/// <summary>Opens the exit once the script enables it and sends the specimen to the elevator.</summary>
+		void Leave(string door, int next)
+		{
+			game.WaitUntil(() => Game.Level.Find<IOpenable>(d => d.Symbol == door).Enabled);
+			game.Perform("OPEN " + door);
+			game.Perform("PING FAX");
+			game.WaitUntil(() => Game.LevelIndex == next);
 		}
 	}
 }
