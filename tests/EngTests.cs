@@ -41,6 +41,15 @@ namespace Tests
 			Leave("X", 34);
 		}
 
+		[Fact]
+		public void Eng3()
+		{
+			game.Goto("ENG3");
+			game.Do(() => Game.StartSkipping());
+			Hack("1", "2");
+			Leave("Y", 35);
+		}
+
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
