@@ -50,6 +50,15 @@ namespace Tests
 			Leave("Y", 35);
 		}
 
+		[Fact]
+		public void Eng4()
+		{
+			game.Goto("ENG4");
+			game.Do(() => Game.StartSkipping());
+			Hack("1");
+			Leave("X", 36);
+		}
+
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
