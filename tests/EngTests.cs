@@ -59,6 +59,18 @@ namespace Tests
 			Leave("X", 36);
 		}
 
+		[Fact]
+		public void Eng5()
+		{
+			game.Goto("ENG5");
+			game.Do(() => Game.StartSkipping());
+			game.When("Try using «CAMO»", "CAMO");
+			game.WaitUntil(() => Game.Level.Specimen.Questing);
+			game.Perform("OPEN A");
+			Hack("2");
+			Leave("X", 37);
+		}
+
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
