@@ -71,6 +71,18 @@ namespace Tests
 			Leave("X", 37);
 		}
 
+		[Fact]
+		public void Eng6()
+		{
+			game.Goto("ENG6");
+			game.WaitUntil(() => Game.Level.Specimen.Questing);
+			// The way to terminal 1 passes under the hunter's windows: CAMO hides the specimen there.
+			game.Do(() => { Game.StartSkipping(); Game.Input.Perform("CAMO"); Game.Input.Perform("PING 1"); });
+			game.WaitUntil(() => Game.Level.Elevator.Enabled);
+			game.Perform("PING FAX");
+			game.WaitUntil(() => Game.LevelIndex == 38);
+		}
+
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
