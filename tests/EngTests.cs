@@ -83,6 +83,15 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 38);
 		}
 
+		[Fact]
+		public void Eng7()
+		{
+			game.Goto("ENG7");
+			game.Do(() => Game.StartSkipping());
+			Hack("1");
+			Leave("X", 39);
+		}
+
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
