@@ -92,6 +92,18 @@ namespace Tests
 			Leave("X", 39);
 		}
 
+		[Fact]
+		public void Eng8()
+		{
+			game.Goto("ENG8");
+			game.Do(() => Game.StartSkipping());
+			Hack("1", "2");
+			game.WaitUntil(() => WideDoor.Find("Y").Enabled);
+			game.Perform("OPEN Y");
+			game.Perform("PING FAX");
+			game.WaitUntil(() => Game.Level.Faxing); // next: HANG1
+		}
+
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
