@@ -1,0 +1,47 @@
+using System;
+using Gaia.Engine;
+using Terminal;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The laboratory's levels, each played from GOTO with the commands its dialogue asks for, fast
+	/// as the game's replay runs, to the level that follows.
+	/// </summary>
+	[Collection("Game")]
+	public class LabTests
+	{
+		readonly GameFixture game;
+		public LabTests(GameFixture game) => this.game = game;
+
+		[Fact]
+		public void Lab1()
+		{
+			game.Goto("LAB1");
+			game.Do(() => Game.StartSkipping());
+			game.When("open it open it", "OPEN A");
+			game.WaitUntil(() => Game.LevelIndex == 23);
+		}
+
+		[Fact]
+		public void Lab2()
+		{
+			game.Goto("LAB2");
+			game.WaitUntil(() => Game.Input.Enabled);
+			game.Perform("SCAN");
+			game.When("SHIT shit shit", "OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 24);
+		}
+
+		[Fact]
+		public void Lab3()
+		{
+			game.Goto("LAB3");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => WideDoor.Find("X").Enabled);
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 25);
+		}
+	}
+}
