@@ -43,5 +43,15 @@ namespace Tests
 			game.Perform("OPEN X");
 			game.WaitUntil(() => Game.LevelIndex == 25);
 		}
+
+		[Fact]
+		public void Lab4()
+		{
+			game.Goto("LAB4");
+			game.Do(() => Game.StartSkipping());
+			game.When("remember, ", "GO");
+			game.Perform("OPEN X");
+			game.WaitUntil(() => Game.LevelIndex == 26);
+		}
 	}
 }
