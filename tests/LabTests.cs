@@ -53,5 +53,19 @@ namespace Tests
 			game.Perform("OPEN X");
 			game.WaitUntil(() => Game.LevelIndex == 26);
 		}
+
+		[Fact]
+		public void Lab5()
+		{
+			game.Goto("LAB5");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			game.Perform("GO");
+			game.WaitUntil(() => WideDoor.Find("X").Enabled);
+			game.Perform("OPEN B");
+			game.Perform("OPEN X");
+			game.Perform("GO");
+			game.WaitUntil(() => Game.LevelIndex == 27);
+		}
 	}
 }
