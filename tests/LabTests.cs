@@ -67,5 +67,23 @@ namespace Tests
 			game.Perform("GO");
 			game.WaitUntil(() => Game.LevelIndex == 27);
 		}
+
+		[Fact]
+		public void Lab6()
+		{
+			game.Goto("LAB6");
+			game.Do(() => Game.StartSkipping());
+			game.When("this is all my fault", "GO");
+			game.WaitUntil(() => Game.Level.Player.X > 2);
+			// STOP holds the player where it stands until the next GO.
+			game.Perform("STOP");
+			game.Frames(1);
+			var held = game.Do(() => Game.Level.Player.Pos);
+			game.Frames(3);
+			Assert.NotEqual(new Point2(20, 15), held);
+			Assert.Equal(held, game.Do(() => Game.Level.Player.Pos));
+			game.Perform("GO");
+			game.WaitUntil(() => Game.LevelIndex == 28);
+		}
 	}
 }
