@@ -85,5 +85,18 @@ namespace Tests
 			game.Perform("GO");
 			game.WaitUntil(() => Game.LevelIndex == 28);
 		}
+
+		[Fact]
+		public void Lab7()
+		{
+			game.Goto("LAB7");
+			game.Do(() => Game.StartSkipping());
+			game.When("blowing it to", "GO");
+			game.WaitUntil(() => WideDoor.Find("X").Enabled);
+			game.Perform("OPEN C");
+			game.Perform("OPEN X");
+			game.Perform("GO");
+			game.WaitUntil(() => Game.LevelIndex == 29);
+		}
 	}
 }
