@@ -98,5 +98,15 @@ namespace Tests
 			game.Perform("GO");
 			game.WaitUntil(() => Game.LevelIndex == 29);
 		}
+
+		[Fact]
+		public void Lab8()
+		{
+			game.Goto("LAB8");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			game.Perform("GO");
+			game.WaitUntil(() => Game.LevelIndex == 30);
+		}
 	}
 }
