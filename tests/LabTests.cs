@@ -108,5 +108,15 @@ namespace Tests
 			game.Perform("GO");
 			game.WaitUntil(() => Game.LevelIndex == 30);
 		}
+
+		[Fact]
+		public void Lab9()
+		{
+			game.Goto("LAB9");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			game.Perform("GO");
+			game.WaitUntil(() => Game.LevelIndex == 31);
+		}
 	}
 }
