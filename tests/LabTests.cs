@@ -118,5 +118,15 @@ namespace Tests
 			game.Perform("GO");
 			game.WaitUntil(() => Game.LevelIndex == 31);
 		}
+
+		[Fact]
+		public void Lab10()
+		{
+			game.Goto("LAB10");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			game.Perform("GO");
+			game.WaitUntil(() => Game.Level.Faxing); // next: ENG1
+		}
 	}
 }
