@@ -126,7 +126,7 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.WaitUntil(() => Game.Input.Enabled);
 			game.Perform("GO");
-			game.WaitUntil(() => Game.Level.Faxing); // next: ENG1
+			game.WaitUntil(() => Game.LevelIndex == 32);
 		}
 	}
 }

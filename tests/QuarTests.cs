@@ -113,7 +113,7 @@ namespace Tests
 			Assert.Equal(15, game.Do(() => Game.LevelIndex));
 			Quar5ToChoice();
 			game.Perform("GO");
-			game.WaitUntil(() => Game.Level.Faxing); // next: WARE1
+			game.WaitUntil(() => Game.LevelIndex == 16);
 		}
 	}
 }

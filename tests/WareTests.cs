@@ -114,7 +114,7 @@ namespace Tests
 			Go(() => !Game.Level.Scanning);
 			Go(() => Terminal.Terminal.Find("2").Enabled);
 			Go(() => WideDoor.Find("A").Enabled, "OPEN A");
-			game.WaitUntil(() => Game.Level.Faxing); // next: LAB1
+			game.WaitUntil(() => Game.LevelIndex == 22);
 		}
 	}
 }
