@@ -98,10 +98,7 @@ namespace Tests
 			game.Goto("ENG8");
 			game.Do(() => Game.StartSkipping());
 			Hack("1", "2");
-			game.WaitUntil(() => WideDoor.Find("Y").Enabled);
-			game.Perform("OPEN Y");
-			game.Perform("PING FAX");
-			game.WaitUntil(() => Game.Level.Faxing); // next: HANG1
+			Leave("Y", 40);
 		}
 
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>

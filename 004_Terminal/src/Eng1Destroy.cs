@@ -294,11 +294,8 @@ namespace Terminal
 			// Shuffling first, then sorting by distance plus random noise of up to 4, spreads the
 			// junk outward from the player with a ragged edge.
 			tiles.Shuffle();
-			tiles.Sort((a, b) => {
-				var da = Point2.Distance45(a, Player.Pos) + Rand.Float(-4,4);
-				var db = Point2.Distance45(b, Player.Pos) + Rand.Float(-4,4);
-				return da.CompareTo(db);
-			});
+			// Each tile draws its noise once, so the sort sees one consistent key per tile.
+			tiles = tiles.OrderBy(p => Point2.Distance45(p, Player.Pos) + Rand.Float(-4, 4)).ToList();
 
 			drawOverlay = true;
 
