@@ -87,7 +87,7 @@ namespace Tests
 			game.WaitUntil(() => Game.Level != intro && !Game.Skipping && Door.Find("A").Enabled);
 			foreach (var door in new[] { "A", "X", "B", "C" })
 				game.Perform("OPEN " + door);
-			game.WaitUntil(() => Game.Level.Faxing); // next: CORR1
+			game.WaitUntil(() => Game.LevelIndex == 5);
 		}
 
 		/// <summary>Performs the lines at play speed and waits for the log to show the last one

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,10 +26,14 @@ namespace Tests
 		static Exception failure;
 		public readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "terminal-tests-" + Environment.ProcessId);
 
+		[DllImport("libc")]
+		static extern int setenv(string name, string value, int overwrite);
+
 		public GameFixture()
 		{
-			// SDL's pref path, and with it the save file, goes under this folder.
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
+			// SDL's pref path, and with it the save file, goes under this folder. SDL reads the
+			// process environment, which .NET's own copy doesn't reach.
+			setenv("XDG_DATA_HOME", SaveFolder, 1);
 			// Another window, such as a file dialog, may take the focus while the tests run.
 			App.UpdateWhileUnfocused = true;
 			// Work handed over while a frame runs waits for the next frame, so the game updates
@@ -117,6 +122,8 @@ namespace Tests
 		public void Goto(string name)
 		{
 			Do(() => { Game.StopSkipping(); Game.Input.Perform("GOTO " + name); });
+			// GOTO gives the last level's messages 0.1 s to go.
+			Frames(10);
 			WaitUntil(() => Game.Level.Running);
 		}
 
