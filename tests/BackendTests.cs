@@ -52,21 +52,27 @@ namespace Tests
 		public void GraphicsDrawsIntoATargetThatReadsBack()
 		{
 			Texture target = null;
-			AtlasFont font = null;
+			bool drawn = false;
+			// The font's texture is made in an update and drawn in the same frame's render.
 			game.Do(() =>
 			{
 				target = Texture.Create(true, 64, 64);
-				font = Graphics.CreateDefaultFont();
+				AtlasFont font = Graphics.CreateDefaultFont();
+				Action draw = null;
+				draw = () =>
+				{
+					App.OnRender -= draw;
+					Graphics.PushTarget(target);
+					Graphics.Clear(Color4.Black);
+					Graphics.DrawRect(0, 0, 16, 16, 0xff0000ff);
+					Graphics.DrawLine(new Vector2(0, 40.5f), new Vector2(64, 40.5f), 0x00ff00ff);
+					Graphics.DrawText(font, 32, new Vector2(30, 30), Color4.White, "I");
+					Graphics.PopTarget();
+					drawn = true;
+				};
+				App.OnRender += draw;
 			});
-			game.Render(() =>
-			{
-				Graphics.PushTarget(target);
-				Graphics.Clear(Color4.Black);
-				Graphics.DrawRect(0, 0, 16, 16, 0xff0000ff);
-				Graphics.DrawLine(new Vector2(0, 40.5f), new Vector2(64, 40.5f), 0x00ff00ff);
-				Graphics.DrawText(font, 32, new Vector2(30, 30), Color4.White, "I");
-				Graphics.PopTarget();
-			});
+			game.WaitUntil(() => drawn);
 			Color4[] px = game.Do(() => target.GetPixels());
 			// A target's rows come back bottom first.
 			Color4 At(int x, int y) => px[(63 - y) * 64 + x];

@@ -82,7 +82,9 @@ namespace Gaia.OpenGL
             GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
             GL.Viewport(0, 0, Screen.DrawWidth, Screen.DrawHeight);
             // Resets every texture unit the driver reports, not just the 32 that TextureBindings
-            // tracks.
+            // tracks, and empties its slot table, so a texture used in this frame's update is bound
+            // again when drawn.
+            TextureBindings.UnbindAll();
             for (uint i = 0; i < GL.MaxTextureImageUnits; i++)
             {
                 GL.ActiveTexture(i);
