@@ -42,8 +42,7 @@ namespace Tests
 			game.At(20, 6);
 			game.When("i made it!", "CLOSE D");
 			game.When("see if the terminal i'm at", "NOISE 4");
-			game.WaitUntil(() => Door.Find("D").Enabled);
-			game.Perform("OPEN D");
+			game.OpenWhenEnabled("D");
 			game.Perform("OPEN B");
 			game.WaitUntil(() => Game.LevelIndex == 2);
 		}
@@ -71,8 +70,7 @@ namespace Tests
 			game.When("you've gotten me this far", "OPEN A");
 			game.Perform("OPEN B");
 			game.Perform("OPEN C");
-			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
+			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 4);
 		}
 

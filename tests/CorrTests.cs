@@ -31,8 +31,7 @@ namespace Tests
 			Assert.True(game.Do(() => Door.Find("B").Open && Door.Find("A").Closed));
 			Open(11, 10, "C");
 			Open(16, 10, "D");
-			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
+			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 6);
 		}
 
@@ -42,10 +41,8 @@ namespace Tests
 			game.Goto("CORR2");
 			foreach (var door in new[] { "A", "X", "B", "Y", "D", "E", "C", "W" })
 				game.Perform("OPEN " + door);
-			game.WaitUntil(() => TallDoor.Find("F").Enabled);
-			game.Perform("OPEN F");
-			game.WaitUntil(() => WideDoor.Find("Z").Enabled);
-			game.Perform("OPEN Z");
+			game.OpenWhenEnabled("F");
+			game.OpenWhenEnabled("Z");
 			game.WaitUntil(() => Game.LevelIndex == 7);
 		}
 
@@ -67,8 +64,7 @@ namespace Tests
 			game.Goto("CORR4");
 			game.Do(() => Game.StartSkipping());
 			game.When("you'll have to buy me some time", "OPEN A");
-			game.WaitUntil(() => TallDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
+			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 9);
 		}
 
@@ -79,8 +75,7 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("i'll need time to hack again", "OPEN A");
 			game.Perform("OPEN B");
-			game.WaitUntil(() => TallDoor.Find("Y").Enabled);
-			game.Perform("OPEN Y");
+			game.OpenWhenEnabled("Y");
 			// Y closed behind the player; the way down is back through it.
 			game.When("i'll go on your cue", "OPEN Y");
 			game.Perform("OPEN X");
@@ -95,8 +90,7 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("i just need to hack into one", "OPEN A");
 			Open(12, 11, "B");
-			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
+			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 11);
 		}
 	}

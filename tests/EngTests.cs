@@ -32,31 +32,19 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 33);
 		}
 
-		[Fact]
-		public void Eng2()
+		/// <summary>The levels where the specimen hacks the terminals and leaves through one door.</summary>
+		[Theory]
+		[InlineData("ENG2", new[] { "1" }, "X", 34)]
+		[InlineData("ENG3", new[] { "1", "2" }, "Y", 35)]
+		[InlineData("ENG4", new[] { "1" }, "X", 36)]
+		[InlineData("ENG7", new[] { "1" }, "X", 39)]
+		[InlineData("ENG8", new[] { "1", "2" }, "Y", 40)]
+		public void HackAndLeave(string level, string[] terminals, string door, int next)
 		{
-			game.Goto("ENG2");
+			game.Goto(level);
 			game.Do(() => Game.StartSkipping());
-			Hack("1");
-			Leave("X", 34);
-		}
-
-		[Fact]
-		public void Eng3()
-		{
-			game.Goto("ENG3");
-			game.Do(() => Game.StartSkipping());
-			Hack("1", "2");
-			Leave("Y", 35);
-		}
-
-		[Fact]
-		public void Eng4()
-		{
-			game.Goto("ENG4");
-			game.Do(() => Game.StartSkipping());
-			Hack("1");
-			Leave("X", 36);
+			Hack(terminals);
+			Leave(door, next);
 		}
 
 		[Fact]
@@ -83,24 +71,6 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 38);
 		}
 
-		[Fact]
-		public void Eng7()
-		{
-			game.Goto("ENG7");
-			game.Do(() => Game.StartSkipping());
-			Hack("1");
-			Leave("X", 39);
-		}
-
-		[Fact]
-		public void Eng8()
-		{
-			game.Goto("ENG8");
-			game.Do(() => Game.StartSkipping());
-			Hack("1", "2");
-			Leave("Y", 40);
-		}
-
 		/// <summary>Pings each terminal once the specimen takes pings, and waits for its hack.</summary>
 		void Hack(params string[] terminals)
 		{
@@ -115,8 +85,7 @@ namespace Tests
 		/// <summary>Opens the exit once the script enables it and sends the specimen to the elevator.</summary>
 		void Leave(string door, int next)
 		{
-			game.WaitUntil(() => Game.Level.Find<IOpenable>(d => d.Symbol == door).Enabled);
-			game.Perform("OPEN " + door);
+			game.OpenWhenEnabled(door);
 			game.Perform("PING FAX");
 			game.WaitUntil(() => Game.LevelIndex == next);
 		}

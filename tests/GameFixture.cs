@@ -118,7 +118,7 @@ namespace Tests
 			SDL_PushEvent(ref e);
 		}
 
-		/// <summary>Goes to a level as GOTO does and fast-forwards it as the game's replay does.</summary>
+		/// <summary>Goes to a level as GOTO does, at normal speed, and waits until it runs.</summary>
 		public void Goto(string name)
 		{
 			Do(() => { Game.StopSkipping(); Game.Input.Perform("GOTO " + name); });
@@ -154,6 +154,13 @@ namespace Tests
 		{
 			WaitUntil(() => LogText().Contains(prompt));
 			Perform(line);
+		}
+
+		/// <summary>Opens a door, wide door or tall door once the level's script enables it.</summary>
+		public void OpenWhenEnabled(string door)
+		{
+			WaitUntil(() => Game.Level.Find<IOpenable>(d => d.Symbol == door).Enabled);
+			Perform("OPEN " + door);
 		}
 
 		/// <summary>Waits until the player stands on the tile.</summary>

@@ -39,8 +39,7 @@ namespace Tests
 		{
 			game.Goto("LAB3");
 			game.Do(() => Game.StartSkipping());
-			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
+			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 25);
 		}
 
@@ -99,34 +98,18 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 29);
 		}
 
-		[Fact]
-		public void Lab8()
+		/// <summary>The levels that need one GO once the player can type.</summary>
+		[Theory]
+		[InlineData("LAB8", 30)]
+		[InlineData("LAB9", 31)]
+		[InlineData("LAB10", 32)]
+		public void GoOnce(string level, int next)
 		{
-			game.Goto("LAB8");
+			game.Goto(level);
 			game.Do(() => Game.StartSkipping());
 			game.WaitUntil(() => Game.Input.Enabled);
 			game.Perform("GO");
-			game.WaitUntil(() => Game.LevelIndex == 30);
-		}
-
-		[Fact]
-		public void Lab9()
-		{
-			game.Goto("LAB9");
-			game.Do(() => Game.StartSkipping());
-			game.WaitUntil(() => Game.Input.Enabled);
-			game.Perform("GO");
-			game.WaitUntil(() => Game.LevelIndex == 31);
-		}
-
-		[Fact]
-		public void Lab10()
-		{
-			game.Goto("LAB10");
-			game.Do(() => Game.StartSkipping());
-			game.WaitUntil(() => Game.Input.Enabled);
-			game.Perform("GO");
-			game.WaitUntil(() => Game.LevelIndex == 32);
+			game.WaitUntil(() => Game.LevelIndex == next);
 		}
 	}
 }

@@ -46,10 +46,8 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("lets keep going", "OPEN A");
 			game.Perform("OPEN B");
-			game.WaitUntil(() => TallDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
-			game.WaitUntil(() => TallDoor.Find("Y").Enabled);
-			game.Perform("OPEN Y");
+			game.OpenWhenEnabled("X");
+			game.OpenWhenEnabled("Y");
 			game.Perform("OPEN C");
 			game.Perform("OPEN D");
 			game.WaitUntil(() => Game.LevelIndex == 13);
@@ -62,12 +60,9 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("i can hack in", "OPEN A");
 			game.Perform("OPEN B");
-			game.WaitUntil(() => Door.Find("C").Enabled);
-			game.Perform("OPEN C");
-			game.WaitUntil(() => Door.Find("D").Enabled);
-			game.Perform("OPEN D");
-			game.WaitUntil(() => WideDoor.Find("E").Enabled);
-			game.Perform("OPEN E");
+			game.OpenWhenEnabled("C");
+			game.OpenWhenEnabled("D");
+			game.OpenWhenEnabled("E");
 			game.WaitUntil(() => Game.LevelIndex == 14);
 		}
 
@@ -80,12 +75,9 @@ namespace Tests
 			game.Perform("PING 1");
 			game.When("can you scan?", "SCAN");
 			game.When("this place is SWARMING", "OPEN A");
-			game.WaitUntil(() => Door.Find("B").Enabled);
-			game.Perform("OPEN B");
-			game.WaitUntil(() => Door.Find("C").Enabled);
-			game.Perform("OPEN C");
-			game.WaitUntil(() => TallDoor.Find("X").Enabled);
-			game.Perform("OPEN X");
+			game.OpenWhenEnabled("B");
+			game.OpenWhenEnabled("C");
+			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 15);
 		}
 
@@ -93,8 +85,7 @@ namespace Tests
 		void Quar5ToChoice()
 		{
 			game.Do(() => Game.StartSkipping());
-			game.WaitUntil(() => Door.Find("A").Enabled);
-			game.Perform("OPEN A");
+			game.OpenWhenEnabled("A");
 			// A is shut behind the stranger, and input comes back once the specimen is taken.
 			game.WaitUntil(() => Game.Input.Enabled && !Door.Find("A").Open);
 			game.Perform("OPEN A");

@@ -89,8 +89,7 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			Go(() => !Game.Level.Scanning);
 			// No cue for the short way through B.
-			game.WaitUntil(() => Door.Find("B").Enabled);
-			game.Perform("OPEN B");
+			game.OpenWhenEnabled("B");
 			Go(() => Game.Level.Player.Pos == new Point2(21, 14), "OPEN A");
 			Go(() => WideDoor.Find("C").Enabled, "OPEN C");
 			game.WaitUntil(() => Game.LevelIndex == 20);
