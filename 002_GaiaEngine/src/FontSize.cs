@@ -53,9 +53,7 @@ namespace Gaia.Engine
 		/// </summary>
 		public Bitmap CreateSdf(int index, int padding, int range, out GlyphInfo glyph)
 		{
-			int w = 0, h = 0, x = 0, y = 0;
-			var data = StbTrueType.stbtt_GetCodepointSDF(Font.Info, scale, Font.chars[index], padding, 128, 255f / range, &w, &h, &x, &y);
-			return ToBitmap(index, data, w, h, x, y, false, out glyph);
+			return Sdf(index, padding, range, false, out glyph);
 		}
 
 		/// <summary>
@@ -65,9 +63,14 @@ namespace Gaia.Engine
 		/// </summary>
 		public Bitmap CreateMsdf(int index, int padding, int range, out GlyphInfo glyph)
 		{
+			return Sdf(index, padding, range, true, out glyph);
+		}
+
+		private Bitmap Sdf(int index, int padding, int range, bool opaque, out GlyphInfo glyph)
+		{
 			int w = 0, h = 0, x = 0, y = 0;
 			var data = StbTrueType.stbtt_GetCodepointSDF(Font.Info, scale, Font.chars[index], padding, 128, 255f / range, &w, &h, &x, &y);
-			return ToBitmap(index, data, w, h, x, y, true, out glyph);
+			return ToBitmap(index, data, w, h, x, y, opaque, out glyph);
 		}
 
 		/// <summary>
