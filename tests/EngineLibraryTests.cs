@@ -251,6 +251,43 @@ namespace Tests
 			});
 		}
 
+		[Fact]
+		public void TilesCutBetweenMarginsAndSpacingKeepTheirColumnsAndRows()
+		{
+			game.Do(() =>
+			{
+				// 4x4 tiles with a margin of 1 and a spacing of 1: 3 columns and 2 rows fit in 16x11.
+				var sheet = new Bitmap(16, 11);
+				sheet.Pixels[1 + 1 * 16] = R;
+				sheet.Pixels[11 + 6 * 16] = B;
+				var packer = new AtlasPacker();
+				packer.AddTiles("tiles", sheet, 4, 4, true, false, 1, 0, 1, 1, 1, 1, 1);
+				Assert.True(packer.Pack(64, true));
+				var atlas = packer.CreateAtlas();
+				var pixels = atlas.Texture.GetBitmap();
+				var tiles = atlas.GetTileset("tiles");
+				Assert.Equal((3, 2), (tiles.Cols, tiles.Rows));
+				var last = tiles.GetTile(5);
+				Assert.Same(tiles.GetTile(2, 1), last);
+				Assert.Equal((Color4)B, pixels.Pixels[Rect(last).Y * pixels.Width + Rect(last).X]);
+			});
+		}
+
+		[Fact]
+		public void BitmapFontKeepsItsTypeThroughSavedJson()
+		{
+			game.Do(() =>
+			{
+				var packer = new AtlasPacker();
+				packer.AddFontBitmap("font", new FontSize(new Font(DefaultFontData.GetBytes(), "A"), 16), true, false, 1);
+				Assert.True(packer.Pack(64, true));
+				var atlas = packer.CreateAtlas();
+				var loaded = new Atlas(atlas.Texture);
+				loaded.LoadJson(atlas.SaveJson());
+				Assert.Equal(FontType.Bitmap, loaded.GetFont("font").FontType);
+			});
+		}
+
 		static bool Xdotool(params string[] args)
 		{
 			var p = Process.Start("xdotool", args);

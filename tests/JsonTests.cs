@@ -1,3 +1,4 @@
+using System;
 using Gaia.Engine;
 using Xunit;
 
@@ -38,6 +39,13 @@ namespace Tests
 			obj.Set("i", 5);
 			Assert.Equal(4, obj.Count);
 			Assert.Equal("{\n\t\"i\": 5,", obj.Stringify().Replace("\r\n", "\n").Substring(0, 10));
+		}
+
+		[Fact]
+		public void TruncatedTextGivesTheParsersError()
+		{
+			Assert.Equal("(1:9) Error parsing object.", Assert.Throws<Exception>(() => Json.ParseObject("{\"a\": 12")).Message);
+			Assert.Equal("(1:3) Error parsing array.", Assert.Throws<Exception>(() => Json.ParseArray("[7")).Message);
 		}
 
 		class FakeTexture : Texture

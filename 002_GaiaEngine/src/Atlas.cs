@@ -208,7 +208,7 @@ namespace Gaia.Engine {
 			this.Ascent = json.Get<float>("ascent");
 			this.Descent = json.Get<float>("descent");
 			this.LineGap = json.Get<float>("gap");
-			this.FontType = FontType.Msdf;
+			this.FontType = Enum.Parse<FontType>(json.Get<string>("type", "msdf"), true);
 			this.SdfRange = json.Get<int>("range");
 			this.glyphs = new AtlasGlyph[this.GlyphCount];
 
@@ -226,7 +226,7 @@ namespace Gaia.Engine {
 			json.Set("ascent", this.Ascent);
 			json.Set("descent", this.Descent);
 			json.Set("gap", this.LineGap);
-			json.Set("type", "msdf");
+			json.Set("type", this.FontType.ToString().ToLowerInvariant());
 			json.Set("range", this.SdfRange);
 			var arr = new JsonArray();
 			int i = 0;

@@ -504,8 +504,9 @@ namespace Gaia.Engine
                         // sheet.
                         if (tileset == null)
                         {
-                            int cols = pTiles.Width / pTiles.TileW;
-                            int rows = pTiles.Height / pTiles.TileH;
+                            // Counted as AddTiles cut the sheet, between its margins and spacing.
+                            int cols = (pTiles.Width - (pTiles.MargL + pTiles.MargR) + pTiles.Spacing) / (pTiles.TileW + pTiles.Spacing);
+                            int rows = (pTiles.Height - (pTiles.MargT + pTiles.MargB) + pTiles.Spacing) / (pTiles.TileH + pTiles.Spacing);
                             tileset = atlas.AddTileset(pTiles.Path, pTiles.TileW, pTiles.TileH, cols, rows);
                         }
 

@@ -75,7 +75,7 @@ namespace Gaia.Engine
 			while (CanRead && char.IsDigit(str[index]))
 				builder.Append(str[index++]);
 
-			if (index < str.Length + 1 && str[index] == '.' && char.IsDigit(str[index + 1]))
+			if (index + 1 < str.Length && str[index] == '.' && char.IsDigit(str[index + 1]))
 			{
 				builder.Append('.');
 				index++;

@@ -27,8 +27,11 @@ namespace Gaia.Engine
 		/// </summary>
 		internal static void PostRender()
 		{
-			lastX = plugin.X;
-			lastY = plugin.Y;
+			if (plugin != null)
+			{
+				lastX = plugin.X;
+				lastY = plugin.Y;
+			}
 		}
 
 		public static CursorType Cursor
