@@ -40,14 +40,38 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CameraSendsTheGuardThatCatchesThePlayer()
+		{
+			game.Goto("QUAR1");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => GameFixture.LogText().Contains("if it spots me"));
+			// At play speed the level saves its checkpoint once TURN is given.
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Game.AutoSaveID == 1);
+			var first = game.Do(() => Game.Level);
+			// Q still faces the hall: it sees the player come through A and sends the guard.
+			game.Perform("OPEN A");
+			game.WaitUntil(() => !first.Player.Alive);
+			Assert.True(game.Do(() => GameFixture.LogText().Contains("camera detected intruder")
+				&& Point2.Distance45(first.Find<Guard>().Pos, first.Player.Pos) < 1.5f));
+			game.WaitUntil(() => Game.Level != first && Game.Level.Running && !Game.Skipping && Game.Input.Enabled
+				&& Game.Level.Player.X < 9 && Camera.Find("Q").Facing == Point2.Down);
+		}
+
+		[Fact]
 		public void Quar2()
 		{
 			game.Goto("QUAR2");
 			game.Do(() => Game.StartSkipping());
-			game.When("lets keep going", "OPEN A");
+			// Camera P watches the corridor from A up to B, and R the one from C up to the exit.
+			game.When("lets keep going", "TURN P");
+			game.WaitUntil(() => Camera.Find("P").Facing == Point2.Right);
+			game.Perform("OPEN A");
 			game.Perform("OPEN B");
 			game.OpenWhenEnabled("X");
 			game.OpenWhenEnabled("Y");
+			game.Perform("TURN R");
+			game.WaitUntil(() => Camera.Find("R").Facing == Point2.Left);
 			game.Perform("OPEN C");
 			game.Perform("OPEN D");
 			game.WaitUntil(() => Game.LevelIndex == 13);
@@ -61,7 +85,11 @@ namespace Tests
 			game.When("i can hack in", "OPEN A");
 			game.Perform("OPEN B");
 			game.OpenWhenEnabled("C");
-			game.OpenWhenEnabled("D");
+			// Camera Q watches the junction below D until it is turned down the wall.
+			game.WaitUntil(() => Door.Find("D").Enabled);
+			game.Perform("TURN Q");
+			game.WaitUntil(() => Camera.Find("Q").Facing == Point2.Down);
+			game.Perform("OPEN D");
 			game.OpenWhenEnabled("E");
 			game.WaitUntil(() => Game.LevelIndex == 14);
 		}
