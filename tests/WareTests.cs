@@ -72,14 +72,51 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 18);
 		}
 
+		/// <summary>Once the agent waits for its cue, waits at play speed until guard G, on the tile,
+		/// turns from one way to the other, then gives GO.</summary>
+		void GoWhen(Func<bool> waiting, int x, int y, Point2 from, Point2 to)
+		{
+			game.WaitUntil(waiting);
+			game.Do(() => Game.StopSkipping());
+			WhenTurned(x, y, from, to);
+			game.Perform("GO");
+		}
+
+		/// <summary>Waits until guard G, on the tile, turns from one way to the other.</summary>
+		void WhenTurned(int x, int y, Point2 from, Point2 to)
+		{
+			game.WaitUntil(() => Guard.Find("G").Pos == new Point2(x, y) && Guard.Find("G").Facing == from);
+			game.WaitUntil(() => Guard.Find("G").Facing == to);
+		}
+
 		[Fact]
 		public void Ware3()
 		{
 			game.Goto("WARE3");
 			game.Do(() => Game.StartSkipping());
-			Go(() => GameFixture.LogText().Contains("is merciless"));
-			Go(() => Terminal.Terminal.Find("1").Hacked && !Terminal.Terminal.Find("1").Hacking);
+			// G paces its room, looking down through the lower windows and up through the upper
+			// ones: each GO waits until it has turned away from the corridor the agent takes.
+			GoWhen(() => GameFixture.LogText().Contains("is merciless"), 13, 12, Point2.Left, Point2.Up);
+			GoWhen(() => Terminal.Terminal.Find("1").Hacked && !Terminal.Terminal.Find("1").Hacking,
+				13, 11, Point2.Right, Point2.Down);
 			game.WaitUntil(() => Game.LevelIndex == 19);
+		}
+
+		[Fact]
+		public void GuardSeesThroughAWindow()
+		{
+			game.Goto("WARE3");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => GameFixture.LogText().Contains("is merciless"));
+			game.Do(() => Game.StopSkipping());
+			WhenTurned(13, 12, Point2.Left, Point2.Up);
+			// GO at play speed, then STOP under the lower windows: G turns down and sees the agent
+			// through them.
+			game.Do(() => Game.Input.Perform("GO"));
+			game.At(13, 14);
+			game.Do(() => Game.Input.Perform("STOP"));
+			game.WaitUntil(() => Guard.Find("G").State == GuardState.Chasing);
+			Assert.True(game.Do(() => Guard.Find("G").Y < 13 && Game.Level.Player.Y == 14 && Game.Level.LockedDown));
 		}
 
 		[Fact]
@@ -87,10 +124,14 @@ namespace Tests
 		{
 			game.Goto("WARE4");
 			game.Do(() => Game.StartSkipping());
-			Go(() => !Game.Level.Scanning);
+			// G circles its room, and sees out of its doorway onto the bottom corridor only while it
+			// comes down its east side: each GO onto that corridor waits until it has turned west.
+			GoWhen(() => !Game.Level.Scanning, 13, 13, Point2.Down, Point2.Left);
 			// No cue for the short way through B.
 			game.OpenWhenEnabled("B");
-			Go(() => Game.Level.Player.Pos == new Point2(21, 14), "OPEN A");
+			game.At(21, 14);
+			game.Perform("OPEN A");
+			GoWhen(() => Door.Find("A").Open, 13, 13, Point2.Down, Point2.Left);
 			Go(() => WideDoor.Find("C").Enabled, "OPEN C");
 			game.WaitUntil(() => Game.LevelIndex == 20);
 		}
@@ -100,9 +141,31 @@ namespace Tests
 		{
 			game.Goto("WARE5");
 			game.Do(() => Game.StartSkipping());
-			Go(() => GameFixture.LogText().Contains("we're in deep trouble"));
-			Go(() => Game.Level.Player.Pos == new Point2(12, 14));
+			// S and T lie across the first leg, away from the security guard: both go off at once.
+			Go(() => GameFixture.LogText().Contains("we're in deep trouble"), "OFF S", "OFF T");
+			// U lies across the second leg and up through G's beat: off once G has crossed it, and on
+			// again once the agent is past, before G comes back.
+			game.At(12, 14);
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Guard.Find("G").Pos == new Point2(16, 10) && Guard.Find("G").Facing == Point2.Right);
+			game.Do(() => { Game.Input.Perform("OFF U"); Game.Input.Perform("OFF V"); Game.Input.Perform("GO"); });
+			game.WaitUntil(() => Game.Level.Player.X > 15);
+			game.Perform("ON U");
 			game.WaitUntil(() => Game.LevelIndex == 21);
+		}
+
+		[Fact]
+		public void SecurityGuardFindsATripOff()
+		{
+			game.Goto("WARE5");
+			game.Do(() => Game.StartSkipping());
+			Go(() => GameFixture.LogText().Contains("we're in deep trouble"), "OFF S", "OFF T");
+			game.At(12, 14);
+			// U left off: G walks into its beam and sees it was tampered with.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("OFF U"); });
+			game.WaitUntil(() => Game.Level.LockedDown);
+			Assert.Equal(new Point2(15, 10), game.Do(() => Guard.Find("G").Pos));
+			game.WaitUntil(() => GameFixture.LogText().Contains("tampered tripwire detected"));
 		}
 
 		[Fact]
@@ -111,8 +174,12 @@ namespace Tests
 			game.Goto("WARE6");
 			game.Do(() => Game.StartSkipping());
 			Go(() => !Game.Level.Scanning);
-			Go(() => Terminal.Terminal.Find("2").Enabled);
-			Go(() => WideDoor.Find("A").Enabled, "OPEN A");
+			// G circles its room, looking out of its west doorway onto the agent's way up and out of
+			// its north one onto the way east: each GO waits until it has turned east along its
+			// north side, its back to both.
+			GoWhen(() => Terminal.Terminal.Find("2").Enabled, 10, 7, Point2.Up, Point2.Right);
+			game.OpenWhenEnabled("A");
+			GoWhen(() => WideDoor.Find("A").Open, 10, 7, Point2.Up, Point2.Right);
 			game.WaitUntil(() => Game.LevelIndex == 22);
 		}
 	}
