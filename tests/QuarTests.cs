@@ -102,7 +102,11 @@ namespace Tests
 			game.WaitUntil(() => Game.Input.Enabled);
 			game.Perform("PING 1");
 			game.When("can you scan?", "SCAN");
-			game.When("this place is SWARMING", "OPEN A");
+			// Camera Q watches the hall's north side, the way to terminal 2, from the east; G1 and G2
+			// pace its south side behind the wall down the middle.
+			game.When("this place is SWARMING", "TURN Q");
+			game.WaitUntil(() => Camera.Find("Q").Facing == Point2.Down);
+			game.Perform("OPEN A");
 			game.OpenWhenEnabled("B");
 			game.OpenWhenEnabled("C");
 			game.OpenWhenEnabled("X");
