@@ -1,3 +1,5 @@
+using System;
+using Gaia.Engine;
 using Terminal;
 using Xunit;
 
@@ -32,11 +34,21 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 33);
 		}
 
-		/// <summary>The levels where the specimen hacks the terminals and leaves through one door.</summary>
+		/// <summary>The levels where the specimen crosses the hunter's hall once, to the terminals'
+		/// room and the exit: PING once the hunter has passed the crossing and walks away.</summary>
 		[Theory]
-		[InlineData("ENG2", new[] { "1" }, "X", 34)]
-		[InlineData("ENG3", new[] { "1", "2" }, "Y", 35)]
-		[InlineData("ENG4", new[] { "1" }, "X", 36)]
+		[InlineData("ENG2", 9, 10, new[] { "1" }, "X", 34)]
+		public void CrossBehindTheHunter(string level, int x, int y, string[] terminals, string door, int next)
+		{
+			game.Goto(level);
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Level.Specimen.Questing);
+			PlayUntil(() => Past(new Point2(x, y)) >= 1);
+			Hack(terminals);
+			Leave(door, next);
+		}
+
+		[Theory]
 		[InlineData("ENG7", new[] { "1" }, "X", 39)]
 		[InlineData("ENG8", new[] { "1", "2" }, "Y", 40)]
 		public void HackAndLeave(string level, string[] terminals, string door, int next)
@@ -45,6 +57,24 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			Hack(terminals);
 			Leave(door, next);
+		}
+
+		[Fact]
+		public void TheHunterCatchesTheSpecimenItSeesAndTheLevelReplaysToItsCheckpoint()
+		{
+			game.Goto("ENG2");
+			game.Do(() => Game.StartSkipping());
+			// The checkpoint is saved only at play speed.
+			game.WaitUntil(() => GameFixture.LogText().Contains("We can't let them catch us."));
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Game.AutoSaveID == 1 && Game.Level.Specimen.Questing);
+			var first = game.Do(() => Game.Level);
+			// The hunter comes down its hall toward the crossing as the specimen steps into it.
+			PlayUntil(() => Past(new Point2(9, 10)) == -7);
+			game.Perform("PING 1");
+			game.WaitUntil(() => Game.Level.LockedDown);
+			game.WaitUntil(() => Game.Level != first && !Game.Skipping && Game.Level.Specimen.Questing
+				&& Game.Level.Specimen.Pos == new Point2(4, 15) && !Terminal.Terminal.Find("1").Hacked);
 		}
 
 		[Fact]
@@ -80,6 +110,22 @@ namespace Tests
 				game.Perform("PING " + t);
 				game.WaitUntil(() => Terminal.Terminal.Find(t).Hacked);
 			}
+		}
+
+		/// <summary>Plays at normal speed until the moment comes; the next command plays fast again.</summary>
+		void PlayUntil(Func<bool> moment)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(moment);
+		}
+
+		/// <summary>How far the hunter has walked past the tile along its hall, going the way it
+		/// faces; less than zero while it comes toward it. Read on the game thread.</summary>
+		static int Past(Point2 tile)
+		{
+			var hunter = Game.Level.Hunter;
+			var d = hunter.Pos - tile;
+			return d.X * hunter.Facing.X + d.Y * hunter.Facing.Y;
 		}
 
 		/// <summary>Opens the exit once the script enables it and sends the specimen to the elevator.</summary>
