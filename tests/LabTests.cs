@@ -43,14 +43,46 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 25);
 		}
 
+		/// <summary>Waits at play speed for a moment of the hunt, so a command can meet it.</summary>
+		void Await(Func<bool> moment)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(moment);
+		}
+
 		[Fact]
 		public void Lab4()
 		{
 			game.Goto("LAB4");
 			game.Do(() => Game.StartSkipping());
-			game.When("remember, ", "GO");
-			game.Perform("OPEN X");
+			game.When("remember, ", "OPEN X");
+			// The agent sets out and is stopped out of the specimen's sight, short of the corridor
+			// that its hunt comes down to; it goes on once the specimen has gone back up.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("GO"); });
+			game.At(5, 14);
+			game.Perform("STOP");
+			Await(() => Game.Level.Specimen.Pos == new Point2(3, 8));
+			game.Perform("GO");
 			game.WaitUntil(() => Game.LevelIndex == 26);
+		}
+
+		[Fact]
+		public void GoInTheSpecimensSightKillsAndReplaysToTheCheckpoint()
+		{
+			game.Goto("LAB4");
+			game.Do(() => Game.StartSkipping());
+			// The checkpoint after the talk is saved at play speed only.
+			game.WaitUntil(() => GameFixture.LogText().Contains("they need to hunt"));
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Game.AutoSaveID == 1);
+			game.Perform("OPEN X");
+			Await(() => Game.Level.Specimen.Pos == new Point2(11, 16));
+			var first = game.Do(() => Game.Level);
+			game.Perform("GO");
+			game.WaitUntil(() => !first.Player.Alive);
+			// The level loads again and its replay stops at the checkpoint, the agent at its start.
+			game.WaitUntil(() => Game.Level != first && !Game.Skipping && Game.Input.Enabled
+				&& Game.Level.Player.Pos == new Point2(3, 11));
 		}
 
 		[Fact]
