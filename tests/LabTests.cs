@@ -43,11 +43,20 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 25);
 		}
 
-		/// <summary>Waits at play speed for a moment of the hunt, so a command can meet it.</summary>
-		void Await(Func<bool> moment)
+		/// <summary>
+		/// Waits at play speed for a moment of the hunt, then performs the lines together on the next
+		/// frame, at replay speed again.
+		/// </summary>
+		void Meet(Func<bool> moment, params string[] lines)
 		{
 			game.Do(() => Game.StopSkipping());
 			game.WaitUntil(moment);
+			game.Do(() =>
+			{
+				Game.StartSkipping();
+				foreach (var line in lines)
+					Game.Input.Perform(line);
+			});
 		}
 
 		[Fact]
@@ -61,8 +70,7 @@ namespace Tests
 			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("GO"); });
 			game.At(5, 14);
 			game.Perform("STOP");
-			Await(() => Game.Level.Specimen.Pos == new Point2(3, 8));
-			game.Perform("GO");
+			Meet(() => Game.Level.Specimen.Pos == new Point2(3, 8), "GO");
 			game.WaitUntil(() => Game.LevelIndex == 26);
 		}
 
@@ -76,9 +84,8 @@ namespace Tests
 			game.Do(() => Game.StopSkipping());
 			game.WaitUntil(() => Game.AutoSaveID == 1);
 			game.Perform("OPEN X");
-			Await(() => Game.Level.Specimen.Pos == new Point2(11, 16));
 			var first = game.Do(() => Game.Level);
-			game.Perform("GO");
+			Meet(() => Game.Level.Specimen.Pos == new Point2(11, 16), "GO");
 			game.WaitUntil(() => !first.Player.Alive);
 			// The level loads again and its replay stops at the checkpoint, the agent at its start.
 			game.WaitUntil(() => Game.Level != first && !Game.Skipping && Game.Input.Enabled
@@ -91,11 +98,11 @@ namespace Tests
 			game.Goto("LAB5");
 			game.Do(() => Game.StartSkipping());
 			game.WaitUntil(() => Game.Input.Enabled);
-			game.Perform("GO");
+			// Each way across the hall is taken while the specimen, its hunt through the hall
+			// done, keeps to the far corner of its room.
+			Meet(() => Game.Level.Specimen.Pos == new Point2(21, 18), "GO");
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN B");
-			game.Perform("OPEN X");
-			game.Perform("GO");
+			Meet(() => Game.Level.Specimen.Pos == new Point2(21, 18), "OPEN B", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 27);
 		}
 
