@@ -111,6 +111,8 @@ namespace Tests
 		{
 			game.Goto("LAB6");
 			game.Do(() => Game.StartSkipping());
+			// The specimen's hunt finds the guard in its room and kills it.
+			game.WaitUntil(() => !Game.Level.Find<Guard>().Alive);
 			game.When("this is all my fault", "GO");
 			game.WaitUntil(() => Game.Level.Player.X > 2);
 			// STOP holds the player where it stands until the next GO.
