@@ -59,6 +59,19 @@ namespace Tests
 			});
 		}
 
+		/// <summary>The moment the specimen steps onto the tile, having been elsewhere since the wait
+		/// began.</summary>
+		static Func<bool> Reaches(int x, int y)
+		{
+			bool away = false;
+			return () =>
+			{
+				bool there = Game.Level.Specimen.Pos == new Point2(x, y);
+				away |= !there;
+				return away && there;
+			};
+		}
+
 		[Fact]
 		public void Lab4()
 		{
@@ -70,7 +83,7 @@ namespace Tests
 			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("GO"); });
 			game.At(5, 14);
 			game.Perform("STOP");
-			Meet(() => Game.Level.Specimen.Pos == new Point2(3, 8), "GO");
+			Meet(Reaches(3, 8), "GO");
 			game.WaitUntil(() => Game.LevelIndex == 26);
 		}
 
@@ -85,7 +98,7 @@ namespace Tests
 			game.WaitUntil(() => Game.AutoSaveID == 1);
 			game.Perform("OPEN X");
 			var first = game.Do(() => Game.Level);
-			Meet(() => Game.Level.Specimen.Pos == new Point2(11, 16), "GO");
+			Meet(Reaches(11, 16), "GO");
 			game.WaitUntil(() => !first.Player.Alive);
 			// The level loads again and its replay stops at the checkpoint, the agent at its start.
 			game.WaitUntil(() => Game.Level != first && !Game.Skipping && Game.Input.Enabled
@@ -100,9 +113,9 @@ namespace Tests
 			game.WaitUntil(() => Game.Input.Enabled);
 			// Each way across the hall is taken while the specimen, its hunt through the hall
 			// done, keeps to the far corner of its room.
-			Meet(() => Game.Level.Specimen.Pos == new Point2(21, 18), "GO");
+			Meet(Reaches(21, 18), "GO");
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			Meet(() => Game.Level.Specimen.Pos == new Point2(21, 18), "OPEN B", "OPEN X", "GO");
+			Meet(Reaches(21, 18), "OPEN B", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 27);
 		}
 
@@ -131,11 +144,15 @@ namespace Tests
 		{
 			game.Goto("LAB7");
 			game.Do(() => Game.StartSkipping());
-			game.When("blowing it to", "GO");
+			game.WaitUntil(() => Game.Input.Enabled);
+			// The specimen hunts through the hall. A NOISE at a terminal in its room, while it is
+			// there, draws it off to destroy the terminal, and the agent crosses meanwhile.
+			Meet(Reaches(8, 17), "NOISE 1");
+			Meet(() => Game.Level.Specimen.Investigating, "GO");
+			game.WaitUntil(() => Game.Level.Specimen.Pos == new Point2(2, 18) && !Terminal.Terminal.Find("1").Enabled);
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN C");
-			game.Perform("OPEN X");
-			game.Perform("GO");
+			Meet(Reaches(8, 17), "NOISE 2");
+			Meet(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 29);
 		}
 
