@@ -156,10 +156,25 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 29);
 		}
 
+		[Fact]
+		public void Lab9()
+		{
+			game.Goto("LAB9");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			// Door E shut, the specimen can't look through it into the corridor; door F is on its
+			// way into the shaft up to the exit, so the agent waits out of sight until it has come
+			// back through F.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("CLOSE E"); Game.Input.Perform("GO"); });
+			game.At(12, 18);
+			game.Perform("STOP");
+			Meet(Reaches(9, 14), "GO");
+			game.WaitUntil(() => Game.LevelIndex == 31);
+		}
+
 		/// <summary>The levels that need one GO once the player can type.</summary>
 		[Theory]
 		[InlineData("LAB8", 30)]
-		[InlineData("LAB9", 31)]
 		[InlineData("LAB10", 32)]
 		public void GoOnce(string level, int next)
 		{
