@@ -55,12 +55,37 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 41);
 		}
 
+		/// <summary>Whether a live guard stands in the gun's beam, where SHOOT kills it.</summary>
+		static bool InBeam(Gun gun) =>
+			Game.Level.Find<Guard>(g => g.Enabled && g.Alive && Math.Abs(g.X - gun.X) <= 1 && g.Y > gun.Y) != null;
+
 		[Fact]
 		public void Hang2()
 		{
 			game.Goto("HANG2");
 			game.Do(() => Game.StartSkipping());
-			game.WaitUntil(() => Game.LevelIndex == 42);
+			game.WaitUntil(() => Game.Input.Enabled);
+			// The first guard comes down the beam of L: a shot kills it, and L can't shoot again
+			// until it has reloaded.
+			game.WaitUntil(() => InBeam(Gun.Find("L")));
+			var first = game.Do(() => Game.Level.Find<Guard>(g => g.Enabled && g.Alive));
+			game.Do(() => { Game.Input.Perform("SHOOT L"); Game.Input.Perform("SHOOT L"); });
+			Assert.False(first.Alive);
+			game.WaitUntil(() => GameFixture.LogText().Contains("cannot shoot while reloading"));
+			// Every guard of the waves is shot in a beam on its way to the specimen, and the pods
+			// are used once all are dead.
+			Action watch = () =>
+			{
+				if (Game.Level is Terminal.Hang2)
+					Game.Level.ForEach<Gun>(gun =>
+					{
+						if (gun.CanShoot && InBeam(gun))
+							Game.Input.Perform("SHOOT " + gun.Symbol);
+					});
+			};
+			game.Do(() => App.OnUpdate += watch);
+			try { game.WaitUntil(() => Game.LevelIndex == 42); }
+			finally { game.Do(() => App.OnUpdate -= watch); }
 		}
 
 		[Fact]
