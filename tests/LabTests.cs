@@ -59,17 +59,21 @@ namespace Tests
 			});
 		}
 
-		/// <summary>The moment the specimen steps onto the tile, having been elsewhere since the wait
-		/// began.</summary>
-		static Func<bool> Reaches(int x, int y)
+		/// <summary>
+		/// Waits, at replay speed, for the specimen to stand on one node of its hunt and, at play
+		/// speed, for it to step onto the next; then performs the lines together, at replay speed
+		/// again.
+		/// </summary>
+		void Meet(Point2 from, Point2 to, params string[] lines)
 		{
-			bool away = false;
-			return () =>
+			game.WaitUntil(() =>
 			{
-				bool there = Game.Level.Specimen.Pos == new Point2(x, y);
-				away |= !there;
-				return away && there;
-			};
+				if (Game.Level.Specimen.Pos != from)
+					return false;
+				Game.StopSkipping();
+				return true;
+			});
+			Meet(() => Game.Level.Specimen.Pos == to, lines);
 		}
 
 		[Fact]
@@ -83,7 +87,7 @@ namespace Tests
 			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("GO"); });
 			game.At(5, 14);
 			game.Perform("STOP");
-			Meet(Reaches(3, 8), "GO");
+			Meet(new Point2(11, 16), new Point2(3, 8), "GO");
 			game.WaitUntil(() => Game.LevelIndex == 26);
 		}
 
@@ -98,7 +102,7 @@ namespace Tests
 			game.WaitUntil(() => Game.AutoSaveID == 1);
 			game.Perform("OPEN X");
 			var first = game.Do(() => Game.Level);
-			Meet(Reaches(11, 16), "GO");
+			Meet(new Point2(19, 4), new Point2(11, 16), "GO");
 			game.WaitUntil(() => !first.Player.Alive);
 			// The level loads again and its replay stops at the checkpoint, the agent at its start.
 			game.WaitUntil(() => Game.Level != first && !Game.Skipping && Game.Input.Enabled
@@ -113,9 +117,9 @@ namespace Tests
 			game.WaitUntil(() => Game.Input.Enabled);
 			// Each way across the hall is taken while the specimen, its hunt through the hall
 			// done, keeps to the far corner of its room.
-			Meet(Reaches(21, 18), "GO");
+			Meet(new Point2(13, 13), new Point2(21, 18), "GO");
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			Meet(Reaches(21, 18), "OPEN B", "OPEN X", "GO");
+			Meet(new Point2(13, 13), new Point2(21, 18), "OPEN B", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 27);
 		}
 
@@ -147,11 +151,11 @@ namespace Tests
 			game.WaitUntil(() => Game.Input.Enabled);
 			// The specimen hunts through the hall. A NOISE at a terminal in its room, while it is
 			// there, draws it off to destroy the terminal, and the agent crosses meanwhile.
-			Meet(Reaches(8, 17), "NOISE 1");
+			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 1");
 			Meet(() => Game.Level.Specimen.Investigating, "GO");
 			game.WaitUntil(() => Game.Level.Specimen.Pos == new Point2(2, 18) && !Terminal.Terminal.Find("1").Enabled);
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			Meet(Reaches(8, 17), "NOISE 2");
+			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 2");
 			Meet(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 29);
 		}
@@ -168,7 +172,7 @@ namespace Tests
 			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("CLOSE E"); Game.Input.Perform("GO"); });
 			game.At(12, 18);
 			game.Perform("STOP");
-			Meet(Reaches(9, 14), "GO");
+			Meet(new Point2(18, 11), new Point2(9, 14), "GO");
 			game.WaitUntil(() => Game.LevelIndex == 31);
 		}
 
