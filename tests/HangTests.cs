@@ -55,9 +55,9 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 41);
 		}
 
-		/// <summary>Whether a live guard stands in the gun's beam, where SHOOT kills it.</summary>
-		static bool InBeam(Gun gun) =>
-			Game.Level.Find<Guard>(g => g.Enabled && g.Alive && Math.Abs(g.X - gun.X) <= 1 && g.Y > gun.Y) != null;
+		/// <summary>A live guard in the gun's beam, where SHOOT kills it, or null.</summary>
+		static Guard InBeam(Gun gun) =>
+			Game.Level.Find<Guard>(g => g.Enabled && g.Alive && Math.Abs(g.X - gun.X) <= 1 && g.Y > gun.Y);
 
 		[Fact]
 		public void Hang2()
@@ -67,8 +67,8 @@ namespace Tests
 			game.WaitUntil(() => Game.Input.Enabled);
 			// The first guard comes down the beam of L: a shot kills it, and L can't shoot again
 			// until it has reloaded.
-			game.WaitUntil(() => InBeam(Gun.Find("L")));
-			var first = game.Do(() => Game.Level.Find<Guard>(g => g.Enabled && g.Alive));
+			game.WaitUntil(() => InBeam(Gun.Find("L")) != null);
+			var first = game.Do(() => InBeam(Gun.Find("L")));
 			game.Do(() => { Game.Input.Perform("SHOOT L"); Game.Input.Perform("SHOOT L"); });
 			Assert.False(first.Alive);
 			game.WaitUntil(() => GameFixture.LogText().Contains("cannot shoot while reloading"));
@@ -79,7 +79,7 @@ namespace Tests
 				if (Game.Level is Terminal.Hang2)
 					Game.Level.ForEach<Gun>(gun =>
 					{
-						if (gun.CanShoot && InBeam(gun))
+						if (gun.CanShoot && InBeam(gun) != null)
 							Game.Input.Perform("SHOOT " + gun.Symbol);
 					});
 			};
