@@ -150,10 +150,11 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.WaitUntil(() => Game.Input.Enabled);
 			// The specimen hunts through the hall. A NOISE at a terminal in its room, while it is
-			// there, draws it off to destroy the terminal, and the agent crosses meanwhile.
+			// there, draws it off to the terminal, which it destroys, and the agent crosses
+			// meanwhile.
 			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 1");
 			Meet(() => Game.Level.Specimen.Investigating, "GO");
-			game.WaitUntil(() => Game.Level.Specimen.Pos == new Point2(2, 18) && !Terminal.Terminal.Find("1").Enabled);
+			game.WaitUntil(() => Terminal.Terminal.Find("1").Char == Chars.TerminalDestroyed);
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
 			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 2");
 			Meet(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");
