@@ -43,14 +43,70 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 25);
 		}
 
+		/// <summary>
+		/// Waits at play speed for a moment of the hunt, then performs the lines together on the next
+		/// frame, at replay speed again.
+		/// </summary>
+		void Meet(Func<bool> moment, params string[] lines)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(moment);
+			game.Do(() =>
+			{
+				Game.StartSkipping();
+				foreach (var line in lines)
+					Game.Input.Perform(line);
+			});
+		}
+
+		/// <summary>
+		/// Waits, at replay speed, for the specimen to stand on one node of its hunt and, at play
+		/// speed, for it to step onto the next; then performs the lines together, at replay speed
+		/// again.
+		/// </summary>
+		void Meet(Point2 from, Point2 to, params string[] lines)
+		{
+			game.WaitUntil(() =>
+			{
+				if (Game.Level.Specimen.Pos != from)
+					return false;
+				Game.StopSkipping();
+				return true;
+			});
+			Meet(() => Game.Level.Specimen.Pos == to, lines);
+		}
+
 		[Fact]
 		public void Lab4()
 		{
 			game.Goto("LAB4");
 			game.Do(() => Game.StartSkipping());
-			game.When("remember, ", "GO");
-			game.Perform("OPEN X");
+			game.When("remember, ", "OPEN X");
+			// The agent sets out and is stopped out of the specimen's sight, short of the corridor
+			// that its hunt comes down to; it goes on once the specimen has gone back up.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("GO"); });
+			game.At(5, 14);
+			game.Perform("STOP");
+			Meet(new Point2(11, 16), new Point2(3, 8), "GO");
 			game.WaitUntil(() => Game.LevelIndex == 26);
+		}
+
+		[Fact]
+		public void GoInTheSpecimensSightKillsAndReplaysToTheCheckpoint()
+		{
+			game.Goto("LAB4");
+			game.Do(() => Game.StartSkipping());
+			// The checkpoint after the talk is saved at play speed only.
+			game.WaitUntil(() => GameFixture.LogText().Contains("they need to hunt"));
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Game.AutoSaveID == 1);
+			game.Perform("OPEN X");
+			var first = game.Do(() => Game.Level);
+			Meet(new Point2(19, 4), new Point2(11, 16), "GO");
+			game.WaitUntil(() => !first.Player.Alive);
+			// The level loads again and its replay stops at the checkpoint, the agent at its start.
+			game.WaitUntil(() => Game.Level != first && !Game.Skipping && Game.Input.Enabled
+				&& Game.Level.Player.Pos == new Point2(3, 11));
 		}
 
 		[Fact]
@@ -59,11 +115,11 @@ namespace Tests
 			game.Goto("LAB5");
 			game.Do(() => Game.StartSkipping());
 			game.WaitUntil(() => Game.Input.Enabled);
-			game.Perform("GO");
+			// Each way across the hall is taken while the specimen, its hunt through the hall
+			// done, keeps to the far corner of its room.
+			Meet(new Point2(13, 13), new Point2(21, 18), "GO");
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN B");
-			game.Perform("OPEN X");
-			game.Perform("GO");
+			Meet(new Point2(13, 13), new Point2(21, 18), "OPEN B", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 27);
 		}
 
@@ -72,6 +128,8 @@ namespace Tests
 		{
 			game.Goto("LAB6");
 			game.Do(() => Game.StartSkipping());
+			// The specimen's hunt finds the guard in its room and kills it.
+			game.WaitUntil(() => !Game.Level.Find<Guard>().Alive);
 			game.When("this is all my fault", "GO");
 			game.WaitUntil(() => Game.Level.Player.X > 2);
 			// STOP holds the player where it stands until the next GO.
@@ -90,18 +148,38 @@ namespace Tests
 		{
 			game.Goto("LAB7");
 			game.Do(() => Game.StartSkipping());
-			game.When("blowing it to", "GO");
+			game.WaitUntil(() => Game.Input.Enabled);
+			// The specimen hunts through the hall. A NOISE at a terminal in its room, while it is
+			// there, draws it off to the terminal, which it destroys, and the agent crosses
+			// meanwhile.
+			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 1");
+			Meet(() => Game.Level.Specimen.Investigating, "GO");
+			game.WaitUntil(() => Terminal.Terminal.Find("1").Char == Chars.TerminalDestroyed);
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
-			game.Perform("OPEN C");
-			game.Perform("OPEN X");
-			game.Perform("GO");
+			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 2");
+			Meet(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 29);
+		}
+
+		[Fact]
+		public void Lab9()
+		{
+			game.Goto("LAB9");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Input.Enabled);
+			// Door E shut, the specimen can't look through it into the corridor; door F is on its
+			// way into the shaft up to the exit, so the agent waits out of sight until it has come
+			// back through F.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("CLOSE E"); Game.Input.Perform("GO"); });
+			game.At(12, 18);
+			game.Perform("STOP");
+			Meet(new Point2(18, 11), new Point2(9, 14), "GO");
+			game.WaitUntil(() => Game.LevelIndex == 31);
 		}
 
 		/// <summary>The levels that need one GO once the player can type.</summary>
 		[Theory]
 		[InlineData("LAB8", 30)]
-		[InlineData("LAB9", 31)]
 		[InlineData("LAB10", 32)]
 		public void GoOnce(string level, int next)
 		{
