@@ -108,7 +108,13 @@ namespace Tests
 			game.WaitUntil(() => Camera.Find("Q").Facing == Point2.Down);
 			game.Perform("OPEN A");
 			game.OpenWhenEnabled("B");
-			game.OpenWhenEnabled("C");
+			// G3 paces the corridor below C, the way to terminal 4. With the stranger at C, NOISE at
+			// terminal 5 draws G3 into the dead end under it, facing the wall, and C is opened then.
+			game.WaitUntil(() => Door.Find("C").Enabled && Game.Level.Player.Pos == new Point2(3, 11)
+				&& Guard.Find("G3").State == GuardState.Patrolling);
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("NOISE 5"); });
+			game.WaitUntil(() => Guard.Find("G3").State == GuardState.Investigating);
+			game.Perform("OPEN C");
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 15);
 		}
