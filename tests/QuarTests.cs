@@ -109,7 +109,8 @@ namespace Tests
 			game.Perform("OPEN A");
 			game.OpenWhenEnabled("B");
 			// G3 paces the corridor below C, the way to terminal 4. With the stranger at C, NOISE at
-			// terminal 5 draws G3 into the dead end under it, facing the wall, and C is opened then.
+			// terminal 5 draws G3 into the dead end under it, facing the wall; C is opened while it
+			// investigates there.
 			game.WaitUntil(() => Door.Find("C").Enabled && Game.Level.Player.Pos == new Point2(3, 11)
 				&& Guard.Find("G3").State == GuardState.Patrolling);
 			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("NOISE 5"); });
