@@ -33,17 +33,21 @@ namespace Tests
 			game.When("for example: OPEN [?]", "OPEN A");
 			game.When("got it! now do another «SCAN»", "SCAN");
 			game.When("make sure to ping the correct terminal!", "PING 2");
-			game.When("when the guard turns away", "OPEN B");
-			game.Perform("OPEN X");
+			// The crossings go behind the guard while it walks away down the hall.
+			game.WaitUntil(() => GameFixture.LogText().Contains("when the guard turns away"));
+			WhenGuard(g => g.Facing == Point2.Left && g.X <= 7, "OPEN B", "OPEN X");
 			game.At(12, 14);
 			game.When("are you able to «CLOSE»", "CLOSE X");
-			game.When("let's do the same thing again", "OPEN Y");
-			game.Perform("OPEN D");
+			game.WaitUntil(() => GameFixture.LogText().Contains("let's do the same thing again"));
+			game.At(15, 14);
+			WhenGuard(g => g.Facing == Point2.Left && g.X <= 12 && g.X > 8, "OPEN Y", "OPEN D");
 			game.At(20, 6);
 			game.When("i made it!", "CLOSE D");
 			game.When("see if the terminal i'm at", "NOISE 4");
-			game.OpenWhenEnabled("D");
-			game.Perform("OPEN B");
+			// A noise at terminal 3 draws the guard out of the hall into the room below.
+			game.WaitUntil(() => Door.Find("D").Enabled);
+			game.Do(() => { Game.Input.Perform("OPEN X"); Game.Input.Perform("NOISE 3"); });
+			WhenGuard(g => g.State == GuardState.Investigating && g.Y >= 14, "OPEN D", "OPEN B");
 			game.WaitUntil(() => Game.LevelIndex == 2);
 		}
 
@@ -86,6 +90,15 @@ namespace Tests
 			foreach (var door in new[] { "A", "X", "B", "C" })
 				game.Perform("OPEN " + door);
 			game.WaitUntil(() => Game.LevelIndex == 5);
+		}
+
+		/// <summary>Waits at play speed until guard G1 is where the moment needs it, then performs the
+		/// lines at replay speed.</summary>
+		void WhenGuard(Func<Guard, bool> moment, params string[] lines)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => moment(Guard.Find("G1")));
+			game.Do(() => { Game.StartSkipping(); foreach (var line in lines) Game.Input.Perform(line); });
 		}
 
 		/// <summary>Performs the lines at play speed and waits for the log to show the last one
