@@ -60,8 +60,9 @@ namespace Tests
 			game.When("but i have to keep moving", "PING 1");
 			game.When("have you scanned this area?", "SCAN");
 			game.When("i'm trusting you", "OPEN A");
-			game.Perform("OPEN B");
-			game.Perform("OPEN D");
+			// The break waits at B until the guard in the lower hall walks away from it.
+			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, Door.Find("B").Pos) < 2);
+			WhenGuard(g => g.Facing == Point2.Right && g.X >= 12, "OPEN B", "OPEN D");
 			game.WaitUntil(() => Game.LevelIndex == 3);
 		}
 
@@ -72,8 +73,9 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("anyway, the next", "SCAN");
 			game.When("you've gotten me this far", "OPEN A");
-			game.Perform("OPEN B");
-			game.Perform("OPEN C");
+			// The guard beyond B watches it until a noise at terminal 2 draws it aside.
+			game.Perform("NOISE 2");
+			WhenGuard(g => g.State == GuardState.Investigating && g.Y == 12, "OPEN B", "OPEN C");
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 4);
 		}
@@ -143,7 +145,8 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("anyway, the next", "SCAN");
 			game.When("you've gotten me this far", "OPEN A");
-			game.Perform("OPEN B");
+			game.Perform("NOISE 2");
+			WhenGuard(g => g.State == GuardState.Investigating && g.Y == 12, "OPEN B");
 			// A replay's checkpoints are not saved, so door C opens at play speed, and the level
 			// saves the checkpoint after the service panel.
 			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, Door.Find("C").Pos) < 2);
@@ -166,6 +169,25 @@ namespace Tests
 					&& Game.Level.Player.X >= 16 && Game.Level.Player.Y <= 8
 					&& Door.Find("C").Closed && WideDoor.Find("X").Enabled);
 			}
+		}
+
+		[Fact]
+		public void AGuardThatSeesThePlayerCatchesItAndTheLevelReplays()
+		{
+			game.Goto("BRIG3");
+			game.Do(() => Game.StartSkipping());
+			game.When("anyway, the next", "SCAN");
+			// At play speed, so the level saves its checkpoint before the walk.
+			game.Do(() => Game.StopSkipping());
+			game.When("you've gotten me this far", "OPEN A");
+			game.At(11, 11);
+			// B opens while the guard beyond it looks this way.
+			var before = game.Do(() => Game.Level);
+			game.Perform("OPEN B");
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Chasing);
+			game.WaitUntil(() => !Game.Level.Player.Alive);
+			game.WaitUntil(() => Game.Level != before && !Game.Skipping && Game.Input.Enabled
+				&& Door.Find("A").Enabled && Door.Find("B").Closed && Game.Level.Player.Y < 10);
 		}
 
 		[Fact]
