@@ -89,8 +89,11 @@ namespace Tests
 			var intro = game.Do(() => Game.Level);
 			game.Press(KeyCode.Grave);
 			game.WaitUntil(() => Game.Level != intro && !Game.Skipping && Door.Find("A").Enabled);
-			foreach (var door in new[] { "A", "X", "B", "C" })
-				game.Perform("OPEN " + door);
+			// The player takes its turns behind the guard: along the hall while it walks east, and
+			// past its corner at B and C once it has gone back down the hall.
+			WhenGuard(g => g.Facing == Point2.Right && g.Y == 10 && g.X >= 8 && g.X <= 10, "OPEN A", "OPEN X");
+			game.At(13, 7);
+			WhenGuard(g => g.Facing == Point2.Left && g.Y == 10 && g.X <= 12, "OPEN B", "OPEN C");
 			game.WaitUntil(() => Game.LevelIndex == 5);
 		}
 
