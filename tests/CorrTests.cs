@@ -1,3 +1,5 @@
+using System;
+using Gaia.Engine;
 using Terminal;
 using Xunit;
 
@@ -20,6 +22,15 @@ namespace Tests
 			game.Perform("OPEN " + door);
 		}
 
+		/// <summary>Waits at play speed until guard G1 is where the moment needs it, then performs the
+		/// lines at replay speed.</summary>
+		void WhenGuard(Func<Guard, bool> moment, params string[] lines)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => moment(Guard.Find("G1")));
+			game.Do(() => { Game.StartSkipping(); foreach (var line in lines) Game.Input.Perform(line); });
+		}
+
 		[Fact]
 		public void Corr1()
 		{
@@ -29,7 +40,12 @@ namespace Tests
 			// The doors share a circuit: opening B closes A.
 			Open(7, 10, "B");
 			Assert.True(game.Do(() => Door.Find("B").Open && Door.Find("A").Closed));
-			Open(11, 10, "C");
+			// C opens as the guard walks back down its room; the player is through D before it
+			// comes up again.
+			game.At(11, 10);
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Guard.Find("G1").Facing == Point2.Down && Guard.Find("G1").Y >= 11);
+			game.Do(() => Game.Input.Perform("OPEN C"));
 			Open(16, 10, "D");
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 6);
@@ -39,10 +55,18 @@ namespace Tests
 		public void Corr2()
 		{
 			game.Goto("CORR2");
-			foreach (var door in new[] { "A", "X", "B", "Y", "D", "E", "C", "W" })
-				game.Perform("OPEN " + door);
+			// One door open at a time: each opens as the player reaches it, closing the last.
+			Open(2, 16, "A");
+			Open(4, 16, "X");
 			game.OpenWhenEnabled("F");
+			Open(12, 12, "B");
+			Open(12, 8, "Y");
+			Open(13, 4, "D");
+			Open(16, 4, "E");
+			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, Door.Find("C").Pos) < 2);
+			game.Perform("OPEN C");
 			game.OpenWhenEnabled("Z");
+			Open(21, 11, "W");
 			game.WaitUntil(() => Game.LevelIndex == 7);
 		}
 
