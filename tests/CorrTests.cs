@@ -76,10 +76,20 @@ namespace Tests
 			game.Goto("CORR3");
 			game.Do(() => Game.StartSkipping());
 			game.When("hopefully we can still sneak", "OPEN A");
-			foreach (var door in new[] { "B", "C", "D" })
-				game.Perform("OPEN " + door);
+			// The officers cross the corridor by their own doors; the player sneaks past once they
+			// have gone through, G1 down and G2 up.
+			game.At(8, 6);
+			WhenGuard(g => g.Facing == Point2.Down && g.Y >= 8, "OPEN B", "OPEN C", "OPEN D");
 			game.When("got it!", "OPEN X");
 			game.WaitUntil(() => Game.LevelIndex == 8);
+		}
+
+		[Fact]
+		public void SecurityOfficersWalkThroughClosedDoors()
+		{
+			game.Goto("CORR3");
+			game.WaitUntil(() => Game.Level.Find<Door>(d => d.Closed && d.Pos == Guard.Find("G1").Pos) != null);
+			game.WaitUntil(() => Guard.Find("G1").Y > 7);
 		}
 
 		[Fact]
