@@ -97,7 +97,12 @@ namespace Tests
 		{
 			game.Goto("CORR4");
 			game.Do(() => Game.StartSkipping());
-			game.When("you'll have to buy me some time", "OPEN A");
+			game.WaitUntil(() => GameFixture.LogText().Contains("you'll have to buy me some time"));
+			// The player goes to the terminal while the guard walks away down its hall; the guard
+			// would come up to it during the hack, and a noise at terminal 2 sends it back.
+			WhenGuard(g => g.Facing == Point2.Left && g.Y == 15 && g.X <= 11, "OPEN A");
+			WhenGuard(g => Terminal.Terminal.Find("1").Hacking && g.Y == 15, "NOISE 2");
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Investigating);
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 9);
 		}
