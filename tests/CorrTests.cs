@@ -117,8 +117,9 @@ namespace Tests
 			game.OpenWhenEnabled("Y");
 			// Y closed behind the player; the way down is back through it.
 			game.When("i'll go on your cue", "OPEN Y");
-			game.Perform("OPEN X");
-			game.Perform("OPEN C");
+			// The cue waits for the officer behind the windows to walk on from the first one.
+			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, WideDoor.Find("X").Center) < 2);
+			WhenGuard(g => g.Facing == Point2.Right && g.Y == 9, "OPEN X", "OPEN C");
 			game.WaitUntil(() => Game.LevelIndex == 10);
 		}
 
