@@ -128,8 +128,12 @@ namespace Tests
 		{
 			game.Goto("CORR7");
 			game.Do(() => Game.StartSkipping());
-			game.When("i just need to hack into one", "OPEN A");
-			Open(12, 11, "B");
+			game.WaitUntil(() => GameFixture.LogText().Contains("i just need to hack into one"));
+			// Noises at terminals 2 and 4 turn the guards to the walls, and the walk goes round
+			// behind them.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("NOISE 2"); Game.Input.Perform("NOISE 4"); });
+			game.WaitUntil(() => Guard.Find("G1").Facing == Point2.Up && Guard.Find("G2").Facing == Point2.Down);
+			game.Do(() => { Game.StartSkipping(); Game.Input.Perform("OPEN A"); Game.Input.Perform("OPEN B"); });
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 11);
 		}
