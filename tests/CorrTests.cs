@@ -85,6 +85,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ANoiseDrawsAGuardFromItsPostAndItGoesBack()
+		{
+			game.Goto("CORR7");
+			game.Do(() => Game.StartSkipping());
+			game.When("i just need to hack into one", "NOISE 2");
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Investigating && Guard.Find("G1").Y == 10);
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Standing && Guard.Find("G1").Y == 11
+				&& Guard.Find("G1").Facing == Point2.Right);
+		}
+
+		[Fact]
 		public void SecurityOfficersWalkThroughClosedDoors()
 		{
 			game.Goto("CORR3");
