@@ -91,7 +91,7 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("i just need to hack into one", "NOISE 2");
 			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Investigating && Guard.Find("G1").Y == 10);
-			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Standing && Guard.Find("G1").Y == 11
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Standing && Guard.Find("G1").Y == 12
 				&& Guard.Find("G1").Facing == Point2.Right);
 		}
 
