@@ -33,17 +33,21 @@ namespace Tests
 			game.When("for example: OPEN [?]", "OPEN A");
 			game.When("got it! now do another «SCAN»", "SCAN");
 			game.When("make sure to ping the correct terminal!", "PING 2");
-			game.When("when the guard turns away", "OPEN B");
-			game.Perform("OPEN X");
+			// The crossings go behind the guard while it walks away down the hall.
+			game.WaitUntil(() => GameFixture.LogText().Contains("when the guard turns away"));
+			WhenGuard(g => g.Facing == Point2.Left && g.X <= 7, "OPEN B", "OPEN X");
 			game.At(12, 14);
 			game.When("are you able to «CLOSE»", "CLOSE X");
-			game.When("let's do the same thing again", "OPEN Y");
-			game.Perform("OPEN D");
+			game.WaitUntil(() => GameFixture.LogText().Contains("let's do the same thing again"));
+			game.At(15, 14);
+			WhenGuard(g => g.Facing == Point2.Left && g.X <= 12 && g.X > 8, "OPEN Y", "OPEN D");
 			game.At(20, 6);
 			game.When("i made it!", "CLOSE D");
 			game.When("see if the terminal i'm at", "NOISE 4");
-			game.OpenWhenEnabled("D");
-			game.Perform("OPEN B");
+			// A noise at terminal 3 draws the guard out of the hall into the room below.
+			game.WaitUntil(() => Door.Find("D").Enabled);
+			game.Do(() => { Game.Input.Perform("OPEN X"); Game.Input.Perform("NOISE 3"); });
+			WhenGuard(g => g.State == GuardState.Investigating && g.Y >= 14, "OPEN D", "OPEN B");
 			game.WaitUntil(() => Game.LevelIndex == 2);
 		}
 
@@ -56,8 +60,9 @@ namespace Tests
 			game.When("but i have to keep moving", "PING 1");
 			game.When("have you scanned this area?", "SCAN");
 			game.When("i'm trusting you", "OPEN A");
-			game.Perform("OPEN B");
-			game.Perform("OPEN D");
+			// The break waits at B until the guard in the lower hall walks away from it.
+			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, Door.Find("B").Pos) < 2);
+			WhenGuard(g => g.Facing == Point2.Right && g.X >= 12, "OPEN B", "OPEN D");
 			game.WaitUntil(() => Game.LevelIndex == 3);
 		}
 
@@ -68,8 +73,9 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("anyway, the next", "SCAN");
 			game.When("you've gotten me this far", "OPEN A");
-			game.Perform("OPEN B");
-			game.Perform("OPEN C");
+			// The guard beyond B watches it until a noise at terminal 2 draws it aside.
+			game.Perform("NOISE 2");
+			WhenGuard(g => g.State == GuardState.Investigating && g.Y == 12, "OPEN B", "OPEN C");
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 4);
 		}
@@ -83,9 +89,21 @@ namespace Tests
 			var intro = game.Do(() => Game.Level);
 			game.Press(KeyCode.Grave);
 			game.WaitUntil(() => Game.Level != intro && !Game.Skipping && Door.Find("A").Enabled);
-			foreach (var door in new[] { "A", "X", "B", "C" })
-				game.Perform("OPEN " + door);
+			// The player takes its turns behind the guard: along the hall while it walks east, and
+			// past its corner at B and C once it has gone back down the hall.
+			WhenGuard(g => g.Facing == Point2.Right && g.Y == 10 && g.X >= 8 && g.X <= 10, "OPEN A", "OPEN X");
+			game.At(13, 7);
+			WhenGuard(g => g.Facing == Point2.Left && g.Y == 10 && g.X <= 12, "OPEN B", "OPEN C");
 			game.WaitUntil(() => Game.LevelIndex == 5);
+		}
+
+		/// <summary>Waits at play speed until guard G1 is where the moment needs it, then performs the
+		/// lines at replay speed.</summary>
+		void WhenGuard(Func<Guard, bool> moment, params string[] lines)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => moment(Guard.Find("G1")));
+			game.Do(() => { Game.StartSkipping(); foreach (var line in lines) Game.Input.Perform(line); });
 		}
 
 		/// <summary>Performs the lines at play speed and waits for the log to show the last one
@@ -130,7 +148,8 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			game.When("anyway, the next", "SCAN");
 			game.When("you've gotten me this far", "OPEN A");
-			game.Perform("OPEN B");
+			game.Perform("NOISE 2");
+			WhenGuard(g => g.State == GuardState.Investigating && g.Y == 12, "OPEN B");
 			// A replay's checkpoints are not saved, so door C opens at play speed, and the level
 			// saves the checkpoint after the service panel.
 			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, Door.Find("C").Pos) < 2);
@@ -153,6 +172,25 @@ namespace Tests
 					&& Game.Level.Player.X >= 16 && Game.Level.Player.Y <= 8
 					&& Door.Find("C").Closed && WideDoor.Find("X").Enabled);
 			}
+		}
+
+		[Fact]
+		public void AGuardThatSeesThePlayerCatchesItAndTheLevelReplays()
+		{
+			game.Goto("BRIG3");
+			game.Do(() => Game.StartSkipping());
+			game.When("anyway, the next", "SCAN");
+			// At play speed, so the level saves its checkpoint before the walk.
+			game.Do(() => Game.StopSkipping());
+			game.When("you've gotten me this far", "OPEN A");
+			game.At(11, 11);
+			// B opens while the guard beyond it looks this way.
+			var before = game.Do(() => Game.Level);
+			game.Perform("OPEN B");
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Chasing);
+			game.WaitUntil(() => !Game.Level.Player.Alive);
+			game.WaitUntil(() => Game.Level != before && !Game.Skipping && Game.Input.Enabled
+				&& Door.Find("A").Enabled && Door.Find("B").Closed && Game.Level.Player.Y < 10);
 		}
 
 		[Fact]

@@ -1,3 +1,5 @@
+using System;
+using Gaia.Engine;
 using Terminal;
 using Xunit;
 
@@ -20,6 +22,15 @@ namespace Tests
 			game.Perform("OPEN " + door);
 		}
 
+		/// <summary>Waits at play speed until guard G1 is where the moment needs it, then performs the
+		/// lines at replay speed.</summary>
+		void WhenGuard(Func<Guard, bool> moment, params string[] lines)
+		{
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => moment(Guard.Find("G1")));
+			game.Do(() => { Game.StartSkipping(); foreach (var line in lines) Game.Input.Perform(line); });
+		}
+
 		[Fact]
 		public void Corr1()
 		{
@@ -29,7 +40,12 @@ namespace Tests
 			// The doors share a circuit: opening B closes A.
 			Open(7, 10, "B");
 			Assert.True(game.Do(() => Door.Find("B").Open && Door.Find("A").Closed));
-			Open(11, 10, "C");
+			// C opens as the guard walks back down its room; the player is through D before it
+			// comes up again.
+			game.At(11, 10);
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Guard.Find("G1").Facing == Point2.Down && Guard.Find("G1").Y >= 11);
+			game.Do(() => Game.Input.Perform("OPEN C"));
 			Open(16, 10, "D");
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 6);
@@ -39,10 +55,18 @@ namespace Tests
 		public void Corr2()
 		{
 			game.Goto("CORR2");
-			foreach (var door in new[] { "A", "X", "B", "Y", "D", "E", "C", "W" })
-				game.Perform("OPEN " + door);
+			// One door open at a time: each opens as the player reaches it, closing the last.
+			Open(2, 16, "A");
+			Open(4, 16, "X");
 			game.OpenWhenEnabled("F");
+			Open(12, 12, "B");
+			Open(12, 8, "Y");
+			Open(13, 4, "D");
+			Open(16, 4, "E");
+			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, Door.Find("C").Pos) < 2);
+			game.Perform("OPEN C");
 			game.OpenWhenEnabled("Z");
+			Open(21, 11, "W");
 			game.WaitUntil(() => Game.LevelIndex == 7);
 		}
 
@@ -52,10 +76,31 @@ namespace Tests
 			game.Goto("CORR3");
 			game.Do(() => Game.StartSkipping());
 			game.When("hopefully we can still sneak", "OPEN A");
-			foreach (var door in new[] { "B", "C", "D" })
-				game.Perform("OPEN " + door);
+			// The officers cross the corridor by their own doors; the player sneaks past once they
+			// have gone through, G1 down and G2 up.
+			game.At(8, 6);
+			WhenGuard(g => g.Facing == Point2.Down && g.Y >= 8, "OPEN B", "OPEN C", "OPEN D");
 			game.When("got it!", "OPEN X");
 			game.WaitUntil(() => Game.LevelIndex == 8);
+		}
+
+		[Fact]
+		public void ANoiseDrawsAGuardFromItsPostAndItGoesBack()
+		{
+			game.Goto("CORR7");
+			game.Do(() => Game.StartSkipping());
+			game.When("i just need to hack into one", "NOISE 2");
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Investigating && Guard.Find("G1").Y == 10);
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Standing && Guard.Find("G1").Y == 12
+				&& Guard.Find("G1").Facing == Point2.Right);
+		}
+
+		[Fact]
+		public void SecurityOfficersWalkThroughClosedDoors()
+		{
+			game.Goto("CORR3");
+			game.WaitUntil(() => Game.Level.Find<Door>(d => d.Closed && d.Pos == Guard.Find("G1").Pos) != null);
+			game.WaitUntil(() => Guard.Find("G1").Y > 7);
 		}
 
 		[Fact]
@@ -63,7 +108,12 @@ namespace Tests
 		{
 			game.Goto("CORR4");
 			game.Do(() => Game.StartSkipping());
-			game.When("you'll have to buy me some time", "OPEN A");
+			game.WaitUntil(() => GameFixture.LogText().Contains("you'll have to buy me some time"));
+			// The player goes to the terminal while the guard walks away down its hall; the guard
+			// would come up to it during the hack, and a noise at terminal 2 sends it back.
+			WhenGuard(g => g.Facing == Point2.Left && g.Y == 15 && g.X <= 11, "OPEN A");
+			WhenGuard(g => Terminal.Terminal.Find("1").Hacking && g.Y == 15, "NOISE 2");
+			game.WaitUntil(() => Guard.Find("G1").State == GuardState.Investigating);
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 9);
 		}
@@ -78,8 +128,9 @@ namespace Tests
 			game.OpenWhenEnabled("Y");
 			// Y closed behind the player; the way down is back through it.
 			game.When("i'll go on your cue", "OPEN Y");
-			game.Perform("OPEN X");
-			game.Perform("OPEN C");
+			// The cue waits for the officer behind the windows to walk on from the first one.
+			game.WaitUntil(() => Point2.Distance45(Game.Level.Player.Pos, WideDoor.Find("X").Center) < 2);
+			WhenGuard(g => g.Facing == Point2.Right && g.Y == 9, "OPEN X", "OPEN C");
 			game.WaitUntil(() => Game.LevelIndex == 10);
 		}
 
@@ -88,8 +139,12 @@ namespace Tests
 		{
 			game.Goto("CORR7");
 			game.Do(() => Game.StartSkipping());
-			game.When("i just need to hack into one", "OPEN A");
-			Open(12, 11, "B");
+			game.WaitUntil(() => GameFixture.LogText().Contains("i just need to hack into one"));
+			// Noises at terminals 2 and 4 turn the guards to the walls, and the walk goes round
+			// behind them.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("NOISE 2"); Game.Input.Perform("NOISE 4"); });
+			game.WaitUntil(() => Guard.Find("G1").Facing == Point2.Up && Guard.Find("G2").Facing == Point2.Down);
+			game.Do(() => { Game.StartSkipping(); Game.Input.Perform("OPEN A"); Game.Input.Perform("OPEN B"); });
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 11);
 		}
