@@ -24,12 +24,8 @@ namespace Tests
 
 		/// <summary>Waits at play speed until guard G1 is where the moment needs it, then performs the
 		/// lines at replay speed.</summary>
-		void WhenGuard(Func<Guard, bool> moment, params string[] lines)
-		{
-			game.Do(() => Game.StopSkipping());
-			game.WaitUntil(() => moment(Guard.Find("G1")));
-			game.Do(() => { Game.StartSkipping(); foreach (var line in lines) Game.Input.Perform(line); });
-		}
+		void WhenGuard(Func<Guard, bool> moment, params string[] lines) =>
+			game.PerformWhen(() => moment(Guard.Find("G1")), lines);
 
 		[Fact]
 		public void Corr1()

@@ -163,6 +163,20 @@ namespace Tests
 			Perform("OPEN " + door);
 		}
 
+		/// <summary>Waits at play speed until the moment comes, then performs the lines together in
+		/// that frame, at replay speed again.</summary>
+		public void PerformWhen(Func<bool> moment, params string[] lines)
+		{
+			Do(() => Game.StopSkipping());
+			WaitUntil(moment);
+			Do(() =>
+			{
+				Game.StartSkipping();
+				foreach (var line in lines)
+					Game.Input.Perform(line);
+			});
+		}
+
 		/// <summary>Waits until the player stands on the tile.</summary>
 		public void At(int x, int y) => WaitUntil(() => Game.Level.Player.Pos == new Point2(x, y));
 	}

@@ -44,22 +44,6 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Waits at play speed for a moment of the hunt, then performs the lines together on the next
-		/// frame, at replay speed again.
-		/// </summary>
-		void Meet(Func<bool> moment, params string[] lines)
-		{
-			game.Do(() => Game.StopSkipping());
-			game.WaitUntil(moment);
-			game.Do(() =>
-			{
-				Game.StartSkipping();
-				foreach (var line in lines)
-					Game.Input.Perform(line);
-			});
-		}
-
-		/// <summary>
 		/// Waits, at replay speed, for the specimen to stand on one node of its hunt and, at play
 		/// speed, for it to step onto the next; then performs the lines together, at replay speed
 		/// again.
@@ -73,7 +57,7 @@ namespace Tests
 				Game.StopSkipping();
 				return true;
 			});
-			Meet(() => Game.Level.Specimen.Pos == to, lines);
+			game.PerformWhen(() => Game.Level.Specimen.Pos == to, lines);
 		}
 
 		[Fact]
@@ -153,11 +137,11 @@ namespace Tests
 			// there, draws it off to the terminal, which it destroys, and the agent crosses
 			// meanwhile.
 			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 1");
-			Meet(() => Game.Level.Specimen.Investigating, "GO");
+			game.PerformWhen(() => Game.Level.Specimen.Investigating, "GO");
 			game.WaitUntil(() => Terminal.Terminal.Find("1").Char == Chars.TerminalDestroyed);
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
 			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 2");
-			Meet(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");
+			game.PerformWhen(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");
 			game.WaitUntil(() => Game.LevelIndex == 29);
 		}
 
