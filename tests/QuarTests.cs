@@ -114,8 +114,7 @@ namespace Tests
 			game.WaitUntil(() => Door.Find("C").Enabled && Game.Level.Player.Pos == new Point2(3, 11)
 				&& Guard.Find("G3").State == GuardState.Patrolling);
 			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("NOISE 5"); });
-			game.WaitUntil(() => Guard.Find("G3").State == GuardState.Investigating);
-			game.Perform("OPEN C");
+			game.PerformWhen(() => Guard.Find("G3").State == GuardState.Investigating, "OPEN C");
 			game.OpenWhenEnabled("X");
 			game.WaitUntil(() => Game.LevelIndex == 15);
 		}
