@@ -114,16 +114,16 @@ namespace Tests
 			game.Do(() => Game.StartSkipping());
 			// The specimen's hunt finds the guard in its room and kills it.
 			game.WaitUntil(() => !Game.Level.Find<Guard>().Alive);
-			game.When("this is all my fault", "GO");
-			game.WaitUntil(() => Game.Level.Player.X > 2);
-			// STOP holds the player where it stands until the next GO.
+			game.WaitUntil(() => Game.Input.Enabled);
+			// The specimen hunts down through the open X into the agent's way. The agent sets
+			// out, STOP holds it out of that sight while the specimen looks, and it goes on once
+			// the specimen has walked off.
+			game.Do(() => { Game.StopSkipping(); Game.Input.Perform("GO"); });
+			game.At(5, 11);
 			game.Perform("STOP");
-			game.Frames(1);
-			var held = game.Do(() => Game.Level.Player.Pos);
-			game.Frames(3);
-			Assert.NotEqual(new Point2(20, 15), held);
-			Assert.Equal(held, game.Do(() => Game.Level.Player.Pos));
-			game.Perform("GO");
+			game.WaitUntil(() => Game.Level.Specimen.Pos == new Point2(12, 10));
+			Assert.InRange(game.Do(() => Game.Level.Player.X), 5, 6);
+			Meet(new Point2(12, 10), new Point2(4, 7), "GO");
 			game.WaitUntil(() => Game.LevelIndex == 28);
 		}
 
@@ -161,10 +161,24 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 31);
 		}
 
+		[Fact]
+		public void Lab10()
+		{
+			game.Goto("LAB10");
+			game.Do(() => Game.StartSkipping());
+			// Once the pursuer has killed G2, (12,13) is no longer a hunt tile and its hunt goes
+			// round by the corridor and B instead, in sight of terminal 1. The agent goes once the
+			// pursuer is back in its room.
+			game.WaitUntil(() => !Guard.Find("G2").Alive && Game.Input.Enabled);
+			game.Do(() => Game.StopSkipping());
+			game.WaitUntil(() => Game.Level.Specimen.Y == 16);
+			game.PerformWhen(() => Game.Level.Specimen.Pos == new Point2(9, 14), "GO");
+			game.WaitUntil(() => Game.LevelIndex == 32);
+		}
+
 		/// <summary>The levels that need one GO once the player can type.</summary>
 		[Theory]
 		[InlineData("LAB8", 30)]
-		[InlineData("LAB10", 32)]
 		public void GoOnce(string level, int next)
 		{
 			game.Goto(level);
