@@ -54,13 +54,8 @@ namespace Tests
 		[Fact]
 		public void TheHunterCatchesTheSpecimenItSeesAndTheLevelReplaysToItsCheckpoint()
 		{
-			game.Goto("ENG2");
-			game.Do(() => Game.StartSkipping());
-			// The checkpoint is saved only at play speed.
-			game.WaitUntil(() => GameFixture.LogText().Contains("We can't let them catch us."));
-			game.Do(() => Game.StopSkipping());
-			game.WaitUntil(() => Game.AutoSaveID == 1 && Game.Level.Specimen.Questing);
-			var first = game.Do(() => Game.Level);
+			var first = game.ReachCheckpoint("ENG2", "We can't let them catch us.");
+			game.WaitUntil(() => Game.Level.Specimen.Questing);
 			// The hunter comes down its hall toward the crossing as the specimen steps into it.
 			PlayUntil(() => Past(new Point2(9, 10)) == -7);
 			game.Do(() => Game.Input.Perform("PING 1"));

@@ -177,6 +177,19 @@ namespace Tests
 			});
 		}
 
+		/// <summary>Goes to the level at replay speed until the log shows the line, then plays on at
+		/// play speed, the only speed at which a level saves its checkpoint, until the first one is
+		/// saved. Returns that level.</summary>
+		public Level ReachCheckpoint(string level, string line)
+		{
+			Goto(level);
+			Do(() => Game.StartSkipping());
+			WaitUntil(() => LogText().Contains(line));
+			Do(() => Game.StopSkipping());
+			WaitUntil(() => Game.AutoSaveID == 1);
+			return Do(() => Game.Level);
+		}
+
 		/// <summary>Waits until the player stands on the tile.</summary>
 		public void At(int x, int y) => WaitUntil(() => Game.Level.Player.Pos == new Point2(x, y));
 	}

@@ -78,14 +78,8 @@ namespace Tests
 		[Fact]
 		public void GoInTheSpecimensSightKillsAndReplaysToTheCheckpoint()
 		{
-			game.Goto("LAB4");
-			game.Do(() => Game.StartSkipping());
-			// The checkpoint after the talk is saved at play speed only.
-			game.WaitUntil(() => GameFixture.LogText().Contains("they need to hunt"));
-			game.Do(() => Game.StopSkipping());
-			game.WaitUntil(() => Game.AutoSaveID == 1);
+			var first = game.ReachCheckpoint("LAB4", "they need to hunt");
 			game.Perform("OPEN X");
-			var first = game.Do(() => Game.Level);
 			Meet(new Point2(19, 4), new Point2(11, 16), "GO");
 			game.WaitUntil(() => !first.Player.Alive);
 			// The level loads again and its replay stops at the checkpoint, the agent at its start.

@@ -42,13 +42,8 @@ namespace Tests
 		[Fact]
 		public void CameraSendsTheGuardThatCatchesThePlayer()
 		{
-			game.Goto("QUAR1");
-			game.Do(() => Game.StartSkipping());
-			game.WaitUntil(() => GameFixture.LogText().Contains("if it spots me"));
-			// At play speed the level saves its checkpoint once TURN is given.
-			game.Do(() => Game.StopSkipping());
-			game.WaitUntil(() => Game.AutoSaveID == 1);
-			var first = game.Do(() => Game.Level);
+			// The level saves its checkpoint once TURN is given.
+			var first = game.ReachCheckpoint("QUAR1", "if it spots me");
 			// Q still faces the hall: it sees the player come through A and sends the guard.
 			game.Perform("OPEN A");
 			game.WaitUntil(() => !first.Player.Alive);
