@@ -136,8 +136,17 @@ vec4 defaultFrag()
             uint vert = GL.CreateShader(ShaderType.Vertex);
             uint frag = GL.CreateShader(ShaderType.Fragment);
 
-            CompileShader(vert, vertHeader, vertSource);
-            CompileShader(frag, fragHeader, fragSource);
+            try
+            {
+                CompileShader(vert, vertHeader, vertSource);
+                CompileShader(frag, fragHeader, fragSource);
+            }
+            catch
+            {
+                GL.DeleteShader(vert);
+                GL.DeleteShader(frag);
+                throw;
+            }
 
             ID = GL.CreateProgram();
             GL.AttachShader(ID, vert);
@@ -147,8 +156,11 @@ vec4 defaultFrag()
             GL.GetProgram(ID, ProgramParam.LinkStatus, out int success);
             if (success == 0)
             {
-                // On link failure the program and shader objects are not deleted before the throw.
-                throw new Exception(GL.GetProgramInfoLog(ID));
+                var log = GL.GetProgramInfoLog(ID);
+                GL.DeleteProgram(ID);
+                GL.DeleteShader(vert);
+                GL.DeleteShader(frag);
+                throw new Exception(log);
             }
 
             // Shader objects are not needed once the program is linked.

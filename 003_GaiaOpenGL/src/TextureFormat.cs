@@ -10,7 +10,7 @@ public enum TextureFormat : int {
 	Depth16 = 33189,
 	Depth24 = 33190,
 	Depth32 = 33191,
-	Depth32F = 33192,
+	Depth32F = 36012,
 	DepthStencil = 34041,
 	Depth24Stencil8 = 35056,
 	/// <summary>
