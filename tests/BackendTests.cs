@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Gaia.Engine;
 using Gaia.OpenGL;
 using Gaia.SDL2;
@@ -85,6 +86,42 @@ namespace Tests
 				if (At(x, 25).R > 200)
 					white++;
 			Assert.InRange(white, 1, 6);
+		}
+
+		[Fact]
+		public void UserMeshAndCircleOutlineDrawOnceAndTheBaseParamsStay()
+		{
+			Texture target = null, white = null;
+			Mesh quad = null;
+			game.Do(() =>
+			{
+				target = Texture.Create(true, 32, 32);
+				white = Texture.Create(1, 1, new[] { Color4.White });
+				quad = Mesh.Create();
+				var v = new Vertex(0, 0, 255, 0) { Col = new Color4(128, 128, 128, 128) };
+				foreach (var p in new[] { new Vector2(0, 0), new Vector2(8, 0), new Vector2(8, 8), new Vector2(0, 8) })
+				{
+					v.Pos = p;
+					quad.AddVertex(v);
+				}
+				quad.AddIndices(0, 1, 2);
+				quad.AddIndices(0, 2, 3);
+			});
+			game.Render(() =>
+			{
+				Graphics.PushTarget(target);
+				Graphics.Clear(Color4.Black);
+				Assert.Throws<Exception>(Graphics.PopParams);
+				Graphics.DrawMesh(white, quad, Gaia.Engine.PrimitiveType.Triangles);
+				Graphics.DrawCircleOutline(new Vector2(20.5f, 20.5f), 8, Color4.White, 4);
+				Graphics.PopTarget();
+			});
+			Color4[] px = game.Do(() => target.GetPixels());
+			int Lit(int x0, int x1, int y) => Enumerable.Range(x0, x1 - x0 + 1).Count(x => px[(31 - y) * 32 + x].R > 200);
+			// The half-white quad over black was drawn once.
+			Assert.InRange(px[(31 - 4) * 32 + 4].R, 120, 136);
+			// A square of four rim lines: at row 24 its two sides, and no line from the centre.
+			Assert.Equal((true, 0, true), (Lit(15, 17, 24) > 0, Lit(19, 21, 24), Lit(23, 25, 24) > 0));
 		}
 	}
 }

@@ -44,6 +44,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DefaultHandleAndRepeatedInitLeaveEntitiesAlone()
+		{
+			var ctx = new Context(2);
+			// Slot 0 is free, and a default handle names no entity in it.
+			Assert.False(ctx.Exists(default));
+			Assert.Throws<System.Exception>(() => ctx.Destroy(default));
+			var a = ctx.Create();
+			ctx.Add<Pos>(a).X = 1;
+			ctx.Init<Pos>();
+			Assert.Equal(1, ctx.Get<Pos>(a).X);
+		}
+
+		[Fact]
 		public void MaskBitsSpanAllWords()
 		{
 			Mask256 mask = default, query = default;

@@ -95,17 +95,19 @@ namespace Tests
 			packer.Add(3, 3, 1, false);
 			Assert.False(packer.Pack(4, 4, placed));
 			Assert.Empty(placed);
+			// The using block disposes it a second time.
+			packer.Dispose();
 		}
 
 		[Fact]
 		public void AseLoadsFramesTagsAndCels()
 		{
 			byte[] Chunk(ushort type, byte[] data) => Bytes(w => { w.Write(data.Length + 6); w.Write(type); w.Write(data); });
-			byte[] Cel(short x, short y, ushort type, ushort cw, ushort ch, byte[] px) => Chunk(0x2005, Bytes(w =>
+			byte[] Cel(ushort layer, short x, short y, ushort type, byte[] data) => Chunk(0x2005, Bytes(w =>
 			{
-				w.Write((ushort)0); w.Write(x); w.Write(y); w.Write((byte)255); w.Write(type); w.Write(new byte[7]);
-				w.Write(cw); w.Write(ch); w.Write(px);
+				w.Write(layer); w.Write(x); w.Write(y); w.Write((byte)255); w.Write(type); w.Write(new byte[7]); w.Write(data);
 			}));
+			byte[] Image(ushort cw, ushort ch, byte[] px) => Bytes(w => { w.Write(cw); w.Write(ch); w.Write(px); });
 			byte[] Frame(ushort ms, params byte[][] chunks) => Bytes(w =>
 			{
 				w.Write(16 + chunks.Sum(c => c.Length)); w.Write((ushort)0xF1FA); w.Write((ushort)chunks.Length);
@@ -124,13 +126,18 @@ namespace Tests
 			}));
 			var frames = new[]
 			{
-				Frame(100, layer, Cel(1, 0, 0, 1, 2, new byte[] { 255, 0, 0, 255, 0, 255, 0, 255 })),
-				Frame(50, tags, Cel(0, 1, 2, 2, 1, Zlib(new byte[] { 0, 0, 255, 255, 255, 0, 0, 255 }))),
+				Frame(100, layer, layer, Cel(0, 1, 0, 0, Image(1, 2, new byte[] { 255, 0, 0, 255, 0, 255, 0, 255 }))),
+				Frame(50, tags, Cel(0, 0, 1, 2, Image(2, 1, Zlib(new byte[] { 0, 0, 255, 255, 255, 0, 0, 255 })))),
+				// A tilemap cel is skipped whole; a cel one pixel left of the canvas is cut at the frame.
+				Frame(50, Cel(0, 0, 0, 3, new byte[8]), Cel(0, -1, 0, 0, Image(2, 1, new byte[] { 0, 255, 0, 255, 0, 0, 255, 255 })),
+					Cel(1, 2, 1, 0, Image(1, 1, new byte[] { 255, 0, 0, 255 }))),
+				// The second layer's first cel is in frame 2, and frame 3 links to it.
+				Frame(50, Cel(1, 2, 1, 1, BitConverter.GetBytes((ushort)2))),
 			};
 			var file = Bytes(w =>
 			{
 				w.Write(128 + frames.Sum(f => f.Length)); w.Write((ushort)0xA5E0);
-				w.Write((ushort)2); w.Write((ushort)4); w.Write((ushort)2); w.Write((ushort)32);
+				w.Write((ushort)frames.Length); w.Write((ushort)4); w.Write((ushort)2); w.Write((ushort)32);
 				w.Write(new byte[128 - 14]);
 				foreach (var f in frames)
 					w.Write(f);
@@ -140,12 +147,14 @@ namespace Tests
 			var tagList = new List<AseTag>();
 			var delays = new List<int>();
 			Assert.True(Ase.Load(new BinReader(file), sheet, out int fw, out int fh, tagList, delays));
-			Assert.Equal((4, 2, 8, 2), (fw, fh, sheet.Width, sheet.Height));
-			Assert.Equal(new[] { 100, 50 }, delays);
+			Assert.Equal((4, 2, 16, 2), (fw, fh, sheet.Width, sheet.Height));
+			Assert.Equal(new[] { 100, 50, 50, 50 }, delays);
 			var tag = Assert.Single(tagList);
 			Assert.Equal((0, 1, AseLoop.PingPong, "walk"), (tag.From, tag.To, tag.Loop, tag.Name));
 			// Frames sit side by side; the second frame's cel was inflated.
-			Assert.Equal(Bmp(8, 2, O, R, O, O, O, O, O, O, O, G, O, O, B, R, O, O).Pixels, sheet.Pixels);
+			Assert.Equal(Bmp(16, 2,
+				O, R, O, O, O, O, O, O, B, O, O, O, O, O, O, O,
+				O, G, O, O, B, R, O, O, O, O, R, O, O, O, R, O).Pixels, sheet.Pixels);
 		}
 
 		[Fact]
@@ -274,17 +283,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BitmapFontKeepsItsTypeThroughSavedJson()
+		public void SavedFontsLoadBackWithTheirTypeAndWithoutAPath()
 		{
 			game.Do(() =>
 			{
 				var packer = new AtlasPacker();
 				packer.AddFontBitmap("font", new FontSize(new Font(DefaultFontData.GetBytes(), "A"), 16), true, false, 1);
+				// The default font is added with no path.
+				packer.AddFontBitmap(null, new FontSize(new Font(DefaultFontData.GetBytes(), "B"), 16), true, false, 1);
 				Assert.True(packer.Pack(64, true));
 				var atlas = packer.CreateAtlas();
 				var loaded = new Atlas(atlas.Texture);
 				loaded.LoadJson(atlas.SaveJson());
 				Assert.Equal(FontType.Bitmap, loaded.GetFont("font").FontType);
+				Assert.Null(loaded.GetFont(1).Path);
 			});
 		}
 

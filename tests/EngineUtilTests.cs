@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using Gaia.Engine;
 using Xunit;
 
@@ -13,6 +15,34 @@ namespace Tests
 			Rand.SetSeed(42);
 			Assert.Equal(first, new[] { Rand.Int(1000), Rand.Float(-4, 4), Rand.Bool() ? 1f : 0f });
 			Assert.InRange(first[1], -4f, 4f);
+		}
+
+		[Fact]
+		public void StopAllInsideARoutineStopsTheOthersAndKeepsLaterRuns()
+		{
+			var runner = new CoroutineRunner();
+			var steps = new List<string>();
+			IEnumerator Loop(string name)
+			{
+				while (true)
+				{
+					steps.Add(name);
+					yield return null;
+				}
+			}
+			IEnumerator Stopper()
+			{
+				yield return null;
+				runner.StopAll();
+				runner.Run(Loop("after"));
+				yield return 1f;
+				steps.Add("stopper");
+			}
+			runner.Run(Loop("before"));
+			runner.Run(Stopper());
+			runner.Update(0.1f);
+			runner.Update(0.1f);
+			Assert.Equal(new[] { "before", "before", "after", "after", "after" }, steps);
 		}
 
 		[Fact]

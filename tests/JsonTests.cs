@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Text.Json;
 using Gaia.Engine;
 using Xunit;
 
@@ -39,6 +41,36 @@ namespace Tests
 			obj.Set("i", 5);
 			Assert.Equal(4, obj.Count);
 			Assert.Equal("{\n\t\"i\": 5,", obj.Stringify().Replace("\r\n", "\n").Substring(0, 10));
+		}
+
+		[Fact]
+		public void EscapesAndFloatsReadUnderACommaCulture()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var obj = Json.ParseObject("{\"f\": 2.5, \"s\": \"a\\/b\\u00e9\"}");
+				Assert.Equal((2.5f, "a/b\u00e9"), (obj.Get<float>("f"), obj.Get<string>("s")));
+				obj.Set("big", 1e20f);
+				var back = Json.ParseObject(obj.Stringify());
+				Assert.Equal((2.5f, 1e20f), (back.Get<float>("f"), back.Get<float>("big")));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
+		public void ReaderExtensionsMoveTheCallersReaderOn()
+		{
+			var reader = new Utf8JsonReader("{\"a\": []}"u8);
+			reader.ReadStartObject();
+			Assert.Equal("a", reader.ReadPropertyName());
+			reader.ReadStartArray();
+			reader.ReadEndArray();
+			reader.ReadEndObject();
 		}
 
 		[Fact]

@@ -125,9 +125,9 @@ public static class App
 			// calc fps
 			prev = now;
 			now = sw.ElapsedMilliseconds;
-			// If two frames land in the same millisecond this divides by zero, and the double
-			// result cast to int is undefined.
-			FPS = (int)(1000.0 / (now - prev));
+			// Two frames in the same millisecond keep the last FPS.
+			if (now > prev)
+				FPS = (int)(1000.0 / (now - prev));
 			
 			// trigger focus change event
 			if (Focused != platform.Focused)

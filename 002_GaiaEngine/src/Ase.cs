@@ -156,8 +156,8 @@ namespace Gaia.Engine {
 							var cel = new Cel();
 							cel.Frame = frame;
 							cel.FrameX = frame * frameW;
-							cel.X = bin.ReadUShort();
-							cel.Y = bin.ReadUShort();
+							cel.X = bin.ReadShort();
+							cel.Y = bin.ReadShort();
 							cel.Opacity = bin.ReadByte();
 							cel.Link = -1;
 							layer.Cels.Add(cel);
@@ -246,6 +246,7 @@ namespace Gaia.Engine {
 								}
 								default: {
 									Console.WriteLine("\tunknown");
+									bin.SkipBytes(end - bin.Position);
 									break;
 								}
 							}
@@ -346,7 +347,7 @@ namespace Gaia.Engine {
 			foreach (var cel in layer.Cels) {
 				Bitmap pixels;
 				if (cel.Link >= 0)
-					pixels = cel.Link < layer.Cels.Count ? layer.Cels[cel.Link].Pixels : null;
+					pixels = layer.Cels.Find(c => c.Frame == cel.Link)?.Pixels;
 				else
 					pixels = cel.Pixels;
 
@@ -355,7 +356,9 @@ namespace Gaia.Engine {
 					var ty = cel.Y;
 					var tw = pixels.Width;
 					var th = pixels.Height;
-					bmp.CopyPixels(pixels, 0, 0, tw, th, tx, ty, func);
+					// A cel left of the canvas keeps out of the frame before it.
+					var sx = Math.Max(0, -cel.X);
+					bmp.CopyPixels(pixels, sx, 0, tw - sx, th, tx + sx, ty, func);
 				}
 			}
 

@@ -46,7 +46,8 @@ namespace Gaia.Engine {
 			foreach (JsonObject j in json.Get<JsonArray>("fonts").Objects) {
 				var f = new AtlasFont(this, j);
 				this.fonts.Add(f);
-				this.fontLookup.Add(f.Path, f);
+				if (f.Path != null)
+					this.fontLookup.Add(f.Path, f);
 			}
 		}
 

@@ -544,11 +544,11 @@ namespace Gaia.Engine
 
                             // setup kerning
                             var chars = System.Linq.Enumerable.ToArray(fontSize.Font.Chars);
-                            // Each unordered pair is visited once and both orders are set; a
-                            // character paired with itself is never set.
+                            // Each unordered pair is visited once and both orders are set, a
+                            // character paired with itself too.
                             for (int a = 0; a < chars.Length; a++)
                             {
-                                for (int n = a + 1; n < chars.Length; n++)
+                                for (int n = a; n < chars.Length; n++)
                                 {
                                     char c = chars[a];
                                     char d = chars[n];

@@ -60,13 +60,13 @@ public class Context
 		{
 			return false;
 		}
-		// Comparing IDs rejects stale handles whose slot has since been reused.
-		return entities[ent.Index].ID == ent.ID;
+		// Comparing IDs rejects stale handles whose slot has since been reused, and ID 0 a free slot.
+		return ent.ID != 0 && entities[ent.Index].ID == ent.ID;
 	}
 	
 	private void EnsureExists(ref EntityID ent)
 	{
-		if (ent.Index < 0 || ent.Index >= entities.Length || entities[ent.Index].ID != ent.ID)
+		if (ent.ID == 0 || ent.Index < 0 || ent.Index >= entities.Length || entities[ent.Index].ID != ent.ID)
 		{
 			throw new Exception("Entity does not exist.");
 		}
@@ -136,7 +136,8 @@ public class Context
 	public void Init<T>()
 		where T : struct
 	{
-		this.Init(out var info, out T[] arr);
+		if (!componentInfo.ContainsKey(typeof(T)))
+			this.Init(out var info, out T[] arr);
 	}
 	
 	public ref T Add<T>(EntityID ent)

@@ -49,10 +49,17 @@ namespace Gaia.Engine
 			return routine.Stop();
 		}
 
+		/// <summary>
+		/// Nulls every slot as Stop does, so a routine calling this inside Update leaves its
+		/// indices valid.
+		/// </summary>
 		public void StopAll()
 		{
-			running.Clear();
-			delays.Clear();
+			for (int i = 0; i < running.Count; i++)
+			{
+				running[i] = null;
+				delays[i] = 0f;
+			}
 		}
 
 		public bool IsRunning(IEnumerator routine)

@@ -672,9 +672,7 @@ namespace Gaia.Engine
         /// </summary>
         public static void PopParams()
         {
-            // This check allows the last entry to be popped, unlike the other stacks. After that,
-            // Top would throw.
-            if (parameters.Count < 1)
+            if (parameters.Count <= 1)
                 throw new System.Exception("No params to pop.");
             Flush();
             parameters.Pop();
@@ -780,6 +778,8 @@ namespace Gaia.Engine
         {
             SetTexMesh(texture, mesh, primitiveType);
             Flush();
+            // The user mesh is not cleared, so it must not stay current for the next flush.
+            Graphics.mesh = defaultMesh;
         }
 
         /// <summary>
@@ -1204,11 +1204,10 @@ namespace Gaia.Engine
 
             SetVetoMode(PrimitiveType.Lines);
 
-            // The first vertex added here is the center, not a rim point. The line indices start
-            // from it, so the first line runs from the center to the first rim point.
+            // The first vertex is the rim point at angle 0, which the last line closes on.
             int a = mesh.VertexCount;
             int b = a + 1;
-            veto[0].Pos = mat.TransformPoint(pos);
+            veto[0].Pos = mat.TransformPoint(pos.X + radius, pos.Y);
             veto[0].Col = color;
             mesh.AddVertex(ref veto[0]);
             float f = (float)segments;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -83,8 +84,15 @@ namespace Gaia.Engine
 				while (CanRead && char.IsDigit(str[index]))
 					builder.Append(str[index++]);
 
+				if (CanRead && (str[index] == 'E' || str[index] == 'e'))
+				{
+					builder.Append(str[index++]);
+					while (CanRead && (char.IsDigit(str[index]) || str[index] == '+' || str[index] == '-'))
+						builder.Append(str[index++]);
+				}
+
 				intVal = 99;
-				floatVal = float.Parse(builder.ToString());
+				floatVal = float.Parse(builder.ToString(), CultureInfo.InvariantCulture);
 				return true;
 			}
 
@@ -131,6 +139,13 @@ namespace Gaia.Engine
 							break;
 						case '\\':
 							builder.Append('\\');
+							break;
+						case '/':
+							builder.Append('/');
+							break;
+						case 'u':
+							builder.Append((char)int.Parse(str.Substring(index, 4), NumberStyles.HexNumber));
+							index += 4;
 							break;
 						default:
 							throw ReadError("Unexpected escape sequence: \\" + str[index - 1]);
@@ -384,11 +399,11 @@ namespace Gaia.Engine
 
 			else if (val is float)
 			{
-				// ".0" is appended to whole floats, so 3f is written as "3.0" and reads back as a
-				// float rather than an int.
-				var str = val.ToString();
+				// ".0" is added to whole floats, so 3f is written as "3.0" and 1E+20f as "1.0E+20", and
+				// they read back as floats rather than ints.
+				var str = ((float)val).ToString(CultureInfo.InvariantCulture);
 				if (str.IndexOf('.') < 0)
-					str += ".0";
+					str = str.Insert(str.IndexOf('E') < 0 ? str.Length : str.IndexOf('E'), ".0");
 				builder.Append(str);
 			}
 
@@ -551,7 +566,7 @@ namespace Gaia.Engine
 				if (count > values.Length)
 				{
 					// Capacity doubles until it fits: from 4 with a count of 10, it becomes 16.
-					var cap = values.Length;
+					var cap = Math.Max(values.Length, 1);
 					while (count > cap)
 						cap *= 2;
 					Array.Resize(ref values, cap);
@@ -569,7 +584,7 @@ namespace Gaia.Engine
 		public void Add(object val)
 		{
 			if (Count == values.Length)
-				Array.Resize(ref values, Count * 2);
+				Array.Resize(ref values, Math.Max(Count * 2, 4));
 			values[Count++] = val;
 		}
 

@@ -14,11 +14,14 @@ namespace Gaia.Engine {
         }
 
         /// <summary>
-        /// Runs both from Dispose and from the finalizer; only an explicit Dispose suppresses
-        /// finalization, so the native packer is freed once on that path.
+        /// Runs both from Dispose and from the finalizer; the native packer is freed once, and the
+        /// handle is cleared so a second Dispose does nothing.
         /// </summary>
         private void Dispose(bool destructor) {
+            if (packer == IntPtr.Zero)
+                return;
             free_packer(packer);
+            packer = IntPtr.Zero;
             if (!destructor) {
                 GC.SuppressFinalize(this);
             }
