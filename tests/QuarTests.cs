@@ -40,6 +40,48 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ACameraGivenTwoDirectionsTurnsBetweenThem()
+		{
+			game.Goto("QUAR1");
+			var facings = game.Do(() =>
+			{
+				var camera = new Camera();
+				camera.LoadJson(Json.ParseObject("{\"dir1\": \"down\", \"dir2\": \"left\"}"));
+				camera.Turn();
+				var second = camera.Facing;
+				camera.Turn();
+				return new[] { second, camera.Facing };
+			});
+			Assert.Equal(new[] { Point2.Left, Point2.Down }, facings);
+		}
+
+		[Fact]
+		public void ACameraInALevelWithNoPlayerWatchesTheSpecimen()
+		{
+			game.Goto("ENG2");
+			game.Do(() =>
+			{
+				var camera = new Camera { ID = -1, Pos = Game.Level.Specimen.Pos + new Point2(3, 0) };
+				camera.LoadJson(Json.ParseObject("{\"dir1\": \"left\"}"));
+				Game.Level.Add(camera);
+			});
+			game.WaitUntil(() => GameFixture.LogText().Contains("camera detected intruder") && Game.Level.LockedDown);
+		}
+
+		[Fact]
+		public void AGuardThatBeganAsleepGoesBackToItsPostToSleepAgain()
+		{
+			game.Goto("QUAR1");
+			game.Do(() => Game.StartSkipping());
+			game.WaitUntil(() => Game.Level.Find<Guard>().State == GuardState.Sleeping);
+			// Sent to look at camera Q, as a noise there would send it.
+			game.Do(() => Game.Level.Find<Guard>().SetInvestigate(Camera.Find("Q")));
+			game.WaitUntil(() => Game.Level.Find<Guard>().State == GuardState.Investigating);
+			game.WaitUntil(() => Game.Level.Find<Guard>().State == GuardState.Sleeping);
+			Assert.Equal(new Point2(16, 8), game.Do(() => Game.Level.Find<Guard>().Pos));
+		}
+
+		[Fact]
 		public void CameraSendsTheGuardThatCatchesThePlayer()
 		{
 			// The level saves its checkpoint once TURN is given.

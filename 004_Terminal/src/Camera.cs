@@ -39,9 +39,9 @@ namespace Terminal
 
     public override void LoadJson(JsonObject json)
     {
-      Point2 GetDir(string p)
+      Point2 GetDir(string p, string missing = "right")
       {
-        switch (json.Get<string>(p, "right"))
+        switch (json.Get<string>(p, missing))
         {
           case "right": return Point2.Right;
           case "left": return Point2.Left;
@@ -53,11 +53,12 @@ namespace Terminal
 
       base.LoadJson(json);
 
-      // Two directions are always read, defaulting to right when missing.
+      // Two directions are always read, defaulting to right when missing; a missing third or
+      // fourth is none.
       dirs.Add(GetDir("dir1"));
       dirs.Add(GetDir("dir2"));
-      var dir3 = GetDir("dir3");
-      var dir4 = GetDir("dir4");
+      var dir3 = GetDir("dir3", "none");
+      var dir4 = GetDir("dir4", "none");
       if (dir4 != Point2.Zero)
       {
         dirs.Add(dir3);
@@ -90,8 +91,7 @@ namespace Terminal
 
         if (targ.CanBeSeen && vision.Contains(targ.Pos))
         {
-          // Uses Level.Player even when targ is Specimen.
-          Level.Player.StopAll();
+          targ.StopAll();
           Level.LockDown();
           Enable(true);
           Log.Add('!', "WARNING: camera detected intruder", Colors.Camera);

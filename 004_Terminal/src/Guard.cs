@@ -527,7 +527,6 @@ namespace Terminal
             // Walk back to where we were
             if (!startAsleep)
             {
-                startAsleep = false;
                 State = GuardState.Walking;
 
                 if (Pos != startPos)
@@ -565,6 +564,8 @@ namespace Terminal
                 }
             }
 
+            // Only the first sleep of a guard that began asleep skips the walk back.
+            startAsleep = false;
             State = GuardState.Sleeping;
 
             while (!Alerted())
