@@ -30,6 +30,9 @@ namespace Tests
 			game.Goto("LAB2");
 			game.WaitUntil(() => Game.Input.Enabled);
 			game.Perform("SCAN");
+			// The scan starts the cutscene, which the player can't interrupt until the hunt is over.
+			game.WaitUntil(() => GameFixture.LogText().Contains("i just"));
+			Assert.False(game.Do(() => Game.Input.Enabled));
 			game.When("SHIT shit shit", "OPEN X");
 			game.WaitUntil(() => Game.LevelIndex == 24);
 		}
@@ -133,6 +136,9 @@ namespace Tests
 			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 1");
 			game.PerformWhen(() => Game.Level.Specimen.Investigating, "GO");
 			game.WaitUntil(() => Terminal.Terminal.Find("1").Char == Chars.TerminalDestroyed);
+			// Done with the terminal, it hunts again, no longer investigating.
+			game.WaitUntil(() => Game.Level.Specimen.Hunting);
+			Assert.False(game.Do(() => Game.Level.Specimen.Investigating));
 			game.WaitUntil(() => WideDoor.Find("X").Enabled);
 			Meet(new Point2(16, 12), new Point2(8, 17), "NOISE 2");
 			game.PerformWhen(() => Game.Level.Specimen.Investigating, "OPEN C", "OPEN X", "GO");

@@ -43,6 +43,7 @@ namespace Terminal
             // First waits for a scan to appear, then for it to finish.
             yield return WaitFor<Scan>();
             yield return WaitForScan();
+            Input.Disable();
 
             yield return SayDelayed("oh");
             yield return SayDelayed("sorry");

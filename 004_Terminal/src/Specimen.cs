@@ -149,6 +149,7 @@ namespace Terminal {
 						var actor = huntable[i];
 						huntable.Remove(actor);
 						Hunting = false;
+						Investigating = false;
 						StopAll();
 						Run(Sequence(actor));
 						break;
@@ -384,10 +385,10 @@ namespace Terminal {
 				var glyph = View.Tiles[p.X, p.Y].Glyph;
 				if (QuestAroundVision && glyph != null && glyph.Char == Chars.Vision)
 					return 5f;
-				// With a hunter present, the cost drops toward 1 minus distance/100, so paths are
-				// cheaper the farther the hunter is.
+				// With a hunter present, the cost drops toward 1 minus distance/100, so cells are
+				// cheaper the farther they are from the hunter.
 				if (Level.Hunter != null)
-					return 1f - Point2.Distance45(Pos, Level.Hunter.Pos) / 100f;
+					return 1f - Point2.Distance45(p, Level.Hunter.Pos) / 100f;
 				return 0.1f;
 			};
 			Predicate<Point2> blockedByDoor = p => doorLookup.TryGetValue(p, out IOpenable door) && !door.Open;
@@ -593,6 +594,7 @@ namespace Terminal {
 					yield return 0.5f;
 				}
 				ClearEmote();
+				Investigating = false;
 				Hunt();
 			}
 			return true;
