@@ -93,6 +93,7 @@ namespace Tests
 		public void Ware3()
 		{
 			game.Goto("WARE3");
+			var term2 = game.Do(() => Terminal.Terminal.Find("2"));
 			game.Do(() => Game.StartSkipping());
 			// G paces its room, looking down through the lower windows and up through the upper
 			// ones: each GO waits until it has turned away from the corridor the agent takes.
@@ -100,6 +101,8 @@ namespace Tests
 			GoWhen(() => Terminal.Terminal.Find("1").Hacked && !Terminal.Terminal.Find("1").Hacking,
 				13, 11, Point2.Right, Point2.Down);
 			game.WaitUntil(() => Game.LevelIndex == 19);
+			// Hacking terminal 1 is what enables terminal 2.
+			Assert.True(game.Do(() => term2.Enabled && term2.Hacked));
 		}
 
 		[Fact]
@@ -166,6 +169,14 @@ namespace Tests
 			game.WaitUntil(() => Game.Level.LockedDown);
 			Assert.Equal(new Point2(15, 10), game.Do(() => Guard.Find("G").Pos));
 			game.WaitUntil(() => GameFixture.LogText().Contains("tampered tripwire detected"));
+		}
+
+		[Fact]
+		public void ATripsBeamStopsAtTheMapsPerimeter()
+		{
+			// POD1's map is bounded by a perimeter, with no walls round it.
+			game.Goto("POD1");
+			game.Do(() => new Laser { Pos = new Point2(3, 2) }.LoadJson(Json.ParseObject("{\"dir\": \"up\"}")));
 		}
 
 		[Fact]

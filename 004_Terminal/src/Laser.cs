@@ -71,9 +71,8 @@ namespace Terminal
             }
 
             endPos = Pos + Dir;
-            // The beam extends until the first vision-blocking tile, but perimeter tiles never
-            // stop it.
-            while (!Level.BlocksVision(endPos) || Level.IsPerimeter(endPos))
+            // The beam extends until the first vision-blocking tile, the map's perimeter included.
+            while (!Level.BlocksVision(endPos) && !Level.IsPerimeter(endPos))
             {
                 sight.Add(endPos);
                 endPos += Dir;

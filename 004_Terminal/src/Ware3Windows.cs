@@ -42,7 +42,7 @@ namespace Terminal
 
             yield return term1.Hack();
             // term2 starts disabled; hacking term1 is what makes it usable.
-            term1.Enable(true);
+            term2.Enable(true);
 
             yield return player.QuestTo(7, 9);
 
