@@ -66,6 +66,22 @@ namespace Tests
 			game.WaitUntil(() => Game.LevelIndex == 7);
 		}
 
+		/// <summary>A tall or a wide door doesn't close on the player in its last middle cell.</summary>
+		[Theory]
+		[InlineData("F", 0, 1)]
+		[InlineData("Z", 1, 0)]
+		public void ADoorDoesNotCloseOnThePlayer(string door, int dx, int dy)
+		{
+			game.Goto("CORR2");
+			Assert.True(game.Do(() =>
+			{
+				var d = Game.Level.Find<IOpenable>(o => o.Symbol == door);
+				d.SetOpen(true, false);
+				Game.Level.Player.Pos = d.Center + new Point2(dx, dy);
+				return !d.SetOpen(false, true) && d.Open;
+			}));
+		}
+
 		[Fact]
 		public void Corr3()
 		{

@@ -80,8 +80,8 @@ namespace Terminal
         {
             if (Open && !value)
             {
-                // Only rows Y+1 and Y+2 are checked, so an occupant at Y+3 does not block closing.
-                for (int i = 1; i < 3; i++)
+                // The three middle rows, Y+1 to Y+3, must be free.
+                for (int i = 1; i < 4; i++)
                 {
                     if (Level.IsSolid(X, Y + i)) return false;
                 }

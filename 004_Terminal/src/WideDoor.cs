@@ -77,9 +77,8 @@ namespace Terminal
         {
             if (Open && !value)
             {
-                // Only columns X+1 and X+2 are checked, so an occupant at X+3 does not block
-                // closing.
-                for (int i = 1; i < 3; i++)
+                // The three middle columns, X+1 to X+3, must be free.
+                for (int i = 1; i < 4; i++)
                 {
                     if (Level.IsSolid(X + i, Y)) return false;
                 }
