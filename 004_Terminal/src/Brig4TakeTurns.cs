@@ -56,15 +56,15 @@ namespace Terminal
 			// Get that terminal
 			yield return player.QuestTo(7, 9, 11, 9, 12, 7);
 
-			// Open door X
+			// Close door X behind the player
 			doorX.SetOpen(false, false);
 			yield return player.RunTo(13, 7);
 			AutoSave();
 
 			// Finish the level
 			yield return player.QuestTo(17, 6);
-			// The exit door opens only after the last quest point is reached, and the one-second
-			// pause lets it show before the fax runs.
+			// Door C closes behind the player once the last quest point is reached, and the
+			// one-second pause lets it show before the fax runs.
 			doorC.SetOpen(false, false);
 			yield return 1f;
 

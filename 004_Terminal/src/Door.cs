@@ -109,8 +109,8 @@ namespace Terminal
 
     public override void RenderToView()
     {
-      // A disabled door is drawn in wall colour.
-      Color = Enabled ? Colors.Door : Colors.Wall;
+      // A disabled door is drawn in wall colour, a vent in its own.
+      Color = Enabled ? (Vent ? Colors.Vent : Colors.Door) : Colors.Wall;
       base.RenderToView();
     }
   }

@@ -9,8 +9,8 @@ namespace Terminal {
 			bool pinged = false;
 			// "FAX" is reserved and addresses only the first enabled Elevator, not terminals.
 			if(param == "FAX") {
-				var fax = Level.Find<Elevator>();
-				if(fax != null && fax.Enabled) {
+				var fax = Level.Find<Elevator>(e => e.Enabled);
+				if(fax != null) {
 					fax.Ping();
 					pinged = true;
 				}
