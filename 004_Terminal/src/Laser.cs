@@ -71,8 +71,8 @@ namespace Terminal
             }
 
             endPos = Pos + Dir;
-            // The beam extends until the first vision-blocking tile, the map's perimeter included.
-            while (!Level.BlocksVision(endPos) && !Level.IsPerimeter(endPos))
+            // The beam extends until the first vision-blocking tile; perimeter tiles block vision.
+            while (!Level.BlocksVision(endPos))
             {
                 sight.Add(endPos);
                 endPos += Dir;
