@@ -16,7 +16,7 @@ namespace PackAtlas
 	{
 		static void Main(string[] args)
 		{
-			string folder = args.Length > 0 ? args[0] : "004_Terminal/Assets/Atlases";
+			string folder = args.Length > 0 ? args[0] : "Terminal/Assets/Atlases";
 			App.OnInit += () =>
 			{
 				// Packing makes a texture, so it runs once the window and GL are up.
