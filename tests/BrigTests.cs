@@ -211,7 +211,7 @@ namespace Tests
 			game.Goto("BRIG2");
 			string dir = AppContext.BaseDirectory;
 			string project = Path.GetFullPath(Path.Combine(dir, "../../.."));
-			string dll = Path.Combine(project, "../001_TerminalMac", Path.GetRelativePath(project, dir), "TerminalMac.dll");
+			string dll = Path.Combine(project, "../Terminal.Mac", Path.GetRelativePath(project, dir), "TerminalMac.dll");
 			var start = new ProcessStartInfo("dotnet", dll);
 			string data = Directory.CreateTempSubdirectory("terminal-quit-").FullName;
 			start.Environment["XDG_DATA_HOME"] = data;
