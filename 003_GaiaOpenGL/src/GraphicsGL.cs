@@ -222,7 +222,7 @@ namespace Gaia.OpenGL
             if (this.mesh != m)
             {
                 this.mesh = m;
-                GL.BindVertexArray(m.Vbo);
+                GL.BindVertexArray(m.Vao);
                 GL.BindBuffer(BufferTarget.Array, m.VertexBuffer);
                 GL.BindBuffer(BufferTarget.ElementArray, m.IndexBuffer);
             }

@@ -9,7 +9,7 @@ namespace Gaia.OpenGL
     /// </summary>
     public class MeshGL : Mesh
     {
-        public uint Vbo { get; private set; }
+        public uint Vao { get; private set; }
         public uint VertexBuffer { get; private set; }
         public uint IndexBuffer { get; private set; }
 
@@ -41,11 +41,11 @@ namespace Gaia.OpenGL
         /// </summary>
         protected override void Init()
         {
-            Vbo = GL.GenVertexArray();
+            Vao = GL.GenVertexArray();
             VertexBuffer = GL.GenBuffer();
             IndexBuffer = GL.GenBuffer();
 
-            GL.BindVertexArray(Vbo);
+            GL.BindVertexArray(Vao);
             GL.BindBuffer(BufferTarget.Array, VertexBuffer);
             GL.BindBuffer(BufferTarget.ElementArray, IndexBuffer);
 
@@ -81,11 +81,11 @@ namespace Gaia.OpenGL
 
         protected override void Dispose(bool destructor)
         {
-            GL.DeleteVertexArray(Vbo);
+            GL.DeleteVertexArray(Vao);
             GL.DeleteBuffer(VertexBuffer);
             GL.DeleteBuffer(IndexBuffer);
             // Zeroed after deletion so the handles no longer name the deleted GL objects.
-            Vbo = 0;
+            Vao = 0;
             VertexBuffer = 0;
             IndexBuffer = 0;
         }
