@@ -14,7 +14,7 @@ namespace Gaia.OpenGL
         DstAlpha = 0x0304,
         OneMinusDstAlpha = 0x0305,
         DstColor = 0x0306,
-        OneMinusDstcolor = 0x0307,
+        OneMinusDstColor = 0x0307,
         SrcAlphaSaturate = 0x0308,
         ConstantColor = 0x8001,
         OneMinusConstantColor = 0x8002,
