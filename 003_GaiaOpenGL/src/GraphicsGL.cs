@@ -195,10 +195,9 @@ namespace Gaia.OpenGL
                     this.clipRect = clipRect;
                     if (this.target != null)
                     {
-                        var ir = clipRect;
                         // GL puts the scissor origin at the bottom-left. On a 100 high target, a
                         // rect with Y 10 and H 20 has MaxY 30 and gets origin 70.
-                        GL.Scissor(ir.X, this.target.Height - ir.MaxY, ir.W, ir.H);
+                        GL.Scissor(clipRect.X, this.target.Height - clipRect.MaxY, clipRect.W, clipRect.H);
                     }
                     else
                     {
