@@ -65,20 +65,20 @@ namespace Gaia.SDL2
 		/// </summary>
 		internal void Handle(ref SDL_Event e)
 		{
-			int b = e.button.button - 1;
+			int button = e.button.button - 1;
 			switch (e.type)
 			{
 				case SDL_EventType.SDL_MOUSEBUTTONDOWN:
-					if (b < 3)
+					if (button < 3)
 					{
-						down[b] = pressed[b] = true;
+						down[button] = pressed[button] = true;
 					}
 					break;
 				case SDL_EventType.SDL_MOUSEBUTTONUP:
-					if (b < 3)
+					if (button < 3)
 					{
-						down[b] = false;
-						released[b] = true;
+						down[button] = false;
+						released[button] = true;
 					}
 					break;
 				case SDL_EventType.SDL_MOUSEWHEEL:
