@@ -41,7 +41,7 @@ namespace Gaia.OpenGL
 
         public override void FrameStart()
         {
-            // Clears the slot table and every unit so textures bound in the last frame are not
+            // Clears the slot table and its 32 units so textures bound in the last frame are not
             // reused on stale assumptions.
             TextureBindings.UnbindAll();
         }
