@@ -41,7 +41,7 @@ namespace Gaia.OpenGL
 
         public override void FrameStart()
         {
-            // Clears the slot table and every unit so textures bound in the last frame are not
+            // Clears the slot table and its 32 units so textures bound in the last frame are not
             // reused on stale assumptions.
             TextureBindings.UnbindAll();
         }
@@ -195,10 +195,9 @@ namespace Gaia.OpenGL
                     this.clipRect = clipRect;
                     if (this.target != null)
                     {
-                        var ir = clipRect;
                         // GL puts the scissor origin at the bottom-left. On a 100 high target, a
                         // rect with Y 10 and H 20 has MaxY 30 and gets origin 70.
-                        GL.Scissor(ir.X, this.target.Height - ir.MaxY, ir.W, ir.H);
+                        GL.Scissor(clipRect.X, this.target.Height - clipRect.MaxY, clipRect.W, clipRect.H);
                     }
                     else
                     {
@@ -222,7 +221,7 @@ namespace Gaia.OpenGL
             if (this.mesh != m)
             {
                 this.mesh = m;
-                GL.BindVertexArray(m.Vbo);
+                GL.BindVertexArray(m.Vao);
                 GL.BindBuffer(BufferTarget.Array, m.VertexBuffer);
                 GL.BindBuffer(BufferTarget.ElementArray, m.IndexBuffer);
             }
