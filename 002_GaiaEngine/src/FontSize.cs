@@ -93,8 +93,3 @@ namespace Gaia.Engine
 		}
 	}
 }
-
-namespace Gaia.Engine.Msdf
-{
-	// Named by Graphics.cs; the distance fields come from stb_truetype in FontSize.
-}

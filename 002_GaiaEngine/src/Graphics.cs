@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Gaia.Engine.Msdf;
 
 namespace Gaia.Engine
 {
