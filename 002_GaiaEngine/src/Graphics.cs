@@ -139,9 +139,9 @@ namespace Gaia.Engine
             // is thrown and no default font is stored.
             if (!packer.Pack(4096, true))
                 throw new System.Exception("Failed to pack default font.");
-            Atlas tmp_Default_atlas = packer.CreateAtlas();
-            tmp_Default_atlas.Texture.SetSmooth(true, true);
-            defaultFont = tmp_Default_atlas.GetFont(0);
+            Atlas atlas = packer.CreateAtlas();
+            atlas.Texture.SetSmooth(true, true);
+            defaultFont = atlas.GetFont(0);
 
             return defaultFont;
         }
