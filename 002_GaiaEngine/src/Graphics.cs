@@ -1083,14 +1083,14 @@ namespace Gaia.Engine
             SetVetoMode(PrimitiveType.Lines);
 
             veto[0].Col = color;
-            float f = (float)segments;
+            float f = segments;
             // Each segment emits its start vertex. The index after it refers to the next vertex
             // added, either the following sample or the final endpoint added after the loop. This
             // gives segments line pairs over segments + 1 vertices.
             for (int i = 0; i < segments; i++)
             {
                 mesh.AddIndex(mesh.VertexCount);
-                veto[0].Pos = mat.TransformPoint(Vector2.Bezier(a, b, c, (float)i / f));
+                veto[0].Pos = mat.TransformPoint(Vector2.Bezier(a, b, c, i / f));
                 mesh.AddVertex(ref veto[0]);
                 mesh.AddIndex(mesh.VertexCount);
             }
@@ -1103,11 +1103,11 @@ namespace Gaia.Engine
             SetVetoMode(PrimitiveType.Lines);
 
             veto[0].Col = color;
-            float f = (float)segments;
+            float f = segments;
             for (int i = 0; i < segments; i++)
             {
                 mesh.AddIndex(mesh.VertexCount);
-                veto[0].Pos = mat.TransformPoint(Vector2.Bezier(a, b, c, d, (float)i / f));
+                veto[0].Pos = mat.TransformPoint(Vector2.Bezier(a, b, c, d, i / f));
                 mesh.AddVertex(ref veto[0]);
                 mesh.AddIndex(mesh.VertexCount);
             }
@@ -1185,12 +1185,12 @@ namespace Gaia.Engine
             mesh.AddVertex(ref veto[0]);
             veto[0].Pos = mat.TransformPoint(pos.X + radius, pos.Y);
             mesh.AddVertex(ref veto[0]);
-            float f = (float)segments;
+            float f = segments;
             for (int i = 1; i <= segments; i++)
             {
                 // 6.2831855 is 2π as a float. For example, with 4 segments, the angles are π/2, π,
                 // 3π/2 and 2π.
-                var ang = ((float)i / f) * 6.2831855f;
+                var ang = (i / f) * 6.2831855f;
                 veto[0].Pos = mat.TransformPoint(pos.X + Calc.Cos(ang) * radius, pos.Y + Calc.Sin(ang) * radius);
                 mesh.AddVertex(ref veto[0]);
                 mesh.AddIndices(center, a++, b++);
@@ -1209,10 +1209,10 @@ namespace Gaia.Engine
             veto[0].Pos = mat.TransformPoint(pos.X + radius, pos.Y);
             veto[0].Col = color;
             mesh.AddVertex(ref veto[0]);
-            float f = (float)segments;
+            float f = segments;
             for (int i = 1; i <= segments; i++)
             {
-                var ang = ((float)i / f) * 6.2831855f;
+                var ang = (i / f) * 6.2831855f;
                 veto[0].Pos = mat.TransformPoint(pos.X + Calc.Cos(ang) * radius, pos.Y + Calc.Sin(ang) * radius);
                 mesh.AddVertex(ref veto[0]);
                 mesh.AddIndices(a++, b++);
