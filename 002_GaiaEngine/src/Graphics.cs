@@ -443,16 +443,16 @@ namespace Gaia.Engine
         }
 
         /// <summary>
-        /// Pushes a copy of the current Target to be used. Drawing with the Gfx library will now target that pushed target.
+        /// Pushes a copy of the current Target to be used. Drawing with Graphics will now target that pushed target.
         /// </summary>
         public static void PushTarget() => targets.Push(ref targets.Top);
 
         /// <summary>
-        /// Pushes a target to be used. Drawing with the Gfx library will now target that pushed target.
+        /// Pushes a target to be used. Drawing with Graphics will now target that pushed target.
         /// Params can be used on a target exactly the same as a shader, using the builtin param 'Texture'.
-        /// A target can be used whenever a Texture is needed - for both Gfx or inside Shaders.
+        /// A target can be used whenever a Texture is needed - for both Graphics or inside Shaders.
         /// </summary>
-        /// <param name="target">Target to push, must be a rendertarget, see Texture.Create(w, h, true).</param>
+        /// <param name="target">Target to push, must be a rendertarget, see Texture.Create(true, w, h).</param>
         public static void PushTarget(Texture target)
         {
             if (target != targets.Top)
@@ -464,7 +464,7 @@ namespace Gaia.Engine
         }
 
         /// <summary>
-        /// Pops the current target, returning Gfx back to the last pushed target. The last target cannot be popped.
+        /// Pops the current target, returning Graphics back to the last pushed target. The last target cannot be popped.
         /// </summary>
         public static void PopTarget()
         {
@@ -478,12 +478,12 @@ namespace Gaia.Engine
         }
 
         /// <summary>
-        /// Pushes a copy of the current Shader to be used. Drawing with the Gfx library will now use that pushed shader.
+        /// Pushes a copy of the current Shader to be used. Drawing with Graphics will now use that pushed shader.
         /// </summary>
         public static void PushShader() => shaders.Push(shaders.Top);
 
         /// <summary>
-        /// Pushes a shader to be used. Drawing with the Gfx library will now use that pushed shader.
+        /// Pushes a shader to be used. Drawing with Graphics will now use that pushed shader.
         /// </summary>
         /// <param name="shader">The shader to use.</param>
         public static void PushShader(Shader shader)
@@ -518,12 +518,12 @@ namespace Gaia.Engine
         }
 
         /// <summary>
-        /// Pushes a copy of the current Blend mode to be used. Drawing with the Gfx library will now use that pushed blend mode.
+        /// Pushes a copy of the current Blend mode to be used. Drawing with Graphics will now use that pushed blend mode.
         /// </summary>
         public static void PushBlendMode() => blends.Push(ref blends.Top);
 
         /// <summary>
-        /// Pushes a blend to be used. Drawing with the Gfx library will now use that pushed blend mode.
+        /// Pushes a blend to be used. Drawing with Graphics will now use that pushed blend mode.
         /// </summary>
         /// <param name="blend">The blend mode to use.</param>
         public static void PushBlendMode(BlendMode blend)
@@ -544,7 +544,7 @@ namespace Gaia.Engine
         }
 
         /// <summary>
-        /// Pushes a copy of the current Clip state. Drawing with the Gfx library within this pushed state will now apply clipping based on the current clip rect.
+        /// Pushes a copy of the current Clip state. Drawing with Graphics within this pushed state will now apply clipping based on the current clip rect.
         /// </summary>
         public static void PushClip() => clips.Push(clips.Top);
 
@@ -571,12 +571,12 @@ namespace Gaia.Engine
         public static void SetClipRect(RectangleI rect) => SetClipRect(ref rect);
 
         /// <summary>
-        /// Pushes a copy of the current cliprect to be used. Drawing with the Gfx library within the pushed cliprect will now be clipped.
+        /// Pushes a copy of the current cliprect to be used. Drawing with Graphics within the pushed cliprect will now be clipped.
         /// </summary>
         public static void PushClipRect() => clipRects.Push(ref clipRects.Top);
 
         /// <summary>
-        /// Pushes a cliprect to be used. Drawing with the Gfx library within the pushed cliprect will now be clipped.
+        /// Pushes a cliprect to be used. Drawing with Graphics within the pushed cliprect will now be clipped.
         /// </summary>
         /// <param name="rect">To clip to.</param>
         public static void PushClipRect(ref RectangleI rect)
@@ -589,7 +589,7 @@ namespace Gaia.Engine
 
 
         /// <summary>
-        /// Pops the current clip rect, returning Gfx back to the last pushed cliprect. The last cliprect cannot be popped.
+        /// Pops the current clip rect, returning Graphics back to the last pushed cliprect. The last cliprect cannot be popped.
         /// If clipping is not enabled, clip rects will be ignored.
         /// </summary>
         public static void PopClipRect()
@@ -602,12 +602,12 @@ namespace Gaia.Engine
         public static void SetCamera(Matrix4x4 camera) => SetCamera(ref camera);
 
         /// <summary>
-        /// Pushes a copy of the current camera to be used. Drawing with the Gfx library within this pushed camera will now be transformed.
+        /// Pushes a copy of the current camera to be used. Drawing with Graphics within this pushed camera will now be transformed.
         /// </summary>
         public static void PushCamera() => cameras.Push(ref cameras.Top);
 
         /// <summary>
-        /// Pushes a camera matrix to be used. Drawing with the Gfx library within the pushed camera matrix will now be transformed.
+        /// Pushes a camera matrix to be used. Drawing with Graphics within the pushed camera matrix will now be transformed.
         /// </summary>
         /// <param name="camera">Camera matrix.</param>
         public static void PushCamera(ref Matrix4x4 camera)
@@ -636,12 +636,12 @@ namespace Gaia.Engine
         }
 
         /// <summary>
-        /// Pushes a copy of the current transformation matrix to be used. Drawing with the Gfx library within this pushed matrix will now be transformed.
+        /// Pushes a copy of the current transformation matrix to be used. Drawing with Graphics within this pushed matrix will now be transformed.
         /// </summary>
         public static void PushTransform() => transforms.Push(ref transforms.Top);
 
         /// <summary>
-        /// Pushes a transformation matrix to be used. Drawing with the Gfx library within the pushed transformation matrix will now be transformed.
+        /// Pushes a transformation matrix to be used. Drawing with Graphics within the pushed transformation matrix will now be transformed.
         /// </summary>
         /// <param name="transform">Transformation matrix.</param>
         public static void PushTransform(ref Matrix3x2 transform)
