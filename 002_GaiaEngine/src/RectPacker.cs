@@ -56,8 +56,8 @@ namespace Gaia.Engine {
                 // The callback delegate lives only for this call; this holds because packer_each
                 // is expected to invoke it synchronously and not store it. A later id overwrites
                 // an earlier entry with the same id.
-                packer_each(packer, (id, x, y, a, c) => {
-                    packed[id] = new RectangleI(x, y, a, c);
+                packer_each(packer, (id, x, y, width, height) => {
+                    packed[id] = new RectangleI(x, y, width, height);
                 });
             }
             return success;
