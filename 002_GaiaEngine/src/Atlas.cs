@@ -259,8 +259,8 @@ namespace Gaia.Engine {
 			KernPair pair;
 			pair.Left = leftChar;
 			pair.Right = rightChar;
-			this.kerning.TryGetValue(pair, out var kerning2);
-			return kerning2;
+			this.kerning.TryGetValue(pair, out var amount);
+			return amount;
 		}
 
 		public AtlasGlyph GetGlyph(char chr) {
