@@ -75,13 +75,13 @@ namespace Gaia.Engine
             // see if another item shares the same hash
             if (hashed.TryGetValue(hash, out int same))
             {
-                var i = items[same];
+                var other = items[same];
 
                 // if it matches the rect AND the data dimensions, it is a copy
-                if (item.Type == i.Type &&
-                    item.CanRotate == i.CanRotate &&
-                    item.Padding == i.Padding &&
-                    item.Bitmap.RectEquals(ref item.Rect, i.Bitmap, ref i.Rect))
+                if (item.Type == other.Type &&
+                    item.CanRotate == other.CanRotate &&
+                    item.Padding == other.Padding &&
+                    item.Bitmap.RectEquals(ref item.Rect, other.Bitmap, ref other.Rect))
                 {
                     // same always points at a non-copy item, since only non-copies are recorded in
                     // hashed, so a copy never points at another copy.
