@@ -548,13 +548,13 @@ namespace Gaia.Engine
                             // character paired with itself too.
                             for (int a = 0; a < chars.Length; a++)
                             {
-                                for (int n = a; n < chars.Length; n++)
+                                for (int b = a; b < chars.Length; b++)
                                 {
-                                    char c = chars[a];
-                                    char d = chars[n];
+                                    char left = chars[a];
+                                    char right = chars[b];
 
-                                    font.SetKerning(c, d, fontSize.GetKerning(c, d));
-                                    font.SetKerning(d, c, fontSize.GetKerning(d, c));
+                                    font.SetKerning(left, right, fontSize.GetKerning(left, right));
+                                    font.SetKerning(right, left, fontSize.GetKerning(right, left));
                                 }
                             }
                         }
