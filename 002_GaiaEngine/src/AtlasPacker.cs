@@ -438,8 +438,8 @@ namespace Gaia.Engine
             // move the packed items into the bitmap
             bitmap = new Bitmap(PackedW, PackedH);
             // Scratch bitmaps reused for every rotated item.
-            var tmpA = new Bitmap(1, 1);
-            var tmpB = new Bitmap(1, 1);
+            var cropped = new Bitmap(1, 1);
+            var turned = new Bitmap(1, 1);
             atlas = new Atlas(Texture.Create(false, PackedW, PackedH));
             bool needsSmoothing = false;
 
@@ -462,10 +462,10 @@ namespace Gaia.Engine
                     if (rotated)
                     {
                         // need to re-rotate
-                        tmpA.Resize(item.Rect.W, item.Rect.H);
-                        tmpA.CopyPixels(item.Bitmap, item.Rect, Point2.Zero);
-                        tmpA.RotateRight(tmpB);
-                        bitmap.CopyPixels(tmpB, rect.TopLeft);
+                        cropped.Resize(item.Rect.W, item.Rect.H);
+                        cropped.CopyPixels(item.Bitmap, item.Rect, Point2.Zero);
+                        cropped.RotateRight(turned);
+                        bitmap.CopyPixels(turned, rect.TopLeft);
                     }
                     else
                     {
