@@ -35,7 +35,7 @@ namespace Gaia.Engine
     }
 
     /// <summary>
-    /// A font to pack, with how many glyphs Range covers.
+    /// A font to pack; Range is the distance-field range in pixels, 0 for a bitmap font.
     /// </summary>
     internal struct PackFont
     {
