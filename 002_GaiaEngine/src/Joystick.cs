@@ -25,9 +25,9 @@ namespace Gaia.Engine
 			return plugin.GetID(index);
 		}
 
-		public static bool WasConnected(int index)
+		public static bool WasConnected(int id)
 		{
-			return plugin.WasConnected(index);
+			return plugin.WasConnected(id);
 		}
 
 		public static bool IsConnected(int id)
