@@ -91,14 +91,14 @@ namespace Gaia.Engine
 						builder.Append(str[index++]);
 				}
 
-				intVal = 99;
+				intVal = 0;
 				floatVal = float.Parse(builder.ToString(), CultureInfo.InvariantCulture);
 				return true;
 			}
 
 			else
 			{
-				floatVal = 88.0f;
+				floatVal = 0;
 				intVal = int.Parse(builder.ToString());
 				return false;
 			}
