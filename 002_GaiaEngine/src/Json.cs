@@ -13,8 +13,8 @@ namespace Gaia.Engine
 	/// Json objects are read into JsonObject and JsonArray instances.
 	/// Values can be accessed on these using the typical . and [] notation
 	/// For example rootObject.Get<JsonArray>("someArray")[0].Get<JsonObject>("name").Get<string>("value");
-	/// If you'd rather just conver the json to native C# classes
-	/// please use a serializer like NewtonSoft.Json.
+	/// If you'd rather just convert the json to native C# classes
+	/// please use a serializer like Newtonsoft.Json.
 	/// </summary>
 	public static class Json
 	{
