@@ -142,14 +142,14 @@ namespace Gaia.Engine
 				throw new Exception("Value and probability lists do not match in length.");
 			
 			// calc total probability
-			float value = 0;
+			float total = 0;
 			for (int i = 0; i < probabilities.Count; i++)
 			{
-				value += probabilities[i];
+				total += probabilities[i];
 			}
 			
 			// random value within [0, sum)
-			float s = Rand.Float(value);
+			float s = Rand.Float(total);
 			for (int i = 0; i < values.Count; i++)
 			{
 				s -= probabilities[i];
@@ -169,14 +169,14 @@ namespace Gaia.Engine
 		public static T Choose<T>(this IList<T> values, Func<T, float> getProbability)
 		{
 			// calc total probability
-			float value = 0;
+			float total = 0;
 			for (int i = 0; i < values.Count; i++)
 			{
-				value += getProbability(values[i]);
+				total += getProbability(values[i]);
 			}
 			
 			// random value within [0, sum)
-			float s = Rand.Float(value);
+			float s = Rand.Float(total);
 			for (int i = 0; i < values.Count; i++)
 			{
 				s -= getProbability(values[i]);
