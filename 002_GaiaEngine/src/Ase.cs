@@ -207,13 +207,13 @@ namespace Gaia.Engine {
 									cel.Pixels = new Bitmap(w, h);
 									var px = cel.Pixels.Pixels;
 									var len = w * h;
-									var n = end - bin.Position;
+									var compressedSize = end - bin.Position;
 									var k = 0;
 									Console.WriteLine("\tcompressed: " + w + "," + h);
 
 									if (colorDepth == 32) {
 										var data = new byte[len * 4];
-										bin.Inflate(n, data, data.Length);
+										bin.Inflate(compressedSize, data, data.Length);
 
 										for (var i2 = 0; i2 < len; i2++) {
 											px[i2].R = data[k++];
@@ -223,7 +223,7 @@ namespace Gaia.Engine {
 										}
 									} else if (colorDepth == 16) {
 										var data = new byte[len * 2];
-										bin.Inflate(n, data, data.Length);
+										bin.Inflate(compressedSize, data, data.Length);
 
 										for (var i2 = 0; i2 < len; i2++) {
 											px[i2].R = data[k++];
@@ -233,7 +233,7 @@ namespace Gaia.Engine {
 										}
 									} else if (colorDepth == 8) {
 										var data = new byte[len];
-										bin.Inflate(n, data, data.Length);
+										bin.Inflate(compressedSize, data, data.Length);
 
 										for (var i2 = 0; i2 < len; i2++) {
 											var c = data[k++];
@@ -258,10 +258,10 @@ namespace Gaia.Engine {
 						case ChunkType.Mask: bin.SkipBytes(chunkSize); break;
 						case ChunkType.Path: bin.SkipBytes(chunkSize); break;
 						case ChunkType.FrameTags: {
-							var num = bin.ReadWord();
+							var tagCount = bin.ReadWord();
 							bin.SkipBytes(8);
 
-							for (var j = 0; j < num; j++) {
+							for (var j = 0; j < tagCount; j++) {
 								var tag = new AseTag();
 								tag.From = bin.ReadWord();
 								tag.To = bin.ReadWord();
