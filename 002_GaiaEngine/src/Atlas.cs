@@ -32,9 +32,9 @@ namespace Gaia.Engine {
 
 		public void LoadJson(JsonObject json) {
 			foreach (JsonObject j in json.Get<JsonArray>("images").Objects) {
-				var i = new AtlasImage(this, j);
-				this.images.Add(i);
-				this.imageLookup.Add(i.Path, i);
+				var image = new AtlasImage(this, j);
+				this.images.Add(image);
+				this.imageLookup.Add(image.Path, image);
 			}
 
 			foreach (JsonObject j in json.Get<JsonArray>("tilesets").Objects) {
