@@ -32,9 +32,9 @@ namespace Gaia.Engine {
 
 		public void LoadJson(JsonObject json) {
 			foreach (JsonObject j in json.Get<JsonArray>("images").Objects) {
-				var i = new AtlasImage(this, j);
-				this.images.Add(i);
-				this.imageLookup.Add(i.Path, i);
+				var image = new AtlasImage(this, j);
+				this.images.Add(image);
+				this.imageLookup.Add(image.Path, image);
 			}
 
 			foreach (JsonObject j in json.Get<JsonArray>("tilesets").Objects) {
@@ -259,8 +259,8 @@ namespace Gaia.Engine {
 			KernPair pair;
 			pair.Left = leftChar;
 			pair.Right = rightChar;
-			this.kerning.TryGetValue(pair, out var kerning2);
-			return kerning2;
+			this.kerning.TryGetValue(pair, out var amount);
+			return amount;
 		}
 
 		public AtlasGlyph GetGlyph(char chr) {

@@ -75,13 +75,13 @@ namespace Gaia.Engine
             // see if another item shares the same hash
             if (hashed.TryGetValue(hash, out int same))
             {
-                var i = items[same];
+                var other = items[same];
 
                 // if it matches the rect AND the data dimensions, it is a copy
-                if (item.Type == i.Type &&
-                    item.CanRotate == i.CanRotate &&
-                    item.Padding == i.Padding &&
-                    item.Bitmap.RectEquals(ref item.Rect, i.Bitmap, ref i.Rect))
+                if (item.Type == other.Type &&
+                    item.CanRotate == other.CanRotate &&
+                    item.Padding == other.Padding &&
+                    item.Bitmap.RectEquals(ref item.Rect, other.Bitmap, ref other.Rect))
                 {
                     // same always points at a non-copy item, since only non-copies are recorded in
                     // hashed, so a copy never points at another copy.
@@ -438,8 +438,8 @@ namespace Gaia.Engine
             // move the packed items into the bitmap
             bitmap = new Bitmap(PackedW, PackedH);
             // Scratch bitmaps reused for every rotated item.
-            var tmpA = new Bitmap(1, 1);
-            var tmpB = new Bitmap(1, 1);
+            var cropped = new Bitmap(1, 1);
+            var turned = new Bitmap(1, 1);
             atlas = new Atlas(Texture.Create(false, PackedW, PackedH));
             bool needsSmoothing = false;
 
@@ -462,10 +462,10 @@ namespace Gaia.Engine
                     if (rotated)
                     {
                         // need to re-rotate
-                        tmpA.Resize(item.Rect.W, item.Rect.H);
-                        tmpA.CopyPixels(item.Bitmap, item.Rect, Point2.Zero);
-                        tmpA.RotateRight(tmpB);
-                        bitmap.CopyPixels(tmpB, rect.TopLeft);
+                        cropped.Resize(item.Rect.W, item.Rect.H);
+                        cropped.CopyPixels(item.Bitmap, item.Rect, Point2.Zero);
+                        cropped.RotateRight(turned);
+                        bitmap.CopyPixels(turned, rect.TopLeft);
                     }
                     else
                     {
@@ -548,13 +548,13 @@ namespace Gaia.Engine
                             // character paired with itself too.
                             for (int a = 0; a < chars.Length; a++)
                             {
-                                for (int n = a; n < chars.Length; n++)
+                                for (int b = a; b < chars.Length; b++)
                                 {
-                                    char c = chars[a];
-                                    char d = chars[n];
+                                    char left = chars[a];
+                                    char right = chars[b];
 
-                                    font.SetKerning(c, d, fontSize.GetKerning(c, d));
-                                    font.SetKerning(d, c, fontSize.GetKerning(d, c));
+                                    font.SetKerning(left, right, fontSize.GetKerning(left, right));
+                                    font.SetKerning(right, left, fontSize.GetKerning(right, left));
                                 }
                             }
                         }
