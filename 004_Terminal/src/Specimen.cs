@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Gaia.Engine;
-using Gaia.SDL2;
 
 namespace Terminal {
 	/// <summary>
