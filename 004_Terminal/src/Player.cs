@@ -14,10 +14,10 @@ namespace Terminal
 				WalkSpeed = 2f,
 				DefaultRunSpeed = 3.5f,
 				HuntRunSpeed = 4f;
-		public float RunSpeed = 3.5f;
+		public float RunSpeed = DefaultRunSpeed;
 		float fleeTimer;
 		List<Entity> beingChasedBy = new List<Entity>();
-		List<Point2> temp = new List<Point2>();
+		List<Point2> segmentPath = new List<Point2>();
 		List<Point2> questPath = new List<Point2>();
 		List<char> questChars = new List<char>();
 		Point2 questTarget;
@@ -212,8 +212,8 @@ namespace Terminal
 					questPath.Clear();
 					for(int i = 0; i < targets.Length; i++)
 					{
-						Pathfinder.FindPath(start, targets[i], temp, isSolid, getCost);
-						if(temp.Count < 2)
+						Pathfinder.FindPath(start, targets[i], segmentPath, isSolid, getCost);
+						if(segmentPath.Count < 2)
 						{
 							questPath.Clear();
 							yield return 1f;
@@ -222,9 +222,9 @@ namespace Terminal
 							continue;
 						}
 
-						temp.RemoveAt(0);
-						questPath.AddRange(temp);
-						start = temp.Last();
+						segmentPath.RemoveAt(0);
+						questPath.AddRange(segmentPath);
+						start = segmentPath.Last();
 					}
 
 					questChars.Clear();
