@@ -314,7 +314,7 @@ namespace Terminal
 
         int size = 6;
         // Half-angle limit passed to AngleBetween for the cone.
-        float dot = 0.8028514f;
+        float maxAngle = 0.8028514f;
         Vector2 faceV = Facing;
 
         var p = new Point2();
@@ -323,7 +323,7 @@ namespace Terminal
         for (p.X = X - size; p.X <= X + size; p.X++)
           for (p.Y = Y - size; p.Y <= Y + size; p.Y++)
             if (Point2.Distance45(offset, p) <= size && Pos != p && 
-              Vector2.AngleBetween(faceV, p - offset) <= dot && LineOfSight(p))
+              Vector2.AngleBetween(faceV, p - offset) <= maxAngle && LineOfSight(p))
               vision.Add(p);
       }
     }
