@@ -5,7 +5,7 @@ namespace Terminal
   public class Elevator : Entity
   {
     /// <summary>
-    /// Its own flag, separate from the base Entity's enabled state; only changes colour here.
+    /// Its own flag, as Entity has no enabled state; only changes colour here.
     /// </summary>
     public bool Enabled { get; private set; }
 

@@ -30,13 +30,13 @@ namespace Terminal {
 		// The higher the priority, the more towards the front of the stack we are sorted
 		public int SortPriority = 0;
 
-		// true = visible, false = hidden from view and collision
+		// true = visible, false = hidden from view
 		public bool Visible = true;
 
 		// false = can always see over, true = casts a shadow (only culls cells that are blocked by walls)
 		public bool BlocksVision = true;
 
-		// false = cannot hear sound through, true = sound is culled by blocks
+		// false = sound passes through, true = sound is culled by blocks
 		public bool BlocksSound = true;
 
 		// The character to be written 
