@@ -6,7 +6,7 @@ using Gaia.Engine;
 namespace Terminal {
 	/// <summary>
 	/// The shared static buffers make this non-reentrant: plot and canPlot must not call
-	/// DepthFirst.
+	/// BreadthFirst.
 	/// </summary>
 	public static class Flood {
 		private static HashSet<Point2> used = new HashSet<Point2>();
@@ -20,11 +20,11 @@ namespace Terminal {
 		};
 
 		/// <summary>
-		/// Despite its name this walks breadth-first from a FIFO queue with shuffled neighbour
+		/// Walks breadth-first from a FIFO queue with shuffled neighbour
 		/// order. count caps plotted cells; orig is always plotted and is never checked against
 		/// canPlot.
 		/// </summary>
-		public static void DepthFirst(Point2 orig, int count, Predicate<Point2> canPlot, Action<Point2> plot) {
+		public static void BreadthFirst(Point2 orig, int count, Predicate<Point2> canPlot, Action<Point2> plot) {
 			used.Clear();
 			queue.Clear();
 

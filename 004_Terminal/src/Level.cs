@@ -1407,7 +1407,7 @@ namespace Terminal
             Predicate<Point2> test = (p) => !IsSolidConditional(p, (e) => e.ConnectsToWalls || e.BlocksSound);
 
             int i = 0;
-            Flood.DepthFirst(pos, count, test, (p) =>
+            Flood.BreadthFirst(pos, count, test, (p) =>
             {
                 int ind = i++;
                 AddBlood(p, Chars.Blood[ind % Chars.Blood.Length], dur);
@@ -1419,7 +1419,7 @@ namespace Terminal
             Predicate<Point2> test = (p) => !IsSolidConditional(p, (e) => e.ConnectsToWalls || e.BlocksSound);
 
             int i = 0;
-            Flood.DepthFirst(pos, count, test, (p) =>
+            Flood.BreadthFirst(pos, count, test, (p) =>
             {
                 int ind = i++;
                 // Each junk piece appears 0.01 s after the previous one, so the pile grows outward
