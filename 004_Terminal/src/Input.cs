@@ -278,12 +278,12 @@ namespace Terminal
 		/// Returns the largest gap in frames, not seconds, between consecutive recorded commands.
 		/// It returns 0 when fewer than two commands were recorded.
 		/// </summary>
-		public float LongestTimeBetweenCommands()
+		public float LongestFramesBetweenCommands()
 		{
-			float sum = 0;
+			float longest = 0;
 			for (int i = 0; i < performed.Count - 1; i++)
-				sum = Math.Max(sum, performed[i + 1].Frame - performed[i].Frame);
-			return sum;
+				longest = Math.Max(longest, performed[i + 1].Frame - performed[i].Frame);
+			return longest;
 		}
 
 		public void GetPerformed(List<PerformedCommand> into)
