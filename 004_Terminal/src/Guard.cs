@@ -70,7 +70,7 @@ namespace Terminal
 
         public static Guard Find(string symbol)
         {
-            var guard = Game.Level.Find<Guard>(delegate(Guard door) { return door.Symbol == symbol; });
+            var guard = Game.Level.Find<Guard>(delegate(Guard g) { return g.Symbol == symbol; });
 
             if (guard == null)
             {
@@ -503,7 +503,7 @@ namespace Terminal
             {
                 Chasing.Die();
 
-                // Catching the specimen, and not the player, disconnects the level.
+                // Catching the specimen disconnects the level here; Player.Die disconnects on its own.
                 if(Chasing is Specimen)
                 {
                     Level.Disconnect();
