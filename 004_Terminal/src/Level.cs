@@ -710,7 +710,6 @@ namespace Terminal
         /// </summary>
         public IEnumerator SayDelayed(string text)
         {
-            string filtered = string.Empty;
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
@@ -720,11 +719,10 @@ namespace Terminal
                 }
                 if (text[i] != '}')
                 {
-                    filtered += text[i];
                     count++;
                 }
             }
-            // The wait uses the filtered length, but the log gets the original text with its
+            // The wait uses the visible count, but the log gets the original text with its
             // markup.
             yield return Math.Max(1f, count / 20f);
 
@@ -733,7 +731,6 @@ namespace Terminal
 
         public IEnumerator SpecSay(string text)
         {
-            string filtered = string.Empty;
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
@@ -743,7 +740,6 @@ namespace Terminal
                 }
                 if (text[i] != '}')
                 {
-                    filtered += text[i];
                     count++;
                 }
             }
@@ -754,7 +750,6 @@ namespace Terminal
 
         public IEnumerator HuntSay(string text)
         {
-            string filtered = string.Empty;
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
@@ -764,7 +759,6 @@ namespace Terminal
                 }
                 if (text[i] != '}')
                 {
-                    filtered += text[i];
                     count++;
                 }
             }
@@ -1015,7 +1009,7 @@ namespace Terminal
 
         /// <summary>
         /// Only IDs &gt;= 0 are indexed, so negative IDs mark entities that cannot be found by ID.
-        /// OnAdded runs before Start, and Start only runs once the level has started.
+        /// Added runs before Start, and Start only runs once the level has started.
         /// </summary>
         public T Add<T>(T ent) where T : Entity
         {
@@ -1041,7 +1035,7 @@ namespace Terminal
 
         /// <summary>
         /// The slot is set to null instead of removed, so index-based loops in progress stay valid.
-        /// Nulls are cleared later in RenderNullEntities. The entity must be in the list, or
+        /// Nulls are cleared later in RemoveNullEntities. The entity must be in the list, or
         /// IndexOf returns -1 and the write throws.
         /// </summary>
         public void Remove(Entity ent)
