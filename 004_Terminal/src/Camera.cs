@@ -94,7 +94,7 @@ namespace Terminal
           targ.StopAll();
           Level.LockDown();
           Enable(true);
-          Log.Add('!', "WARNING: camera detected intruder", Colors.Camera);
+          Log.Add(Chars.ErrorPrefix, "WARNING: camera detected intruder", Colors.Camera);
 
           break;
         }

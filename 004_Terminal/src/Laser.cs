@@ -169,7 +169,7 @@ namespace Terminal
                                 Level.LockDown();
                                 Alerted = true;
                                 chaseTimer = 1.0f;
-                                Log.Add('!', "WARNING: tampered tripwire detected", Colors.LaserOn1);
+                                Log.Add(Chars.ErrorPrefix, "WARNING: tampered tripwire detected", Colors.LaserOn1);
                                 if (security[i] is Guard guard)
                                     guard.SetInvestigate(this);
                                 break;

@@ -700,7 +700,7 @@ namespace Terminal
 
         public void Say(string text)
         {
-            Log.Add('>', text, Colors.Stranger);
+            Log.Add(Chars.MessagePrefix, text, Colors.Stranger);
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace Terminal
             // markup.
             yield return Math.Max(1f, count / 20f);
 
-            Log.Add('>', text, Colors.Stranger);
+            Log.Add(Chars.MessagePrefix, text, Colors.Stranger);
         }
 
         public IEnumerator SpecSay(string text)
