@@ -41,10 +41,10 @@ namespace Terminal
             diag = (float)System.Math.Sqrt(2.0);
 
             // Initialize all nodes to their default state
-            grid = new Node[25, 21];
-            for (int y = 0; y < 21; y++)
+            grid = new Node[Level.MaxW, Level.MaxH];
+            for (int y = 0; y < Level.MaxH; y++)
             {
-                for (int x = 0; x < 25; x++)
+                for (int x = 0; x < Level.MaxW; x++)
                 {
                     grid[x, y] = new Node(x, y);
                 }
@@ -61,9 +61,9 @@ namespace Terminal
 
         private static void ResetNodes()
         {
-            for (int y = 0; y < 21; y++)
+            for (int y = 0; y < Level.MaxH; y++)
             {
-                for (int x = 0; x < 25; x++)
+                for (int x = 0; x < Level.MaxW; x++)
                 {
                     grid[x, y].Cost = 0;
                     grid[x, y].Score = 0;
@@ -95,9 +95,9 @@ namespace Terminal
                     }
                 }
 
-                Node bst = open[best_index];
+                Node best = open[best_index];
                 open.RemoveAt(best_index);
-                return bst;
+                return best;
             }
 
             /* Trace the path backwards by following the parent pointers */
@@ -129,7 +129,7 @@ namespace Terminal
 
             open.Add(start_node);
             bool found = false;
-            Node goal_node = null;
+            Node current = null;
             // Score minus Cost is the estimated remaining distance, so closest tracks the expanded
             // node that looked nearest to the goal.
             Node closest = start_node;
@@ -139,18 +139,18 @@ namespace Terminal
             while (found == false && open.Count > 0)
             {
                 // Get the node in Open with the lowest score
-                goal_node = GetBest();
-                goal_node.Closed = true; // put current node in Closed
-                if ((goal_node.Score - goal_node.Cost) < (closest.Score - closest.Cost))
+                current = GetBest();
+                current.Closed = true; // put current node in Closed
+                if ((current.Score - current.Cost) < (closest.Score - closest.Cost))
                 {
-                    closest = goal_node;
+                    closest = current;
                 }
-                if (goal_node.Pos != goal)
+                if (current.Pos != goal)
                 {
                     // Explore the surrounding nodes
                     for (int i = 0; i < dirs.Length; i++)
                     {
-                        var pos = goal_node.Pos + dirs[i];
+                        var pos = current.Pos + dirs[i];
                         if (GetNode(pos, out var neighbor))
                         {
                             // Can't pass through solids
@@ -163,7 +163,7 @@ namespace Terminal
 
                             // Step cost is the extra terrain cost of the target tile plus the move
                             // length, so a diagonal step costs more than a straight one.
-                            float newCost = goal_node.Cost + getCost(pos) + Point2.Distance45(goal_node.Pos, pos);
+                            float newCost = current.Cost + getCost(pos) + Point2.Distance45(current.Pos, pos);
 
                             // Remove it from open because we're about to update its score
                             if (neighbor.Open && newCost < neighbor.Cost)
@@ -185,7 +185,7 @@ namespace Terminal
                                 neighbor.Open = true;
                                 neighbor.Cost = newCost;
                                 neighbor.Score = newCost + Point2.Distance45(pos, goal);
-                                neighbor.Parent = goal_node;
+                                neighbor.Parent = current;
                             }
                         }
                     }
@@ -200,12 +200,12 @@ namespace Terminal
             {
                 /* If we never found the goal then we use the closest
                  * approximation */
-                goal_node = closest;
+                current = closest;
             }
 
             /* Trace the path backwards by following the parent pointers 
              * from the goal. */
-            Path(goal_node);
+            Path(current);
             return found;
         }
 
@@ -219,7 +219,7 @@ namespace Terminal
 
         internal static bool InBounds(Point2 p)
         {
-            return p.X >= 0 && p.Y >= 0 && p.X < 25 && p.Y < 21;
+            return p.X >= 0 && p.Y >= 0 && p.X < Level.MaxW && p.Y < Level.MaxH;
         }
         /// <summary>
         /// Returns false and a null node for positions outside the 25 by 21 grid.
