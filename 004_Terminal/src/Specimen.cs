@@ -250,7 +250,7 @@ namespace Terminal {
 			if (ShowVision)
 				RenderVision(Colors.SpecimenVision, 1f, false, true);
 			if (Hunting) {
-				// Path opacity goes from 0 to 1 over the last second before the pause ends,
+				// Path opacity goes from 0 to 1 over half a second before the pause ends,
 				// between HuntPauseTime-1 and HuntPauseTime-0.5.
 				var alpha = Calc.MapClamp(pathAlphaTimer, HuntPauseTime - 1f, HuntPauseTime - 0.5f);
 				if (pathIndex < path.Count && pathAlphaTimer > 0 && alpha > 0) {
@@ -603,7 +603,7 @@ namespace Terminal {
 			vision.Clear();
 			// The extra 0.1 keeps cells at exactly radius 5, such as (5,0), inside the
 			// squared-distance test.
-			var visionRadius2 = (float)(VisionRadius * VisionRadius) + 0.1f;
+			var visionRadius2 = VisionRadius * VisionRadius + 0.1f;
 			var origin = (Vector2)Pos;
 			for (var x = X - VisionRadius; x <= X + VisionRadius; x++) {
 				for (var y = Y - VisionRadius; y <= Y + VisionRadius; y++) {
