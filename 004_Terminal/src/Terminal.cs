@@ -23,7 +23,7 @@ namespace Terminal
         public bool Hacked => HackTime > 0 && !RequiresHacking;
 
         public int Volume = DefaultVolume;
-        public float NoiseDisableTime = 3f;
+        public float NoiseDisableTime = DefaultNoiseDisable;
 
         public bool FlipHacking;
         public bool PlaySong;
@@ -186,7 +186,7 @@ namespace Terminal
 
             string finalNumber = string.Empty;
             // Builds a 7-digit target, one random digit 0-9 per letter of "HACKING".
-            for (int i = 0; i < hackText.Length; i++) finalNumber += Rand.Int(DefaultVolume).ToString();
+            for (int i = 0; i < hackText.Length; i++) finalNumber += Rand.Int(10).ToString();
 
             // The scramble takes HackTime-1 seconds and the success display the final second, e.g.
             // HackTime 4 gives 3 s of scramble and 1 s of success.
@@ -202,7 +202,7 @@ namespace Terminal
                     // digits; the next one is random and the rest '#'.
                     int i = (int)((t / dur) * finalNumber.Length);
                     hackNumber = finalNumber.Substring(0, i);
-                    hackNumber += Rand.Int(DefaultVolume).ToString();
+                    hackNumber += Rand.Int(10).ToString();
                     while (hackNumber.Length < finalNumber.Length) hackNumber += '#';
                     hackDigit = i;
                 }
