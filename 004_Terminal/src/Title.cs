@@ -11,7 +11,7 @@ namespace Terminal
     {
         public Title() : base("title")
         {
-            scanner = new ScanRegion(75, 21);
+            scanner = new ScanRegion(View.Cols, View.Rows);
         }
 
         public override void Update()
