@@ -12,7 +12,8 @@ namespace Terminal
     }
 
     /// <summary>
-    /// A blood mark that stays for Duration seconds, counted down by Timer.
+    /// A blood mark that stays for Duration seconds, counted up by Timer; a Duration of 0 or less
+    /// never expires.
     /// </summary>
     public struct LevelBlood
     {
@@ -41,7 +42,7 @@ namespace Terminal
     }
 
     /// <summary>
-    /// A highlighted circular area of Radius tiles around Pos, active while Timer runs.
+    /// A square outline Radius tiles around Pos; Timer counts toward the next one-tile shrink.
     /// </summary>
     public struct LevelFocus
     {
