@@ -159,7 +159,7 @@ namespace Terminal
 				// it.
 				for (int i = 0; i <= 9; i++)
 				{
-					if (Keyboard.Pressed((KeyCode)(KeyCode.Alpha1+i)))
+					if (Keyboard.Pressed(KeyCode.Alpha1+i))
 					{
 						AutoSaveID = 1 + i;
 						return;
