@@ -294,22 +294,22 @@ namespace Terminal
     /// </summary>
     public virtual void GetVision(List<Point2> vision)
     {
-      Point2 offset = VisionStart;
+      Point2 origin = VisionStart;
 
-      if (offset != visionPos || Facing != visionFacing)
+      if (origin != visionPos || Facing != visionFacing)
       {
         vision.Clear();
-        visionPos = offset;
+        visionPos = origin;
         visionFacing = Facing;
         // The actor's own cell is always included, even when the origin is offset as for cameras.
         vision.Add(Pos);
 
         if (CanSeeSides)
         {
-          if (!Level.BlocksVision(offset + Facing.LeftPerp))
-            vision.Add(offset + Facing.LeftPerp);
-          if (!Level.BlocksVision(offset + Facing.RightPerp))
-            vision.Add(offset + Facing.RightPerp);
+          if (!Level.BlocksVision(origin + Facing.LeftPerp))
+            vision.Add(origin + Facing.LeftPerp);
+          if (!Level.BlocksVision(origin + Facing.RightPerp))
+            vision.Add(origin + Facing.RightPerp);
         }
 
         int size = 6;
@@ -319,11 +319,11 @@ namespace Terminal
 
         var p = new Point2();
 
-        // Scan box is centred on Pos, not offset; the distance test uses offset.
+        // Scan box is centred on Pos, not origin; the distance test uses origin.
         for (p.X = X - size; p.X <= X + size; p.X++)
           for (p.Y = Y - size; p.Y <= Y + size; p.Y++)
-            if (Point2.Distance45(offset, p) <= size && Pos != p && 
-              Vector2.AngleBetween(faceV, p - offset) <= maxAngle && LineOfSight(p))
+            if (Point2.Distance45(origin, p) <= size && Pos != p && 
+              Vector2.AngleBetween(faceV, p - origin) <= maxAngle && LineOfSight(p))
               vision.Add(p);
       }
     }
@@ -359,17 +359,17 @@ namespace Terminal
     /// </summary>
     protected bool LineOfSight(Point2 targ)
     {
-      Point2 offset = VisionStart;
-      if (offset == targ)
+      Point2 origin = VisionStart;
+      if (origin == targ)
         return true;
 
-      var dir = Vector2.Normalize(targ - offset);
+      var dir = Vector2.Normalize(targ - origin);
       int sx = SignInt(dir.X);
       int sy = SignInt(dir.Y);
       dir = Vector2.Abs(dir);
       Vector2 rem = Vector2.Zero;
 
-      var scan = offset;
+      var scan = origin;
       while (true)
       {
         bool sameX = false;
