@@ -10,7 +10,7 @@ namespace Terminal
         public float TimeoutDuration = 2;
         public float ShotTime = 0.2f;
 
-        private float shot;
+        private float shotTimer;
         private float timeout;
         private Point2 endPos;
 
@@ -24,7 +24,7 @@ namespace Terminal
 
         public bool Shooting
         {
-            get { return shot > 0; }
+            get { return shotTimer > 0; }
         }
 
         public static Gun Find(string symbol)
@@ -95,12 +95,12 @@ namespace Terminal
 
         public override void Update()
         {
-            if (shot > 0)
+            if (shotTimer > 0)
             {
-                shot -= Time.Delta;
-                // The beam fades from flickering colours to black as shot counts down, reaching
+                shotTimer -= Time.Delta;
+                // The beam fades from flickering colours to black as shotTimer counts down, reaching
                 // black at zero.
-                Color = Color4.Lerp(Time.Flicker(0.025f) ? Colors.Gun : Colors.Specimen, Color4.Black, 1 - shot / ShotTime);
+                Color = Color4.Lerp(Time.Flicker(0.025f) ? Colors.Gun : Colors.Specimen, Color4.Black, 1 - shotTimer / ShotTime);
             }
             else if (Enabled && timeout > 0)
             {
@@ -120,7 +120,7 @@ namespace Terminal
         public void Shoot()
         {
             // Shoot is not gated on CanShoot, so a call always fires and resets the cooldown.
-            shot = ShotTime;
+            shotTimer = ShotTime;
             timeout = TimeoutDuration;
             Update();
 
@@ -138,7 +138,7 @@ namespace Terminal
         {
             base.RenderToView();
 
-            if (shot > 0)
+            if (shotTimer > 0)
             {
                 foreach (var p in sight)
                 {
