@@ -700,7 +700,7 @@ namespace Terminal
 
         public void Say(string text)
         {
-            Log.Add('>', text, Colors.Stranger);
+            Log.Add(Chars.MessagePrefix, text, Colors.Stranger);
         }
 
         /// <summary>
@@ -710,7 +710,6 @@ namespace Terminal
         /// </summary>
         public IEnumerator SayDelayed(string text)
         {
-            string filtered = string.Empty;
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
@@ -720,20 +719,18 @@ namespace Terminal
                 }
                 if (text[i] != '}')
                 {
-                    filtered += text[i];
                     count++;
                 }
             }
-            // The wait uses the filtered length, but the log gets the original text with its
+            // The wait uses the visible count, but the log gets the original text with its
             // markup.
             yield return Math.Max(1f, count / 20f);
 
-            Log.Add('>', text, Colors.Stranger);
+            Log.Add(Chars.MessagePrefix, text, Colors.Stranger);
         }
 
         public IEnumerator SpecSay(string text)
         {
-            string filtered = string.Empty;
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
@@ -743,7 +740,6 @@ namespace Terminal
                 }
                 if (text[i] != '}')
                 {
-                    filtered += text[i];
                     count++;
                 }
             }
@@ -754,7 +750,6 @@ namespace Terminal
 
         public IEnumerator HuntSay(string text)
         {
-            string filtered = string.Empty;
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
@@ -764,7 +759,6 @@ namespace Terminal
                 }
                 if (text[i] != '}')
                 {
-                    filtered += text[i];
                     count++;
                 }
             }
@@ -1015,7 +1009,7 @@ namespace Terminal
 
         /// <summary>
         /// Only IDs &gt;= 0 are indexed, so negative IDs mark entities that cannot be found by ID.
-        /// OnAdded runs before Start, and Start only runs once the level has started.
+        /// Added runs before Start, and Start only runs once the level has started.
         /// </summary>
         public T Add<T>(T ent) where T : Entity
         {
@@ -1041,7 +1035,7 @@ namespace Terminal
 
         /// <summary>
         /// The slot is set to null instead of removed, so index-based loops in progress stay valid.
-        /// Nulls are cleared later in RenderNullEntities. The entity must be in the list, or
+        /// Nulls are cleared later in RemoveNullEntities. The entity must be in the list, or
         /// IndexOf returns -1 and the write throws.
         /// </summary>
         public void Remove(Entity ent)
@@ -1407,7 +1401,7 @@ namespace Terminal
             Predicate<Point2> test = (p) => !IsSolidConditional(p, (e) => e.ConnectsToWalls || e.BlocksSound);
 
             int i = 0;
-            Flood.DepthFirst(pos, count, test, (p) =>
+            Flood.BreadthFirst(pos, count, test, (p) =>
             {
                 int ind = i++;
                 AddBlood(p, Chars.Blood[ind % Chars.Blood.Length], dur);
@@ -1419,7 +1413,7 @@ namespace Terminal
             Predicate<Point2> test = (p) => !IsSolidConditional(p, (e) => e.ConnectsToWalls || e.BlocksSound);
 
             int i = 0;
-            Flood.DepthFirst(pos, count, test, (p) =>
+            Flood.BreadthFirst(pos, count, test, (p) =>
             {
                 int ind = i++;
                 // Each junk piece appears 0.01 s after the previous one, so the pile grows outward
