@@ -745,7 +745,7 @@ namespace Terminal
             }
             yield return Math.Max(1f, count / 20f);
 
-            Log.Add('>', text, Colors.Specimen);
+            Log.Add(Chars.MessagePrefix, text, Colors.Specimen);
         }
 
         public IEnumerator HuntSay(string text)
