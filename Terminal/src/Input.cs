@@ -46,7 +46,7 @@ namespace Terminal
 		/// Typed characters outside this set are dropped. Keyboard text is upper-cased first, so
 		/// lowercase letters are accepted.
 		/// </summary>
-		const string valid = " ABCDEFGHIJKLMNOPQRSTUVWXYZ12334567890";
+		const string valid = " ABCDEFGHIJKLMNOPQRSTUVWXYZ1234567890";
 		const int maxInputLength = 20;
 
 		public CommandType Command { get; private set; }
