@@ -1,8 +1,6 @@
 using System.Collections;
 using Gaia.OpenGL;
 using Gaia.Engine;
-using Game = Terminal.Terminal;
-using Font = Gaia.Engine.Font;
 using System.Collections.Generic;
 
 namespace Terminal
