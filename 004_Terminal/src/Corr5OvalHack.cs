@@ -1,7 +1,6 @@
 using System.Collections;
 using Gaia.OpenGL;
 using Gaia.Engine;
-using static Terminal.Terminal;
 using System.Collections.Generic;
 
 namespace Terminal

@@ -1,8 +1,6 @@
 using System.Collections;
 using Gaia.OpenGL;
 using Gaia.Engine;
-using Font = Gaia.Engine.Font;
-using static Terminal.Terminal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

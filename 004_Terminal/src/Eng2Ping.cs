@@ -1,8 +1,6 @@
 using System.Collections;
 using Gaia.OpenGL;
 using Gaia.Engine;
-using static Terminal.Terminal;
-using Terminal;
 
 namespace Terminal
 {
