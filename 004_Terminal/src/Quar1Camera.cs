@@ -1,5 +1,4 @@
 using System.Collections;
-using Gaia;
 using Gaia.Engine;
 
 namespace Terminal {

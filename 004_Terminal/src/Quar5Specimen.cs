@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Collections;
-using Gaia;
 using Gaia.Engine;
 using static Terminal.Chars;
 using static Terminal.Colors;
