@@ -1,5 +1,4 @@
 using Gaia.Engine;
-using Gaia.SDL2;
 using System.Collections;
 
 namespace Terminal

@@ -1,5 +1,4 @@
 using System.Collections;
-using Gaia.OpenGL;
 using Gaia.Engine;
 using System.Collections.Generic;
 
