@@ -68,7 +68,7 @@ namespace Terminal
             yield return WaitUntilAllRevealed();
 
             Input.Disable();
-            // Identifiers appear with a flicker once the area is known.
+            // Identifiers appear, without a flicker, once the area is known.
             ForEach<Symbolled>(s => s.Enable(false));
 
             yield return SayDelayed("i need to get to the $elevator{FAX} again");

@@ -30,8 +30,8 @@ namespace Terminal
 
             Button button = Find<Button>();
 
-            // Everything starts without identifiers; doors A and X are disabled as well, and only
-            // come back when the script reaches them.
+            // Everything starts enabled without a flicker, except doors A and X, which are disabled
+            // and only come back when the script reaches them.
             ForEach<Symbolled>(s => s.Enable(false));
             doorA.Disable();
             doorX.Disable();

@@ -23,7 +23,7 @@ namespace Terminal
             Specimen specimen = Find<Specimen>();
             TallDoor doorX = TallDoor.Find("X");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
 
             player.WaitForCue = true;
@@ -77,7 +77,7 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Terminal term1 = Terminal.Find("1");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorX.Disable();
 
@@ -132,7 +132,7 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Door doorA = Door.Find("A");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorA.Disable();
 
@@ -176,7 +176,7 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Terminal term3 = Terminal.Find("3");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorX.Disable();
             // Set before the level starts so the terminal hack works the other way on this level.
@@ -239,7 +239,7 @@ namespace Terminal
             TallDoor doorX = TallDoor.Find("X");
             Terminal term1 = Terminal.Find("1");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             // The terminal hack works the other way here too, as on the distract level.
             term1.FlipHacking = true;
@@ -288,7 +288,7 @@ namespace Terminal
             Specimen specimen = Find<Specimen>();
             Door doorD = Door.Find("D");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorD.Disable();
 

@@ -13,8 +13,7 @@ namespace Terminal
 			AddBrigCommands();
 			Input.Disable();
 
-			// Every entity starts disabled, then the quest steps below bring doors back one at a
-			// time.
+			// Every entity with an identifier starts enabled, without a flicker.
 			ForEach(s => s.Enable(false));
 
 			var player = Find<Player>();

@@ -14,7 +14,7 @@ namespace Terminal
 			AddBrigCommands();
 			Input.Disable();
 
-			// Every entity starts disabled; door X comes back only after term2 is hacked.
+			// Every entity starts enabled without a flicker; door X is disabled until term2 is hacked.
 			ForEach(s => s.Enable(false));
 
 			var player = Find<Player>();

@@ -58,7 +58,7 @@ namespace Terminal
             // Keeps the player from acting on its own while the cutscene moves it.
             player.WaitForCue = true;
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             ForEach<Door>((d) => d.Disable());
             ForEach<TallDoor>((d) => d.Disable());

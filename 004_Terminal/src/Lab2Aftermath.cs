@@ -24,7 +24,7 @@ namespace Terminal
             Guard guard = Find<Guard>();
             TallDoor doorX = TallDoor.Find("X");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             ForEach<Door>((d) => d.Disable());
             doorX.Disable();
@@ -56,7 +56,7 @@ namespace Terminal
             yield return player.WalkTo(15, 15);
             yield return 1.0f;
             yield return Focus(specimen.Pos);
-            // Enabled without taking input, so it can be seen but the player cannot act on it yet.
+            // Enabled without a flicker; the Flicker on its cell below marks it.
             specimen.Enable(false);
             specimen.DoXAnim = true;
             guard.SetEmote(Chars.EmoteQuestion, Colors.Alert);

@@ -24,7 +24,7 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Terminal term1 = Terminal.Find("1");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorX.Disable();
 

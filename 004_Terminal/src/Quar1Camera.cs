@@ -18,7 +18,7 @@ namespace Terminal {
             AddBrigCommands();
             // get everyone in position
             Input.Disable();
-            // Hides every symbol marker so the reveal scans below decide what the player sees.
+            // Shows every symbol marker, without a flicker, before the reveal scans below.
             ForEach<Symbolled>(s => s.Enable(false));
             var player = Find<Player>();
             var terminal1 = Terminal.Find("1");

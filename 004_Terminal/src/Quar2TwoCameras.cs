@@ -17,7 +17,7 @@ namespace Terminal {
             AddQuarCommands();
             // get everyone in position
             Input.Disable();
-            // Hides every symbol marker so the reveal scan controls what is shown.
+            // Shows every symbol marker, without a flicker.
             ForEach<Symbolled>(s => s.Enable(false));
             var player = Find<Player>();
             var terminal1 = Terminal.Find("1");

@@ -18,7 +18,7 @@ namespace Terminal {
             // Only PING is available at first; input itself stays off until the partial scan has
             // played.
             Input.Add<Ping>();
-            // Hides every symbol marker so the scans control what is shown.
+            // Shows every symbol marker, without a flicker.
             ForEach<Symbolled>(s => s.Enable(false));
             var player = Find<Player>();
             var terminal1 = Terminal.Find("1");
