@@ -40,7 +40,7 @@ namespace Terminal
 			Input.Enable();
 			AutoSave();
 
-			// Get that terminal, open the next door
+			// Get that terminal, close door D behind the player
 			yield return player.QuestTo(6, 10, 18, 10, 19, 9);
 			doorD.SetOpen(false, false);
 			yield return 1f;
@@ -49,7 +49,7 @@ namespace Terminal
 			button.SetOn(true, true);
 			yield return 0.5f;
 
-			// Enable the wide door and open door B
+			// Enable the wide door and close door B
 			door.Enable(true);
 			doorB.SetOpen(false, false);
 			AutoSave();
@@ -57,7 +57,7 @@ namespace Terminal
 			// Get the final terminal
 			yield return player.QuestTo(18, 10, 12, 4);
 
-			// Open the final door
+			// Close the wide door behind the player
 			door.SetOpen(false, false);
 			yield return 1f;
 

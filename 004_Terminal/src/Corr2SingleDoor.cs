@@ -46,7 +46,7 @@ namespace Terminal
 			button1.SetOn(true, true);
 			yield return 0.5f;
 
-			// Now the door lights up, enable it and open the next door
+			// Now the door lights up, enable it and close door X
 			doorF.Enable(true);
 			yield return 1f;
 			doorX.SetOpen(false, false);
@@ -63,7 +63,7 @@ namespace Terminal
 			button2.SetOn(true, true);
 			yield return 0.5f;
 
-			// Open the final door
+			// Enable the final door, and close it behind the player
 			doorZ.Enable(true);
 			yield return 1f;
 			yield return player.QuestTo(16, 16);

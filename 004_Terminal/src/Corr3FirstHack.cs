@@ -50,7 +50,7 @@ namespace Terminal
 			yield return SayDelayed("i'll have to $hackinglive{hack} it if i want to open the door to the FAX");
 			yield return SayDelayed("gimme a sec...");
 			yield return 1f;
-			// The hack waits on its own coroutine; door D opens and door X is enabled only after
+			// The hack waits on its own coroutine; door D closes and door X is enabled only after
 			// it finishes.
 			yield return term2.Flicker();
 			yield return term2.Hack();

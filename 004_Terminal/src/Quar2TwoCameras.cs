@@ -53,7 +53,7 @@ namespace Terminal {
             // quest 1
             yield return player.QuestTo(15, 3);
 
-            // open the door, flicker, hack
+            // close the door, flicker, hack
             doorB.SetOpen(false, false);
             // Door B has just been shut behind the player; the flicker marks terminal 2 as the
             // thing being hacked.
@@ -69,7 +69,7 @@ namespace Terminal {
             // quest 2
             yield return player.QuestTo(3, 11);
 
-            // open the door, push the button, and pass the door
+            // close the door, push the button, and enable the next door
             doorX.SetOpen(false, false);
             yield return 1f;
             // The button turns on only after door X has closed behind the player.

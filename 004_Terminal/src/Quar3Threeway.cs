@@ -45,7 +45,7 @@ namespace Terminal {
             // quest 1
             yield return player.QuestTo(6, 7, 12, 4);
 
-            // open the door, flicker, hack
+            // close the door, flicker, hack
             doorB.SetOpen(false, false);
             // Each stage follows the same order: close the door behind the player, flicker the
             // terminal, hack it, then reveal the next door.
@@ -58,7 +58,7 @@ namespace Terminal {
             // quest 2
             yield return player.QuestTo(12, 7, 18, 7);
 
-            // open the door, flicker, hack
+            // close the door, flicker, hack
             doorC.SetOpen(false, false);
             // Terminal 3 unlocks D, which the third quest needs.
             yield return terminal3.Flicker();
@@ -73,7 +73,7 @@ namespace Terminal {
 
             yield return player.QuestTo(15, 11, 14, 16);
 
-            // open the door, flicker, hack
+            // close the door, flicker, hack
             doorD.SetOpen(false, false);
             // Terminal 4 is set to flip hacking before its hack plays, unlike terminals 2 and 3.
             terminal4.FlipHacking = true;
@@ -83,7 +83,7 @@ namespace Terminal {
             // This route runs through E, so E is enabled just before it.
             yield return player.QuestTo(12, 15, 12, 13, 6, 16);
 
-            // open the door
+            // close the door
             doorE.SetOpen(false, false);
             yield return 1f;
 
