@@ -179,7 +179,7 @@ namespace Terminal
             // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorX.Disable();
-            // Set before the level starts so the terminal hack works the other way on this level.
+            // Set before the level starts so term3's hacking readout is drawn below it.
             term3.FlipHacking = true;
 
             player.WaitForCue = true;
@@ -241,7 +241,7 @@ namespace Terminal
 
             // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
-            // The terminal hack works the other way here too, as on the distract level.
+            // The hacking readout is drawn below the terminal here too, as on the distract level.
             term1.FlipHacking = true;
             doorX.Disable();
 
@@ -255,7 +255,7 @@ namespace Terminal
 
             yield return term1.Hack();
 
-            // Enabled without input and forced open, so the exit is already open when the hack
+            // Enabled without a flicker and opened at once, so the exit is open as soon as the hack
             // finishes.
             doorX.Enable(false);
             doorX.SetOpen(true, true);

@@ -47,7 +47,7 @@ namespace Terminal
             yield return SpecSay("Wait, what are you d");
             yield return 0.25f;
             yield return Log.LoadingBar("ADDR%BF3#01*", 1f, null, Colors.Error);
-            // From here on Camo is taken away from the player for the rest of this level.
+            // Only a message: CAMO is never added on this level, so it is not available here.
             Log.Warning("routine disabled: $command{«CAMO»}");
             yield return 1f;
             yield return SpecSay("Shit.");

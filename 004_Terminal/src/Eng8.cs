@@ -54,8 +54,7 @@ namespace Terminal
             Log.Alert("connection kicked, frequency re-encrypted");
             yield return 1f;
             yield return SpecSay("Maybe I can't see them...");
-            // The Hunter pauses for 1 second at each stop, and the player is left out of its path;
-            // together these let the Hunter be tracked by sound rather than sight.
+            // The Hunter now pauses 1 second, not DefaultHuntPause, before each leg of its path.
             Hunter.HuntPause = 1f;
             Hunter.HuntPath();
             yield return 1f;

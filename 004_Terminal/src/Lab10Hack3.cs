@@ -27,7 +27,7 @@ namespace Terminal
 
             var guard2 = Guard.Find("G2");
             guard2.OnDie += () => {
-                // Killing guard G2 changes the pursuer's path to go to (12, 13).
+                // Killing guard G2 takes (12, 13) off the pursuer's hunt path.
                 SetHuntPath(12, 13, false);
             };
 

@@ -310,7 +310,7 @@ namespace Terminal
                     View.SetColor(center, Colors.Beam);
             }
 
-            // The beam is hidden until the map is revealed at the lower emitter's cell.
+            // The beam is hidden until the map is revealed at the upper emitter's cell.
             if (IsRevealed(beamD.X, beamD.Y))
             {
                 View.Set(beamD, Chars.BeamD, beamColor);

@@ -36,7 +36,7 @@ namespace Terminal
 
             ShowAreaName = false;
 
-            // The elevators are sorted by Y here but only the disabled list is used afterwards.
+            // The elevators are sorted by Y, but the list is used only here, to disable them all.
             var elevs = new List<Elevator>(FindAll<Elevator>());
             elevs.Sort((a, b) => a.Y.CompareTo(b.Y));
             elevs.ForEach((f) => f.Disable());
@@ -205,8 +205,8 @@ namespace Terminal
             viewOffset.X = 0;
 
             Log.TimeoutAll(1);
-            // Hides the top rows (0..24, 0..10) again before rescanning so only the lower part of
-            // the pod comes back.
+            // Hides the top rows (columns 0..23, rows 0..9) again before rescanning so only the
+            // lower part of the pod comes back.
             SetRevealed(0, 0, 24, 10, false);
             Scan();
             // Reset after Scan, which may turn the area name back on.

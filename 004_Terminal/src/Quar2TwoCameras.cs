@@ -30,7 +30,7 @@ namespace Terminal {
             var doorY = TallDoor.Find("Y");
             var button = Find<Button>();
 
-            // Both tall doors stay hidden until their trigger earlier in the level has run.
+            // Both tall doors stay hidden until their trigger later in the level has run.
             doorX.Disable();
             doorY.Disable();
 

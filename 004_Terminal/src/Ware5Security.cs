@@ -4,7 +4,8 @@ using System.Collections;
 namespace Terminal
 {
     /// <summary>
-    /// First level using the warehouse command set, which allows several trips off at once.
+    /// First level using the warehouse command set; its level file sets no one-trip limit, so
+    /// several trips can be off at once.
     /// </summary>
     public class Ware5Security : Level
     {
