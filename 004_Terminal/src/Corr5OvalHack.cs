@@ -58,11 +58,11 @@ namespace Terminal
 			doorY.SetOpen(false, false);
 			yield return 1f;
 
-			// Each adj call focuses one tile, flickers it, and waits for the focus time plus 0.1
-			// s.
-			yield return adj(9, 12);
-			yield return adj(12, 12);
-			yield return adj(15, 12);
+			// Each FocusFlicker call focuses one tile, flickers it, and waits for the focus time
+			// plus 0.1 s.
+			yield return FocusFlicker(9, 12);
+			yield return FocusFlicker(12, 12);
+			yield return FocusFlicker(15, 12);
 			yield return 1f;
 			// The button turns on and door X is enabled together only after the three focused
 			// tiles have been shown.
@@ -88,7 +88,7 @@ namespace Terminal
 		/// <summary>
 		/// Returns the Focus wait plus 0.1 s, so the flicker stays visible before the next step.
 		/// </summary>
-		float adj(int x, int y)
+		float FocusFlicker(int x, int y)
 		{
 			var f = Focus(new Point2(x, y));
 			Flicker(new Point2(x, y));
