@@ -152,14 +152,14 @@ namespace Terminal
 
         IEnumerator ShotByGun()
         {
-            var g = Find<Gun>(a => Math.Abs(a.X - Hunter.X) <= 1);
+            var gun = Find<Gun>(g => Math.Abs(g.X - Hunter.X) <= 1);
             // The Hunter is pushed two cells along the gun's direction with a short pause between
             // steps, which reads as knockback.
-            Hunter.Pos += g.Dir;
+            Hunter.Pos += gun.Dir;
             yield return 0.05f;
-            Hunter.Pos += g.Dir;
+            Hunter.Pos += gun.Dir;
             yield return Hunter.Flicker(0.25f);
-            g.Disable();
+            gun.Disable();
         }
 
         IEnumerator HunterApproach(float rate)

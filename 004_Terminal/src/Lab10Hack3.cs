@@ -16,7 +16,7 @@ namespace Terminal
 
             var player = Find<Player>();
             // This Specimen is the pursuer on this level.
-            var hunter = Find<Specimen>();
+            var specimen = Find<Specimen>();
 
             var doorB = Door.Find("B");
             var doorD = Door.Find("D");
@@ -39,7 +39,7 @@ namespace Terminal
             term2.Disable();
             term3.Disable();
 
-            hunter.Hunt();
+            specimen.Hunt();
 
             term1.FlipHacking = true;
             term2.FlipHacking = true;

@@ -246,10 +246,10 @@ namespace Terminal
 
             Fax(elev2);
 
-            IEnumerator FlickerIn(Actor obj)
+            IEnumerator FlickerIn(Actor actor)
             {
-                yield return Focus(obj.Pos);
-                obj.Enable(true);
+                yield return Focus(actor.Pos);
+                actor.Enable(true);
             }
 
             IEnumerator WaveScan()
@@ -272,15 +272,15 @@ namespace Terminal
                 g.SetEmote(Chars.EmoteExclaim, Colors.Error);
             }
 
-            IEnumerator FlickerOut(Actor obj, Elevator elev)
+            IEnumerator FlickerOut(Actor actor, Elevator elev)
             {
                 // The actor jumps onto the elevator tile before vanishing, so it looks like it
                 // leaves through it.
-                obj.Pos = elev.Pos;
+                actor.Pos = elev.Pos;
                 elev.Flicker(0.8f);
 
-                yield return Focus(obj.Pos, 5);
-                obj.Disable();
+                yield return Focus(actor.Pos, 5);
+                actor.Disable();
             }
         }
 

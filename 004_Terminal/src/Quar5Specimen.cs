@@ -31,21 +31,21 @@ namespace Terminal {
             var hunter = Find<Hunter>();
 
             // bring an actor in from the corridor
-            IEnumerator Arrive(Actor obj) {
-                obj.SetPos(21, 11);
-                yield return Focus(obj.Pos);
-                obj.Enable(true);
+            IEnumerator Arrive(Actor actor) {
+                actor.SetPos(21, 11);
+                yield return Focus(actor.Pos);
+                actor.Enable(true);
             }
 
             // send an actor off in the elevator
-            IEnumerator Depart(Actor obj) {
+            IEnumerator Depart(Actor actor) {
                 // Snaps the actor onto the elevator tile; the elevator flicker is started without
                 // waiting on it.
-                obj.Pos = elevator.Pos;
+                actor.Pos = elevator.Pos;
                 elevator.Flicker(0.8f);
-                yield return Focus(obj.Pos, 5);
+                yield return Focus(actor.Pos, 5);
                 // The actor is hidden only after the view has focused on it.
-                obj.Disable();
+                actor.Disable();
             }
 
             // Terminal 1 stays hidden until the player reaches the cells.
