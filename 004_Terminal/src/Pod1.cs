@@ -16,7 +16,7 @@ namespace Terminal
         {
         }
 
-        ViewTile[,] view;
+        ViewTile[,] tileBuffer;
 
         Point2 viewOffset;
 
@@ -430,12 +430,12 @@ namespace Terminal
             {
                 // The Lerp weight is 1 - hitFlash, so at hitFlash 1 the tiles take the beam colour
                 // and at 0 they keep their own. Only rows 2..9 that hold a glyph are tinted.
-                float strength = 1 - hitFlash;
+                float ownColorWeight = 1 - hitFlash;
                 for (int x = 0; x < Width; x++)
                     for (int y = 2; y <= 9; y++)
                     {
                         if (View.Tiles[x, y].Glyph == null) continue;
-                        View.Tiles[x, y].Color = Color4.Lerp(Colors.Beam, View.Tiles[x, y].Color, strength);
+                        View.Tiles[x, y].Color = Color4.Lerp(Colors.Beam, View.Tiles[x, y].Color, ownColorWeight);
                     }
 
             }
@@ -450,10 +450,10 @@ namespace Terminal
         {
             // The buffer is made once and reused, but it is cleared every call so nothing is
             // carried over between frames.
-            if (view == null) view = new ViewTile[Width, Height];
+            if (tileBuffer == null) tileBuffer = new ViewTile[Width, Height];
             for (int y = 0; y < Height; y++)
                 for (int x = 0; x < Width; x++)
-                    view[x, y] = new ViewTile();
+                    tileBuffer[x, y] = new ViewTile();
 
             for (int vy = 0; vy < Height; vy++)
             {
@@ -467,13 +467,13 @@ namespace Terminal
 
                     // Writing into a separate buffer stops tiles already moved from being read
                     // again in the same pass.
-                    view[tx, ty] = View.Tiles[vx, vy];
+                    tileBuffer[tx, ty] = View.Tiles[vx, vy];
                 }
             }
 
             for (int y = 0; y < Height; y++)
                 for (int x = 0; x < Width; x++)
-                    View.Tiles[x, y] = view[x, y];
+                    View.Tiles[x, y] = tileBuffer[x, y];
         }
     }
 }
