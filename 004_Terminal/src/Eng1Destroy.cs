@@ -27,8 +27,8 @@ namespace Terminal
 
 		public Eng1Destroy() : base("eng1_destroy")
 		{
-			// 25 by 21 matches the grid the BlowUp loops fill and the overlay draw loop reads.
-			overlay = new ViewTile[25, 21];
+			// MaxW by MaxH matches the grid the BlowUp loops fill and the overlay draw loop reads.
+			overlay = new ViewTile[MaxW, MaxH];
 		}
 
 		public override IEnumerator RunLevel()
@@ -280,9 +280,9 @@ namespace Terminal
 			yield return Wave(0.01f);
 
 			var tiles = new List<Point2>();
-			for (int y = 0; y < 21; y++)
+			for (int y = 0; y < MaxH; y++)
 			{
-				for (int x = 0; x < 25; x++)
+				for (int x = 0; x < MaxW; x++)
 				{
 					tiles.Add(new Point2(x, y));
 				}
@@ -405,9 +405,9 @@ namespace Terminal
 
 			if (drawOverlay)
 			{
-				for (int y = 0; y < 21; y++)
+				for (int y = 0; y < MaxH; y++)
 				{
-					for (int x = 0; x < 25; x++)
+					for (int x = 0; x < MaxW; x++)
 					{
 						// Only tiles that hold a glyph replace the view; empty tiles let the scene
 						// show through.
