@@ -137,7 +137,7 @@ namespace Terminal
 
             // Flickers every row from 7 to 15 in the beam column, covering both emitters and the
             // center.
-            for (int y = 7; y <= 15; ++y)
+            for (int y = beamD.Y; y <= beamU.Y; ++y)
                 Flicker(new Point2(beamD.X, y), 0.5f);
 
             yield return 0.5f;
