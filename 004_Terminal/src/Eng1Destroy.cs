@@ -367,8 +367,8 @@ namespace Terminal
 			{
 				pulseTimer += pulseSpeed * Time.Delta;
 				// A Bezier curve through 0, 1, 0 brightens and darkens once per cycle.
-				var to = Calc.Bezier(0,1,0, pulseTimer % 1);
-				pulse = Color4.Lerp(Colors.Wall, Color4.Black, to);
+				var darkness = Calc.Bezier(0,1,0, pulseTimer % 1);
+				pulse = Color4.Lerp(Colors.Wall, Color4.Black, darkness);
 			}
 			else
 			{
