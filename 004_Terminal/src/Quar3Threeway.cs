@@ -68,7 +68,7 @@ namespace Terminal {
             // quest 3
             yield return player.QuestTo(17, 11);
 
-            // The save sits between two quests, so a reload resumes mid-route, after D is open.
+            // The save sits between two quests, so a reload resumes mid-route, after D is enabled.
             AutoSave();
 
             yield return player.QuestTo(15, 11, 14, 16);

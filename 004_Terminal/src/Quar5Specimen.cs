@@ -114,7 +114,7 @@ namespace Terminal {
             // mid-move.
             yield return playerMove.Wait();
             
-            // player quest 2
+            // player quest 3
             player.ClearEmote();
             Say("shit shit someone's coming");
             yield return .5f;
