@@ -1,5 +1,4 @@
 using Gaia.Engine;
-using Gaia.SDL2;
 using System.Collections;
 
 namespace Terminal
@@ -24,7 +23,7 @@ namespace Terminal
             Specimen specimen = Find<Specimen>();
             TallDoor doorX = TallDoor.Find("X");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
 
             player.WaitForCue = true;
@@ -78,7 +77,7 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Terminal term1 = Terminal.Find("1");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorX.Disable();
 
@@ -133,7 +132,7 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Door doorA = Door.Find("A");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorA.Disable();
 
@@ -177,10 +176,10 @@ namespace Terminal
             WideDoor doorX = WideDoor.Find("X");
             Terminal term3 = Terminal.Find("3");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorX.Disable();
-            // Set before the level starts so the terminal hack works the other way on this level.
+            // Set before the level starts so term3's hacking readout is drawn below it.
             term3.FlipHacking = true;
 
             player.WaitForCue = true;
@@ -240,9 +239,9 @@ namespace Terminal
             TallDoor doorX = TallDoor.Find("X");
             Terminal term1 = Terminal.Find("1");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
-            // The terminal hack works the other way here too, as on the distract level.
+            // The hacking readout is drawn below the terminal here too, as on the distract level.
             term1.FlipHacking = true;
             doorX.Disable();
 
@@ -256,7 +255,7 @@ namespace Terminal
 
             yield return term1.Hack();
 
-            // Enabled without input and forced open, so the exit is already open when the hack
+            // Enabled without a flicker and opened at once, so the exit is open as soon as the hack
             // finishes.
             doorX.Enable(false);
             doorX.SetOpen(true, true);
@@ -289,7 +288,7 @@ namespace Terminal
             Specimen specimen = Find<Specimen>();
             Door doorD = Door.Find("D");
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             doorD.Disable();
 

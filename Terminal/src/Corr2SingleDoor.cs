@@ -1,8 +1,5 @@
 using System.Collections;
-using Gaia.OpenGL;
 using Gaia.Engine;
-using Game = Terminal.Terminal;
-using Font = Gaia.Engine.Font;
 using System.Collections.Generic;
 
 namespace Terminal
@@ -16,8 +13,7 @@ namespace Terminal
 			AddBrigCommands();
 			Input.Disable();
 
-			// Every entity starts disabled, then the quest steps below bring doors back one at a
-			// time.
+			// Every entity with an identifier starts enabled, without a flicker.
 			ForEach(s => s.Enable(false));
 
 			var player = Find<Player>();
@@ -50,7 +46,7 @@ namespace Terminal
 			button1.SetOn(true, true);
 			yield return 0.5f;
 
-			// Now the door lights up, enable it and open the next door
+			// Now the door lights up, enable it and close door X
 			doorF.Enable(true);
 			yield return 1f;
 			doorX.SetOpen(false, false);
@@ -67,7 +63,7 @@ namespace Terminal
 			button2.SetOn(true, true);
 			yield return 0.5f;
 
-			// Open the final door
+			// Enable the final door, and close it behind the player
 			doorZ.Enable(true);
 			yield return 1f;
 			yield return player.QuestTo(16, 16);

@@ -1,8 +1,5 @@
 using System.Collections;
-using Gaia.OpenGL;
 using Gaia.Engine;
-using Game = Terminal.Terminal;
-using Font = Gaia.Engine.Font;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,7 +14,7 @@ namespace Terminal
 			AddBrigCommands();
 			Input.Disable();
 
-			// Every entity starts disabled; door X comes back only after term2 is hacked.
+			// Every entity starts enabled without a flicker; door X is disabled until term2 is hacked.
 			ForEach(s => s.Enable(false));
 
 			var player = Find<Player>();
@@ -53,7 +50,7 @@ namespace Terminal
 			yield return SayDelayed("i'll have to $hackinglive{hack} it if i want to open the door to the FAX");
 			yield return SayDelayed("gimme a sec...");
 			yield return 1f;
-			// The hack waits on its own coroutine; door D opens and door X is enabled only after
+			// The hack waits on its own coroutine; door D closes and door X is enabled only after
 			// it finishes.
 			yield return term2.Flicker();
 			yield return term2.Hack();

@@ -1,8 +1,5 @@
 using System.Collections;
-using Gaia.OpenGL;
 using Gaia.Engine;
-using Font = Gaia.Engine.Font;
-using static Terminal.Terminal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,8 +27,8 @@ namespace Terminal
 
 		public Eng1Destroy() : base("eng1_destroy")
 		{
-			// 25 by 21 matches the grid the BlowUp loops fill and the overlay draw loop reads.
-			overlay = new ViewTile[25, 21];
+			// MaxW by MaxH matches the grid the BlowUp loops fill and the overlay draw loop reads.
+			overlay = new ViewTile[MaxW, MaxH];
 		}
 
 		public override IEnumerator RunLevel()
@@ -283,9 +280,9 @@ namespace Terminal
 			yield return Wave(0.01f);
 
 			var tiles = new List<Point2>();
-			for (int y = 0; y < 21; y++)
+			for (int y = 0; y < MaxH; y++)
 			{
-				for (int x = 0; x < 25; x++)
+				for (int x = 0; x < MaxW; x++)
 				{
 					tiles.Add(new Point2(x, y));
 				}
@@ -370,8 +367,8 @@ namespace Terminal
 			{
 				pulseTimer += pulseSpeed * Time.Delta;
 				// A Bezier curve through 0, 1, 0 brightens and darkens once per cycle.
-				var to = Calc.Bezier(0,1,0, pulseTimer % 1);
-				pulse = Color4.Lerp(Colors.Wall, Color4.Black, to);
+				var darkness = Calc.Bezier(0,1,0, pulseTimer % 1);
+				pulse = Color4.Lerp(Colors.Wall, Color4.Black, darkness);
 			}
 			else
 			{
@@ -408,9 +405,9 @@ namespace Terminal
 
 			if (drawOverlay)
 			{
-				for (int y = 0; y < 21; y++)
+				for (int y = 0; y < MaxH; y++)
 				{
-					for (int x = 0; x < 25; x++)
+					for (int x = 0; x < MaxW; x++)
 					{
 						// Only tiles that hold a glyph replace the view; empty tiles let the scene
 						// show through.

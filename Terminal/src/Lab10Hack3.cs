@@ -16,7 +16,7 @@ namespace Terminal
 
             var player = Find<Player>();
             // This Specimen is the pursuer on this level.
-            var hunter = Find<Specimen>();
+            var specimen = Find<Specimen>();
 
             var doorB = Door.Find("B");
             var doorD = Door.Find("D");
@@ -27,7 +27,7 @@ namespace Terminal
 
             var guard2 = Guard.Find("G2");
             guard2.OnDie += () => {
-                // Killing guard G2 changes the pursuer's path to go to (12, 13).
+                // Killing guard G2 takes (12, 13) off the pursuer's hunt path.
                 SetHuntPath(12, 13, false);
             };
 
@@ -39,7 +39,7 @@ namespace Terminal
             term2.Disable();
             term3.Disable();
 
-            hunter.Hunt();
+            specimen.Hunt();
 
             term1.FlipHacking = true;
             term2.FlipHacking = true;

@@ -1,5 +1,4 @@
 using Gaia.Engine;
-using Gaia.SDL2;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,7 +58,7 @@ namespace Terminal
             // Keeps the player from acting on its own while the cutscene moves it.
             player.WaitForCue = true;
 
-            // Start off disabled, but visible.
+            // Start off enabled, without a flicker.
             ForEach<Symbolled>((s) => s.Enable(false));
             ForEach<Door>((d) => d.Disable());
             ForEach<TallDoor>((d) => d.Disable());
@@ -138,7 +137,7 @@ namespace Terminal
 
             // Flickers every row from 7 to 15 in the beam column, covering both emitters and the
             // center.
-            for (int y = 7; y <= 15; ++y)
+            for (int y = beamD.Y; y <= beamU.Y; ++y)
                 Flicker(new Point2(beamD.X, y), 0.5f);
 
             yield return 0.5f;
@@ -247,10 +246,10 @@ namespace Terminal
 
             Fax(elev2);
 
-            IEnumerator FlickerIn(Actor obj)
+            IEnumerator FlickerIn(Actor actor)
             {
-                yield return Focus(obj.Pos);
-                obj.Enable(true);
+                yield return Focus(actor.Pos);
+                actor.Enable(true);
             }
 
             IEnumerator WaveScan()
@@ -273,15 +272,15 @@ namespace Terminal
                 g.SetEmote(Chars.EmoteExclaim, Colors.Error);
             }
 
-            IEnumerator FlickerOut(Actor obj, Elevator elev)
+            IEnumerator FlickerOut(Actor actor, Elevator elev)
             {
                 // The actor jumps onto the elevator tile before vanishing, so it looks like it
                 // leaves through it.
-                obj.Pos = elev.Pos;
+                actor.Pos = elev.Pos;
                 elev.Flicker(0.8f);
 
-                yield return Focus(obj.Pos, 5);
-                obj.Disable();
+                yield return Focus(actor.Pos, 5);
+                actor.Disable();
             }
         }
 
@@ -311,7 +310,7 @@ namespace Terminal
                     View.SetColor(center, Colors.Beam);
             }
 
-            // The beam is hidden until the map is revealed at the lower emitter's cell.
+            // The beam is hidden until the map is revealed at the upper emitter's cell.
             if (IsRevealed(beamD.X, beamD.Y))
             {
                 View.Set(beamD, Chars.BeamD, beamColor);

@@ -1,5 +1,4 @@
 using System.Collections;
-using Gaia;
 using Gaia.Engine;
 
 namespace Terminal {
@@ -18,7 +17,7 @@ namespace Terminal {
             AddQuarCommands();
             // get everyone in position
             Input.Disable();
-            // Hides every symbol marker so the reveal scan controls what is shown.
+            // Shows every symbol marker, without a flicker.
             ForEach<Symbolled>(s => s.Enable(false));
             var player = Find<Player>();
             var terminal1 = Terminal.Find("1");
@@ -31,7 +30,7 @@ namespace Terminal {
             var doorY = TallDoor.Find("Y");
             var button = Find<Button>();
 
-            // Both tall doors stay hidden until their trigger earlier in the level has run.
+            // Both tall doors stay hidden until their trigger later in the level has run.
             doorX.Disable();
             doorY.Disable();
 
@@ -54,7 +53,7 @@ namespace Terminal {
             // quest 1
             yield return player.QuestTo(15, 3);
 
-            // open the door, flicker, hack
+            // close the door, flicker, hack
             doorB.SetOpen(false, false);
             // Door B has just been shut behind the player; the flicker marks terminal 2 as the
             // thing being hacked.
@@ -70,7 +69,7 @@ namespace Terminal {
             // quest 2
             yield return player.QuestTo(3, 11);
 
-            // open the door, push the button, and pass the door
+            // close the door, push the button, and enable the next door
             doorX.SetOpen(false, false);
             yield return 1f;
             // The button turns on only after door X has closed behind the player.
