@@ -7,8 +7,8 @@ using static Gaia.Engine.Calc;
 namespace Terminal
 {
   /// <summary>
-  /// Base for anything that walks, turns and sees. Starts disabled, so coroutines don't tick until
-  /// something calls Enable.
+  /// Base for anything that walks, turns and sees. Starts enabled, without a flicker; while it is
+  /// disabled its coroutines don't tick.
   /// </summary>
   public class Actor : Symbolled
   {
