@@ -31,13 +31,13 @@ namespace Terminal
             // sequence still runs.
             if (!Game.Skipping)
             {
-                Log.Add('>', "While playing, you can hold $command{TAB} to run the game at 5X normal speed", Color4.White);
+                Log.Add(Chars.MessagePrefix, "While playing, you can hold $command{TAB} to run the game at 5X normal speed", Color4.White);
                 yield return 3f;
 
-                Log.Add('>', "If the game is too dark, use $command{SHIFT + RIGHT} to increase brightness", Color4.White);
+                Log.Add(Chars.MessagePrefix, "If the game is too dark, use $command{SHIFT + RIGHT} to increase brightness", Color4.White);
                 yield return 3f;
 
-                Log.Add('>', "Press $command{ENTER} to continue", Color4.White);
+                Log.Add(Chars.MessagePrefix, "Press $command{ENTER} to continue", Color4.White);
                 while (!Keyboard.Pressed(KeyCode.Enter)) yield return null;
 
                 Log.TimeoutAll(0.5f);
