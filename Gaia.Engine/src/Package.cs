@@ -75,7 +75,8 @@ namespace Gaia.Engine
         public Bitmap Bitmap;
         public int CopyOf;
         /// <summary>
-        /// Position and size the item takes in the atlas.
+        /// The part of Bitmap to pack (its trimmed bounds when trimming); the atlas position comes
+        /// from the packer.
         /// </summary>
         public RectangleI Rect;
         public PackBitmap BData;
