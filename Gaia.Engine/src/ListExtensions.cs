@@ -148,14 +148,14 @@ namespace Gaia.Engine
 				total += probabilities[i];
 			}
 			
-			// random value within [0, sum)
-			float s = Rand.Float(total);
+			// random value within [0, total)
+			float roll = Rand.Float(total);
 			for (int i = 0; i < values.Count; i++)
 			{
-				s -= probabilities[i];
+				roll -= probabilities[i];
 				// Comparing with <= means a roll of exactly 0 picks the first item, even if its
 				// weight is 0.
-				if (s <= 0)
+				if (roll <= 0)
 					return values[i];
 			}
 
@@ -175,12 +175,12 @@ namespace Gaia.Engine
 				total += getProbability(values[i]);
 			}
 			
-			// random value within [0, sum)
-			float s = Rand.Float(total);
+			// random value within [0, total)
+			float roll = Rand.Float(total);
 			for (int i = 0; i < values.Count; i++)
 			{
-				s -= getProbability(values[i]);
-				if (s <= 0)
+				roll -= getProbability(values[i]);
+				if (roll <= 0)
 					return values[i];
 			}
 
