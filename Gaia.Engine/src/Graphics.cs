@@ -1188,9 +1188,9 @@ namespace Gaia.Engine
             float f = segments;
             for (int i = 1; i <= segments; i++)
             {
-                // 6.2831855 is 2π as a float. For example, with 4 segments, the angles are π/2, π,
-                // 3π/2 and 2π.
-                var ang = (i / f) * 6.2831855f;
+                // MathF.Tau is 2π. For example, with 4 segments, the angles are π/2, π, 3π/2 and
+                // 2π.
+                var ang = (i / f) * System.MathF.Tau;
                 veto[0].Pos = mat.TransformPoint(pos.X + Calc.Cos(ang) * radius, pos.Y + Calc.Sin(ang) * radius);
                 mesh.AddVertex(ref veto[0]);
                 mesh.AddIndices(center, a++, b++);
@@ -1212,7 +1212,7 @@ namespace Gaia.Engine
             float f = segments;
             for (int i = 1; i <= segments; i++)
             {
-                var ang = (i / f) * 6.2831855f;
+                var ang = (i / f) * System.MathF.Tau;
                 veto[0].Pos = mat.TransformPoint(pos.X + Calc.Cos(ang) * radius, pos.Y + Calc.Sin(ang) * radius);
                 mesh.AddVertex(ref veto[0]);
                 mesh.AddIndices(a++, b++);
