@@ -666,8 +666,9 @@ namespace Gaia.Engine
         #endregion
 
         /// <summary>
-        /// PopState calls this after PopShader has already reset the lower level. MarkAllChanged
-        /// makes the restored values upload again at the next flush.
+        /// PopState calls this after PopShader, whose param reset went to the level popped here,
+        /// not the one below. MarkAllChanged makes the restored values upload again at the next
+        /// flush.
         /// </summary>
         public static void PopParams()
         {
