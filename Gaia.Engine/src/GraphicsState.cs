@@ -10,7 +10,7 @@ namespace Gaia.Engine
         internal static void Begin()
         {
             targets.Clear();
-            targets.Push((Texture)null);
+            targets.Push(null);
             shaders.Clear();
             shaders.Push(defaultShader);
             defaultShader.MakeCurrentInternal();
