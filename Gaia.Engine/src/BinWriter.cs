@@ -81,10 +81,10 @@ namespace Gaia.Engine
 		/// </summary>
 		public void SetShort(int pos, short val)
 		{
-			int s = size;
+			int oldSize = size;
 			size = pos;
 			WriteShort(val);
-			size = s;
+			size = oldSize;
 		}
 
 		/// <summary>
