@@ -107,7 +107,7 @@ namespace Gaia.Engine
 		private static string ParseString()
 		{
 			builder.Clear();
-			char tag = str[index];
+			char quote = str[index];
 			index++;
 
 			bool escape = false;
@@ -156,7 +156,7 @@ namespace Gaia.Engine
 					escape = true;
 					index++;
 				}
-				else if (str[index] == tag)
+				else if (str[index] == quote)
 				{
 					index++;
 					return builder.ToString();
