@@ -38,16 +38,16 @@ namespace Gaia.Engine {
 			}
 
 			foreach (JsonObject j in json.Get<JsonArray>("tilesets").Objects) {
-				var t = new AtlasTileset(this, j);
-				this.tilesets.Add(t);
-				this.tilesetLookup.Add(t.Path, t);
+				var tileset = new AtlasTileset(this, j);
+				this.tilesets.Add(tileset);
+				this.tilesetLookup.Add(tileset.Path, tileset);
 			}
 
 			foreach (JsonObject j in json.Get<JsonArray>("fonts").Objects) {
-				var f = new AtlasFont(this, j);
-				this.fonts.Add(f);
-				if (f.Path != null)
-					this.fontLookup.Add(f.Path, f);
+				var font = new AtlasFont(this, j);
+				this.fonts.Add(font);
+				if (font.Path != null)
+					this.fontLookup.Add(font.Path, font);
 			}
 		}
 

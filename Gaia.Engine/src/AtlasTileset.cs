@@ -64,11 +64,11 @@ namespace Gaia.Engine
                 {
                     if (tiles[x, y] != null)
                     {
-                        var jo = new JsonObject();
-                        jo.Set("col", x);
-                        jo.Set("row", y);
-                        tiles[x, y].WriteJson(jo);
-                        jsonList.Add(jo);
+                        var tileJson = new JsonObject();
+                        tileJson.Set("col", x);
+                        tileJson.Set("row", y);
+                        tiles[x, y].WriteJson(tileJson);
+                        jsonList.Add(tileJson);
                     }
                 }
 
