@@ -12,8 +12,6 @@ namespace Terminal
 			AddEngCommands();
 			Input.Disable();
 
-			var specimen = Find<Specimen>();
-			var hunter = Find<Hunter>();
 			var term1 = Terminal.Find("1");
 
 			ForEach(s => s.Enable(false));
@@ -80,7 +78,7 @@ namespace Terminal
 			yield return 2f;
 
 			// The hunter starts its patrol only after the dialogue, before input returns.
-			hunter.HuntPath();
+			Hunter.HuntPath();
 
 			yield return SpecSay("We can't let them catch us.");
 			yield return SpecSay("Hunter is unpredictable, be cautious.");
@@ -89,11 +87,11 @@ namespace Terminal
 			yield return SpecSay("Use $command{«PING»} to guide me.");
 			yield return 1f;
 
-			yield return specimen.RunTo(4,15);
+			yield return Specimen.RunTo(4,15);
 
 			Input.Enable();
 			AutoSave();
-			specimen.Quest();
+			Specimen.Quest();
 
 			// Hacking all terminals is the only way door X becomes enabled.
 			while (!AllTerminalsHacked())
