@@ -12,8 +12,6 @@ namespace Terminal
         public Ware1Laser() : base("ware1_laser") { }
         public override IEnumerator RunLevel()
         {
-            // Commands must be registered before Input.Disable so they exist once input is enabled
-            // again.
             AddQuarCommands2();
             Input.Disable();
 
@@ -87,8 +85,8 @@ namespace Terminal
 
             yield return SayDelayed("you can probably only turn off one at a time");
 
-            // ON and OFF are added only after being explained; the level waits for one OFF before
-            // continuing.
+            // AddQuarCommands2 has already registered ON and OFF, so these two calls add nothing;
+            // the level waits for one OFF before continuing.
             Input.Add<TurnOn>();
             Input.Add<TurnOff>();
 
