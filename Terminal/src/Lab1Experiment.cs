@@ -55,7 +55,7 @@ namespace Terminal
             if (fax1.X > elev2.X)
                 Calc.Swap(ref fax1, ref elev2);
 
-            // Keeps the player from acting on its own while the cutscene moves it.
+            // Quests wait for a GO cue until this is switched off before the exit quest.
             player.WaitForCue = true;
 
             // Start off enabled, without a flicker.
@@ -266,7 +266,8 @@ namespace Terminal
 
             void Flee(Guard g)
             {
-                // Guards were disabled at the start and must be enabled before they can flee.
+                // The guards were stopped at the start, not disabled; Enable keeps them enabled as
+                // they flee.
                 g.Enable();
                 g.FleeFrom(specimen);
                 g.SetEmote(Chars.EmoteExclaim, Colors.Error);

@@ -24,7 +24,7 @@ namespace Terminal
 
             var doorA = WideDoor.Find("A");
 
-            // Keeps the player still until the QuestTo cues send it on.
+            // The player waits for a GO command before following each quest path.
             player.WaitForCue = true;
 
             ForEach<Symbolled>((s) => s.Enable(false));
