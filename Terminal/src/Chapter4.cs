@@ -92,7 +92,7 @@ namespace Terminal
             // Arguments are x, y waypoint pairs; the last one is the terminal area.
             yield return player.HuntQuest(4, 13, 12, 13, 12, 10);
 
-            // Closes door B behind the player so the hunter cannot follow into the terminal room.
+            // Closes door B behind the player so the specimen cannot follow into the terminal room.
             doorB.SetOpen(false, false);
 
             AutoSave();
