@@ -218,7 +218,7 @@ namespace Terminal
 
 
 
-        // Constructor loads level resource from file and populates level layers, entities, values.
+        // The constructor only stores the file name; Run loads the level layers, entities and values.
         public Level(string fileName)
         {
             FileName = fileName;
