@@ -1300,7 +1300,7 @@ namespace Terminal
             f.Timer = 0;
             focuses.Add(f);
             // The box shrinks one tile every focusDelay, so the returned time is how long it
-            // lasts: a radius of 6 gives 0.6 s.
+            // takes to shrink to a single tile: a radius of 6 gives 0.6 s.
             return radius * focusDelay;
         }
         public float Focus(Point2 pos)
@@ -1695,7 +1695,7 @@ namespace Terminal
 
 
 
-        // Skips the level and strips all points from output (log).
+        // Skips the level and times out everything in the output (log).
         IEnumerator SkipRoutine()
         {
             float time = Time.Total;
