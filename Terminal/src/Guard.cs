@@ -356,7 +356,7 @@ namespace Terminal
             IEnumerator FleeFrom()
             {
                 // Time per step
-                var timeAdjust = 1f / RunSpeed;
+                var stepTime = 1f / RunSpeed;
                 var timeLeft = 0f;
 
                 // Move a step every 1 / RunSpeed seconds
@@ -399,14 +399,14 @@ namespace Terminal
 
                         if(Pos != best)
                         {
-                            // Staying put still costs a step time; without that the inner loop
-                            // would never end.
-                            timeLeft += (timeAdjust * Point2.Distance45(best, Pos));
+                            timeLeft += (stepTime * Point2.Distance45(best, Pos));
                             Pos = best;
                         }
                         else
                         {
-                            timeLeft += timeAdjust;
+                            // Staying put still costs a step time; without that the inner loop
+                            // would never end.
+                            timeLeft += stepTime;
                         }
                     }
 
