@@ -619,7 +619,7 @@ namespace Terminal
                 yield break;
             }
 
-            // Run to the noise
+            // Walk to the noise
             var move = MoveTo(Investigating.Pos, WalkSpeed, false);
 
             // Getting within one tile of the source is enough; the guard does not need to stand on
@@ -790,7 +790,7 @@ namespace Terminal
                         // 1.41 for a diagonal.
                         yield return mult * scale * Point2.Distance45(Pos, path[i]);
 
-                        // Slow down and find a new path when walls are ahead
+                        // Step a little faster and find a new path when walls are ahead
                         for(var j = i; j < i + 3 && j < path.Count; j++)
                         {
                             if(isSolid(path[j]))
