@@ -776,7 +776,7 @@ namespace Terminal
             IEnumerator Ambush()
             {
                 var scale = 1f;
-                var mult = 1f;
+                var stepTime = 1f;
 
                 while (Pos != target)
                 {
@@ -788,7 +788,7 @@ namespace Terminal
                         yield return TurnToFacePos(path[i]);
                         // Yielding a float waits that many seconds: scale times step length, about
                         // 1.41 for a diagonal.
-                        yield return mult * scale * Point2.Distance45(Pos, path[i]);
+                        yield return stepTime * scale * Point2.Distance45(Pos, path[i]);
 
                         // Step a little faster and find a new path when walls are ahead
                         for(var j = i; j < i + 3 && j < path.Count; j++)
@@ -822,7 +822,7 @@ namespace Terminal
 
                     // After reaching the target the loop exits, since Pos equals target;
                     // Disconnect fires once on arrival.
-                    yield return mult;
+                    yield return stepTime;
 
                     Level.Disconnect();
                 }
