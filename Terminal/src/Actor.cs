@@ -372,15 +372,15 @@ namespace Terminal
       var scan = origin;
       while (true)
       {
-        bool sameX = false;
-        bool sameY = false;
+        bool steppedX = false;
+        bool steppedY = false;
         bool cantSeeX = false;
         bool cantSeeY = false;
 
         rem.X += dir.X;
         if (rem.X >= 1)
         {
-          sameX = true;
+          steppedX = true;
           rem.X--;
           scan.X += sx;
           if (scan == targ)
@@ -391,7 +391,7 @@ namespace Terminal
         rem.Y += dir.Y;
         if (rem.Y >= 1)
         {
-          sameY = true;
+          steppedY = true;
           rem.Y--;
           scan.Y += sy;
           if (scan == targ)
@@ -401,9 +401,9 @@ namespace Terminal
 
         // When both axes advance in the same step, either blocked cell stops the ray, so diagonal
         // gaps between two walls aren't seen through.
-        if (sameX)
+        if (steppedX)
         {
-          if (sameY)
+          if (steppedY)
           {
             if (cantSeeX || cantSeeY)
               break;
@@ -416,7 +416,7 @@ namespace Terminal
         }
         else
         {
-          if (sameY)
+          if (steppedY)
           {
             if (cantSeeY)
               break;
