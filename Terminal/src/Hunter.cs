@@ -213,7 +213,7 @@ namespace Terminal
                 var list = new List<Point2>();
                 // Seconds per unit of distance; at speed rate 1 this is 1 / 2.5 = 0.4 s per
                 // straight step.
-                var moveRate = 1 / (HuntSpeed * speedRate);
+                var moveDelay = 1 / (HuntSpeed * speedRate);
 
                 while (true)
                 {
@@ -249,7 +249,7 @@ namespace Terminal
                             Facing = FacingForPos(path[pathIndex]);
 
                             // move to the next step
-                            yield return moveRate * Point2.Distance45(Pos, path[pathIndex]);
+                            yield return moveDelay * Point2.Distance45(Pos, path[pathIndex]);
 
                             // update pos before checking for door
                             Pos = path[pathIndex];
@@ -267,7 +267,7 @@ namespace Terminal
                         }
 
                         // pause before finding the next node
-                        yield return moveRate;
+                        yield return moveDelay;
                     }
                 }
             }
