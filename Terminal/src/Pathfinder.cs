@@ -172,7 +172,7 @@ namespace Terminal
                                 open.Remove(neighbor);
                             }
 
-                            // Solid empty nodes might not get visited if there's a shorter path through them later, so unvisit them
+                            // A closed node that is not solid may be reached more cheaply later, so reopen it
                             if (neighbor.Closed && neighbor.Solid == false && newCost < neighbor.Cost)
                             {
                                 neighbor.Closed = false;
