@@ -155,8 +155,8 @@ namespace Terminal
 			if (Keyboard.Down(KeyCode.Grave))
 			{
 				// Keys 1 through 9 and 0 pick autosave IDs 1 to 10 while the grave key is held.
-				// Picking one only records the ID, and the grave key then reloads the level with
-				// it.
+				// Picking one only records the ID; pressing the grave key adds one to the ID and
+				// reloads the level with it.
 				for (int i = 0; i <= 9; i++)
 				{
 					if (Keyboard.Pressed(KeyCode.Alpha1+i))
