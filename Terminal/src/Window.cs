@@ -25,7 +25,7 @@ namespace Terminal
                 Char = Chars.WindowY;
 
             // Fixed window colour, given as packed RGBA.
-            Color = (Color4)0x186c8bffu;
+            Color = 0x186c8bffu;
         }
     }
 }
