@@ -111,8 +111,8 @@ namespace Terminal {
 		}
 
 		static Chars() {
-			// Wall glyphs are matched by membership in this string, so new wall pieces must be
-			// added here too.
+			// Nothing reads Walls directly; like every glyph field it only adds its characters to
+			// All.
 			Walls = "─│┌┐└┘├┤┬┴┼☐";
 
 			// Wall and Crate share the same glyph.
