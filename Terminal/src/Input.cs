@@ -176,7 +176,7 @@ namespace Terminal
 					if (!c.HasParam)
 						param = null;
 
-					if ((c.HasParam && param == null))
+					if (c.HasParam && param == null)
 					{
 						Game.Log.Error("command " + c.Name + " expected a parameter");
 						return;
