@@ -118,7 +118,7 @@ namespace Terminal
 
             // Blends the two palette colours; 0.33, 0.66 and 1.0 give three brightness steps from
             // col1 toward col2.
-            Color4 Col(float on) => Color4.Lerp(col1, col2, on);
+            Color4 Col(float weight) => Color4.Lerp(col1, col2, weight);
 
             // Draws one menu line at the shared y and advances it, so options stack in call order.
             void Option(string num, string name)
