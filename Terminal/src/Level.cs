@@ -1403,8 +1403,7 @@ namespace Terminal
             int i = 0;
             Flood.BreadthFirst(pos, count, test, (p) =>
             {
-                int ind = i++;
-                AddBlood(p, Chars.Blood[ind % Chars.Blood.Length], dur);
+                AddBlood(p, Chars.Blood[i++ % Chars.Blood.Length], dur);
             });
         }
 
