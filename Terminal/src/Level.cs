@@ -686,7 +686,7 @@ namespace Terminal
                 // Render flickers last
                 RenderFlickers();
 
-                // Focus goes above flickering tiles, and limits all prior render to new radius
+                // Focus outlines go above flickering tiles
                 RenderFocuses();
             }
 
@@ -1583,12 +1583,12 @@ namespace Terminal
                 float endTime = Time.Total + 1000;   // Just set to large amount and skip
                 Routines.Run(Log.LoadingBar("Faxing", faxTime, () =>
                 {
-                    // Flicker elevator during loading
+                    // Flicker elevator once the bar is full
                     Flicker(fax.Pos, faxTime);
                     Flicker(fax.Left, faxTime + 0.5f);
                     Flicker(fax.Right, faxTime + 0.5f);
 
-                    // Flash all with focus expanding and blinking when done
+                    // A focus box shrinks onto the elevator
                     Focus(fax.Pos, 15);
                     endTime = Time.Total + faxTime;
                 }));
