@@ -89,7 +89,7 @@ namespace Terminal
 
         public override void RenderToView()
         {
-            // don't render when the hunter cannot be seen
+            // don't render when disabled
             if (!Enabled)
                 return;
             // While camouflaged the hunter is drawn only during a scan, fading out as the timer
@@ -311,7 +311,7 @@ namespace Terminal
                 yield return 0.5f;
                 yield return Level.Focus(Pos, 3);
 
-                // try to move it to a tile adjecent to our player
+                // try to move to a tile next to the specimen
 
                 var npos = specimen.Pos;
                 var dist = float.MaxValue;
