@@ -356,7 +356,7 @@ namespace Terminal
             IEnumerator FleeFrom()
             {
                 // Time per step
-                var timeAdjust = 1f / RunSpeed;
+                var stepTime = 1f / RunSpeed;
                 var timeLeft = 0f;
 
                 // Move a step every 1 / RunSpeed seconds
@@ -399,14 +399,14 @@ namespace Terminal
 
                         if(Pos != best)
                         {
-                            // Staying put still costs a step time; without that the inner loop
-                            // would never end.
-                            timeLeft += (timeAdjust * Point2.Distance45(best, Pos));
+                            timeLeft += (stepTime * Point2.Distance45(best, Pos));
                             Pos = best;
                         }
                         else
                         {
-                            timeLeft += timeAdjust;
+                            // Staying put still costs a step time; without that the inner loop
+                            // would never end.
+                            timeLeft += stepTime;
                         }
                     }
 
@@ -619,7 +619,7 @@ namespace Terminal
                 yield break;
             }
 
-            // Run to the noise
+            // Walk to the noise
             var move = MoveTo(Investigating.Pos, WalkSpeed, false);
 
             // Getting within one tile of the source is enough; the guard does not need to stand on
@@ -776,7 +776,7 @@ namespace Terminal
             IEnumerator Ambush()
             {
                 var scale = 1f;
-                var mult = 1f;
+                var stepTime = 1f;
 
                 while (Pos != target)
                 {
@@ -788,9 +788,9 @@ namespace Terminal
                         yield return TurnToFacePos(path[i]);
                         // Yielding a float waits that many seconds: scale times step length, about
                         // 1.41 for a diagonal.
-                        yield return mult * scale * Point2.Distance45(Pos, path[i]);
+                        yield return stepTime * scale * Point2.Distance45(Pos, path[i]);
 
-                        // Slow down and find a new path when walls are ahead
+                        // Step a little faster and find a new path when walls are ahead
                         for(var j = i; j < i + 3 && j < path.Count; j++)
                         {
                             if(isSolid(path[j]))
@@ -822,7 +822,7 @@ namespace Terminal
 
                     // After reaching the target the loop exits, since Pos equals target;
                     // Disconnect fires once on arrival.
-                    yield return mult;
+                    yield return stepTime;
 
                     Level.Disconnect();
                 }

@@ -218,7 +218,7 @@ namespace Terminal
 
 
 
-        // Constructor loads level resource from file and populates level layers, entities, values.
+        // The constructor only stores the file name; Run loads the level layers, entities and values.
         public Level(string fileName)
         {
             FileName = fileName;
@@ -686,7 +686,7 @@ namespace Terminal
                 // Render flickers last
                 RenderFlickers();
 
-                // Focus goes above flickering tiles, and limits all prior render to new radius
+                // Focus outlines go above flickering tiles
                 RenderFocuses();
             }
 
@@ -1300,7 +1300,7 @@ namespace Terminal
             f.Timer = 0;
             focuses.Add(f);
             // The box shrinks one tile every focusDelay, so the returned time is how long it
-            // lasts: a radius of 6 gives 0.6 s.
+            // takes to shrink to a single tile: a radius of 6 gives 0.6 s.
             return radius * focusDelay;
         }
         public float Focus(Point2 pos)
@@ -1403,8 +1403,7 @@ namespace Terminal
             int i = 0;
             Flood.BreadthFirst(pos, count, test, (p) =>
             {
-                int ind = i++;
-                AddBlood(p, Chars.Blood[ind % Chars.Blood.Length], dur);
+                AddBlood(p, Chars.Blood[i++ % Chars.Blood.Length], dur);
             });
         }
 
@@ -1584,12 +1583,12 @@ namespace Terminal
                 float endTime = Time.Total + 1000;   // Just set to large amount and skip
                 Routines.Run(Log.LoadingBar("Faxing", faxTime, () =>
                 {
-                    // Flicker elevator during loading
+                    // Flicker elevator once the bar is full
                     Flicker(fax.Pos, faxTime);
                     Flicker(fax.Left, faxTime + 0.5f);
                     Flicker(fax.Right, faxTime + 0.5f);
 
-                    // Flash all with focus expanding and blinking when done
+                    // A focus box shrinks onto the elevator
                     Focus(fax.Pos, 15);
                     endTime = Time.Total + faxTime;
                 }));
@@ -1695,7 +1694,7 @@ namespace Terminal
 
 
 
-        // Skips the level and strips all points from output (log).
+        // Skips the level and times out everything in the output (log).
         IEnumerator SkipRoutine()
         {
             float time = Time.Total;
