@@ -71,9 +71,9 @@ namespace Terminal {
 			});
 			isSolid = p => Level.IsSolidConditional(p, solidPred);
 			getCost = p => {
-				// Closed doors cost 20, hunt paths 0.1 and other tiles 10,
+				// Closed doors cost the same as HuntSpeed (20), hunt paths 0.1 and other tiles 10,
 				// so patrols keep to hunt paths and avoid shut doors when another way exists.
-				return doorLookup.TryGetValue(p, out IOpenable door) && !door.Open ? 20f : Level.IsHuntPath(p) ? 0.1f : 10f;
+				return doorLookup.TryGetValue(p, out IOpenable door) && !door.Open ? HuntSpeed : Level.IsHuntPath(p) ? 0.1f : 10f;
 			};
 		}
 
